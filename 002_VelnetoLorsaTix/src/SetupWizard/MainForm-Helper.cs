@@ -18,11 +18,6 @@ namespace Velneto.LorsaTix.SetupWizard
         #region Software
 
         /// <summary>
-        /// Answer if the user has made a decision
-        /// </summary>
-        protected bool Done { get; set; }
-
-        /// <summary>
         /// Run in background thread to perform action (like install driver)
         /// </summary>
         /// <param name="sender">Event sender</param>

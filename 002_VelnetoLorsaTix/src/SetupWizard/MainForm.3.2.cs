@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.Wizard;
-using Velneto.LorsaTix.Wizard.Dialog;
-using Velneto.LorsaTix.Wizard.Extensions;
 using WizardError = Velneto.LorsaTix.Wizard.WizardData.WizardError;
 using Velneto.LorsaTix.SetupWizard.Resources;
 
@@ -70,7 +68,7 @@ namespace Velneto.LorsaTix.SetupWizard
 				_setupdriverTempDirShort = OsFile.GetTempPath();
 				// Short paths are used because the values are passed on the setup.exe command line
 				// and written into its ini files; on failure the long path is kept.
-				if (GetShortPathName(OsFile.GetTempPath(), shortFile, shortFile.Capacity) != 0)
+				if (OsCfg.IsWindows() && GetShortPathName(OsFile.GetTempPath(), shortFile, shortFile.Capacity) != 0)
 				{
 					_setupdriverTempDirShort = shortFile.ToString();
 				}
@@ -79,17 +77,17 @@ namespace Velneto.LorsaTix.SetupWizard
 				// Convert the variables, ini and status filenames to short path.
 				//
 				_setupdriverVariablesFileShort = _setupdriverVariablesFile;
-				if (GetShortPathName(_setupdriverVariablesFile, shortFile, shortFile.Capacity) != 0)
+				if (OsCfg.IsWindows() && GetShortPathName(_setupdriverVariablesFile, shortFile, shortFile.Capacity) != 0)
 				{
 					_setupdriverVariablesFileShort = shortFile.ToString();
 				}
 				_setupdriverIniFileShort = _setupdriverIniFile;
-				if (GetShortPathName(_setupdriverIniFile, shortFile, shortFile.Capacity) != 0)
+				if (OsCfg.IsWindows() && GetShortPathName(_setupdriverIniFile, shortFile, shortFile.Capacity) != 0)
 				{
 					_setupdriverIniFileShort = shortFile.ToString();
 				}
 				_setupdriverStatusFileShort = _setupdriverStatusFile;
-				if (GetShortPathName(_setupdriverStatusFile, shortFile, shortFile.Capacity) != 0)
+				if (OsCfg.IsWindows() && GetShortPathName(_setupdriverStatusFile, shortFile, shortFile.Capacity) != 0)
 				{
 					_setupdriverStatusFileShort = shortFile.ToString();
 				}
@@ -135,10 +133,13 @@ namespace Velneto.LorsaTix.SetupWizard
 			//
 			// Convert the setup.exe path to a short path.
 			//
-			GetShortPathName(setupdriverPath, shortFile, shortFile.Capacity);
-			// If GetShortPathName fails here, shortFile still holds the last successful conversion
-			// (the status file path), so the launch path is only correct when this call succeeds.
-			setupdriverPath = shortFile.ToString();
+			if (OsCfg.IsWindows())
+			{
+				GetShortPathName(setupdriverPath, shortFile, shortFile.Capacity);
+				// If GetShortPathName fails here, shortFile still holds the last successful conversion
+				// (the status file path), so the launch path is only correct when this call succeeds.
+				setupdriverPath = shortFile.ToString();
+			}
 
 			//
 			// Set up the arguments to launch setup.exe /S /M="variables.ini"
@@ -313,7 +314,7 @@ namespace Velneto.LorsaTix.SetupWizard
 				{
 					if (!String.IsNullOrEmpty(WizardData.AppPrgFile))
 					{
-						pathToCopy = OsFile.PathSet(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles));
+						pathToCopy = OsFile.PathSet(OsCfg.GetSpecialFolder(System.Environment.SpecialFolder.ProgramFiles));
 						pathToCopy = OsFile.PathAppend(pathToCopy, WizardData.AppPrgFile);
 						pathToCopy = OsFile.PathAppend(pathToCopy, "install");
 						pathToCopy = OsFile.PathAppend(pathToCopy, "install.log");
@@ -326,7 +327,7 @@ namespace Velneto.LorsaTix.SetupWizard
 				}
 				else
 				{
-					pathToCopy = OsFile.PathSet(System.Environment.SystemDirectory);
+					pathToCopy = OsFile.PathSet(OsCfg.GetSpecialFolder(System.Environment.SpecialFolder.System));
 					pathToCopy = OsFile.PathBase(pathToCopy, true);
 					pathToCopy = OsFile.PathAppend(pathToCopy, "twain_32");
 					pathToCopy = OsFile.PathAppend(pathToCopy, WizardData.MfgDir);
@@ -593,12 +594,12 @@ namespace Velneto.LorsaTix.SetupWizard
 		//
 		private string GetSoftwareStepName()
 		{
-			// The full step name is used only for a driver install of type Install; otherwise the
+			// The full step name is used only for a driver install of type Auto; otherwise the
 			// app name, or the no-docs name when publications are not chosen.
 			if (!_setupdriverDriverInstall)
 				return Strings.Software_StepName_App;
 
-			if (WizardData.Type != WizardData.InstallType.Install)
+			if (WizardData.Type != WizardData.InstallType.Auto)
 				return Strings.Software_StepName_App;
 
 			if (!SectionInstallTypeSectionIsChecked (CustomChoice.SoftwarePubs))

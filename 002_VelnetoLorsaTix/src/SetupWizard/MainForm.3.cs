@@ -19,7 +19,7 @@ using System.Management;
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
 using Microsoft.Win32;
-using Velneto.LorsaTix.Wizard.Helper;
+using static Velneto.LorsaTix.Wizard.Helper;
 using Velneto.LorsaTix.Wizard;
 using Velneto.LorsaTix.SetupWizard.Resources;
 
@@ -664,12 +664,12 @@ namespace Velneto.LorsaTix.SetupWizard
                 }
                 else
                 {
-                    _mediatypeChoices.AddOption(MediaChoice.Website, "MediaType_Website");
+                    _mediatypeChoices.AddOption(MediaChoice.Website, "MediaType_Website", false);
                 }
             }
 
             // media only available in full setup_type in full mode
-            _mediatypeChoices.AddOption(MediaChoice.Media, "MediaType_Cd");
+            _mediatypeChoices.AddOption(MediaChoice.Media, "MediaType_Cd", false);
         }
 
         /// <summary>

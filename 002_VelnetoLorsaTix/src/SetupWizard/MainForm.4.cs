@@ -102,7 +102,7 @@ namespace Velneto.LorsaTix.SetupWizard
                 this._hardwarefindscannerstep = HardwareFindScannerStep.Waiting;
                 this.DisplayStepGraphical(this._hardwarefindscannerSteps[0], null, false);
                 OsLog.WriteDebugMessage("   now at wait step", 0);
-                base.ShowButton(this.wizardButtonNext, Velneto.LorsaTix.Wizard.Helper.ButtonVisibility.Disabled);
+                ShowButton(this.wizardButtonNext, Velneto.LorsaTix.Wizard.Helper.ButtonVisibility.Disabled);
                 // The search runs through BackgroundWorkerStart. Done stays false until the
                 // Waiting branch sets it.
                 this.BackgroundWorkerStart(null);
@@ -137,7 +137,7 @@ namespace Velneto.LorsaTix.SetupWizard
             this._hardwarefindscannerstep = HardwareFindScannerStep.Done;
             this.DisplayStepGraphical(this._hardwarefindscannerSteps[1], null, false);
             OsLog.WriteDebugMessage("   finished wait step", 0);
-            base.ShowButton(this.wizardButtonNext, Velneto.LorsaTix.Wizard.Helper.ButtonVisibility.Enabled);
+            ShowButton(this.wizardButtonNext, Velneto.LorsaTix.Wizard.Helper.ButtonVisibility.Enabled);
             this.Done = true;
             return false;
         }

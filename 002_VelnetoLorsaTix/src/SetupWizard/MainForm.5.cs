@@ -16,7 +16,6 @@ using Microsoft.Win32;
 
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.Security;
 using Velneto.LorsaTix.Wizard;
 using System.IO.Compression;
 
@@ -181,7 +180,7 @@ string web = null;
             // Walks every section value strictly between Initial and Final. Each StartSection call
             // here only checks (checkOnly true); a section is listed only when it returns false
             // (not skipped) and reports a non-empty name.
-            while (installSection < InstallSection.Final)
+            while (installSection < InstallSection.Last)
             {
                 installSection += 1;
                 sectionInfo = new SectionInfo();
@@ -243,7 +242,7 @@ string web = null;
             {
                 // Only sections tied to a custom install choice are greyed out when that choice is
                 // unchecked; the others stay enabled.
-                if (si.CustomChoice != CustomChoice.None)
+                if (si.CustomChoice != CustomChoice.Undefined)
                 {
                     bool enabled = SectionInstallTypeSectionIsChecked(si.CustomChoice);
                     wizardListPanelSections.SetEnabled(si.Name, enabled);
@@ -612,7 +611,7 @@ string web = null;
 			_softwareDriverInstall = false;
 
 			// if correct install, add drivers
-			if (WizardData.Type == WizardData.InstallType.Drivers)
+			if (WizardData.Type == WizardData.InstallType.Auto)
 			{
 				_softwareDriverInstall = true;
 

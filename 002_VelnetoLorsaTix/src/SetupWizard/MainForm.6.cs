@@ -1,8 +1,6 @@
 namespace Velneto.LorsaTix.SetupWizard {
   using Velneto.LorsaTix.OS;
-  using Velneto.LorsaTix.OS.HardwareDetect;
   using Velneto.LorsaTix.OS.Logging;
-  using Velneto.LorsaTix.RegistryAccess;
   using Velneto.LorsaTix.Wizard;
   using System;
   using System.Collections.Generic;
@@ -555,7 +553,6 @@ namespace Velneto.LorsaTix.SetupWizard {
     // install type choices
     private WizardChoiceList _installtypeWizardChoiceList = new WizardChoiceList(WizardData.ControlItem.Choice);
     // which section of install type we are in
-    enum InstallTypeSection { InstallType, Custom };
     private InstallTypeSection _installtypeSection = InstallTypeSection.InstallType;
     // remember just the custom choices
     private WizardChoiceList _installtypeCustomChoices = new WizardChoiceList(WizardData.ControlItem.Choice);

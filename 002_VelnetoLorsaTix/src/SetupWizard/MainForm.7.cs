@@ -3,10 +3,7 @@ using System.ComponentModel;
 using System.Threading;
 using System.Windows.Forms;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.Helpers;
 using Velneto.LorsaTix.Wizard;
-using Velneto.LorsaTix.ImageProcessing;
-using Velneto.LorsaTix.DataAccessSvc;
 
 namespace Velneto.LorsaTix.SetupWizard
 {

@@ -715,7 +715,7 @@ namespace Velneto.LorsaTix.SetupWizard
 		{
 			// The path is built as System32\MfgDir\ModelDir\lib\driver.dll.
 			return OsFile.PathAppend(
-			  OsFile.PathAppend(OsFile.PathAppend(OsFile.PathAppend(OsFile.PathSet(Environment.SystemDirectory), WizardData.MfgDir),
+			  OsFile.PathAppend(OsFile.PathAppend(OsFile.PathAppend(OsFile.PathSet(OsCfg.GetSpecialFolder(Environment.SpecialFolder.System)), WizardData.MfgDir),
 				WizardData.ModelDir), "lib"), "driver.dll");
 		}
 	}

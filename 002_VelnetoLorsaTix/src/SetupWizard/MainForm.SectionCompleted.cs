@@ -4,8 +4,8 @@ namespace Velneto.LorsaTix.SetupWizard
     using Velneto.LorsaTix.OS;
     using Velneto.LorsaTix.OS.Logging;
     using Velneto.LorsaTix.Wizard;
-    using Velneto.LorsaTix.Wizard.Helper;
-    using Velneto.LorsaTix.Wizard.WizardData;
+    using static Velneto.LorsaTix.Wizard.Helper;
+    using static Velneto.LorsaTix.Wizard.WizardData;
 
     partial class MainForm
     {

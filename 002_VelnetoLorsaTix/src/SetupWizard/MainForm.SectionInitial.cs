@@ -4,12 +4,11 @@ namespace Velneto.LorsaTix.SetupWizard
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.IO;
-    using Velneto.LorsaTix.Scanner.API;
     using Velneto.LorsaTix.OS;
     using Velneto.LorsaTix.OS.Logging;
     using Velneto.LorsaTix.Wizard;
-    using Velneto.LorsaTix.Wizard.Helper;
-    using Velneto.LorsaTix.Wizard.WizardData;
+    using static Velneto.LorsaTix.Wizard.Helper;
+    using static Velneto.LorsaTix.Wizard.WizardData;
 
     partial class MainForm
     {

@@ -4,7 +4,7 @@ namespace Velneto.LorsaTix.SetupWizard
     using Velneto.LorsaTix.OS;
     using Velneto.LorsaTix.OS.Logging;
     using Velneto.LorsaTix.Wizard;
-    using Velneto.LorsaTix.Wizard.WizardData;
+    using static Velneto.LorsaTix.Wizard.WizardData;
 
     partial class MainForm
     {

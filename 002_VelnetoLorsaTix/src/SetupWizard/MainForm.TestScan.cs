@@ -236,7 +236,7 @@ namespace Velneto.LorsaTix.SetupWizard
             _testscanErrorMessage = "";
             // The driver debug settings are reset on every exit path, including a failed open.
             status = wizardScanner.Open();
-            if (status != OsXmlTask.Status.Ok)
+            if (status != OsXmlTask.Status.Success)
             {
                 // Any status other than Busy or NotOwner is reported as "scannernotfound".
                 _testscanErrorMessage = "scannernotfound";
@@ -253,7 +253,7 @@ namespace Velneto.LorsaTix.SetupWizard
             }
 
             status = wizardScanner.ScanImage(ref _testscanImageFile);
-            if (status != OsXmlTask.Status.Ok)
+            if (status != OsXmlTask.Status.Success)
             {
                 // A scan failure stores the lower-cased status name as the error key, and the done
                 // step keeps its placeholder image.

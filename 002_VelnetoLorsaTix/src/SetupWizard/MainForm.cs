@@ -22,7 +22,7 @@ using System.Windows.Forms;
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.Wizard;
-using Velneto.LorsaTix.Wizard.Helper;
+using static Velneto.LorsaTix.Wizard.Helper;
 using Velneto.LorsaTix.SetupWizard.Resources;
 
 
@@ -83,7 +83,7 @@ namespace Velneto.LorsaTix.SetupWizard
         /// Error state kept by the InstallHelper methods; volatile because the worker thread sets
         /// it while other threads read it.
         /// </summary>
-        private volatile WizardData.WizardError.Codes _installhelperWizardErrorCode = WizardData.WizardError.Codes.None;
+        private volatile WizardData.WizardError.Codes _installhelperWizardErrorCode = WizardData.WizardError.Codes.NoError;
         private volatile WizardData.WizardError _installhelperWizardError = null;
 
         #endregion
@@ -794,9 +794,9 @@ namespace Velneto.LorsaTix.SetupWizard
             }
 
             int exitCode;
-            // Any non-None result code counts as failure, whatever the exit code was; the exit
+            // Any result other than NoError counts as failure, whatever the exit code was; the exit
             // code itself is not checked.
-            if (InstallHelperRunExe(cfgmgrFile, "-ox", "stop cfgmgr", true, false, out exitCode) != WizardData.WizardError.Codes.None)
+            if (InstallHelperRunExe(cfgmgrFile, "-ox", "stop cfgmgr", true, false, out exitCode) != WizardData.WizardError.Codes.NoError)
             {
                 InstallHelperWizardErrorSet(WizardData.WizardError.Codes.InstallStopFailed, Strings.Error_InstallStopAppFailed, Strings.Cfgmgr_Name);
                 return;
