@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.Wizard;
-using Velneto.LorsaTix.OS.OsCfg;
 using System.Globalization;
 using System.Threading;
 using System.Collections.Generic;
@@ -116,7 +115,7 @@ namespace Velneto.LorsaTix.Wizard
             else
             {
                 // With no brand default the OS UI culture is left untouched.
-                language = OsCfg.OsCfg.Brand.DefaultLanguageIso;
+                language = OsCfg.Brand.DefaultLanguageIso;
 
                 if (string.IsNullOrEmpty(language))
                 {
@@ -173,7 +172,7 @@ namespace Velneto.LorsaTix.Wizard
             // https://stackoverflow.com/questions/20709009/cultureinfo-chs-chinese-simplifiedchinese
             // for os, CHS is zh-hans, CHT is zh-hant
             // try the old identifiers for XP
-            if (OsCfg.OsCfg.IsWindowsXp())
+            if (OsCfg.IsWindowsXp())
             {
                 List<string> names = new List<string>();
 
