@@ -245,7 +245,7 @@ namespace Velneto.LorsaTix.SetupWizard
 
             // initialize sections list
 
-            _errorMessage = WizardXml.GetError(true); // include media folder checks
+            _errorMessage = Wizard.WizardXml.GetError(true); // include media folder checks
             SectionsInit();
         }
 
