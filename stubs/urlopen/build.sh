@@ -1,6 +1,7 @@
 #!/bin/bash
-# Builds the address opener stand-in into out/stubs/urlopen/explorer.exe.
+# Puts the address opener stand-in at out/stubs/urlopen/explorer.exe (a shell script).
 set -e
 cd "$(dirname "$0")/../.."
 mkdir -p out/stubs/urlopen
-mcs -nologo -out:out/stubs/urlopen/explorer.exe stubs/urlopen/explorer.cs
+cp stubs/urlopen/explorer.sh out/stubs/urlopen/explorer.exe
+chmod +x out/stubs/urlopen/explorer.exe

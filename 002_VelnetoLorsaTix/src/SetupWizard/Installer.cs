@@ -315,7 +315,7 @@ namespace Velneto.LorsaTix.SetupWizard
 		/// </summary>
 		private static bool SetPathRunning()
 		{
-			_pathRunning = OsFile.PathBase(Process.GetCurrentProcess().MainModule.FileName);
+			_pathRunning = OsFile.PathBase(System.Reflection.Assembly.GetEntryAssembly().Location);
 			if (String.IsNullOrEmpty(_pathRunning))
 			{
 				OsLog.WriteMessage("couldn't get current folder");

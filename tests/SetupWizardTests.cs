@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Velneto.LorsaTix.Tests
+{
+    /// <summary>
+    /// The setup wizard (set_up_wizard) started as its README command lays it out, one test per job.
+    /// </summary>
+    public class SetupWizardTests
+    {
+        private const int Canceled = 104;
+
+        [Fact]
+        public void InitialRunsTheHelperReadsTheDataAndListsTheSections()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                run.Start();
+                string state = run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                Assert.Contains("|Previous:False False|", state);
+                Assert.Equal("Velneto LorsaTix Scanner Setup", run.Driver.Text(""));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("MediaType");
+                Assert.Equal("Section_InstallType,Section_Eula,Section_Software,Section_Hardware,Section_TestScan,Section_Applications",
+                    run.Driver.Rows("wizardListPanelSections").Replace("*", ""));
+                Assert.Contains("<drivers>", File.ReadAllText(Path.Combine(run.Root, "CommonApplicationData", "velneto", "common", "log", "setuphelper.xml")));
+                run.Driver.CloseWindow();
+                Assert.Contains("|buttons:Yes,No", run.WaitForDialog());
+                run.Driver.Answer(DialogResult.Yes);
+                Assert.Equal(Canceled, run.Exit(20000));
+            }
+        }
+
+        [Fact]
+        public void InitialWithoutItsHelperOrWizardFolderGivesItsError()
+        {
+            using (var run = new SetupWizardRun(prepare: r => File.Delete(Path.Combine(r.Media, "helper64.exe"))))
+            {
+                run.Start();
+                Assert.StartsWith("A file needed by the setup is missing: helper.exe", run.WaitForDialog());
+                run.Driver.Answer(DialogResult.OK);
+                Assert.NotEqual(0, run.Exit(20000));
+            }
+            using (var run = new SetupWizardRun(prepare: r => Directory.Move(Path.Combine(r.Media, "wizard"), Path.Combine(r.Media, "setup"))))
+            {
+                run.Start();
+                Assert.StartsWith("A file needed by the setup is missing: wizard", run.WaitForDialog());
+                run.Driver.Answer(DialogResult.OK);
+                Assert.NotEqual(0, run.Exit(20000));
+            }
+        }
+
+        private static string Explorer(SetupWizardRun run)
+        {
+            string log = Path.Combine(run.Root, "explorer.log");
+            return File.Exists(log) ? File.ReadAllText(log) : "";
+        }
+
+        private static void ToLicence(SetupWizardRun run)
+        {
+            run.Start();
+            run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+            run.Driver.Click("wizardButtonNext");
+            run.WaitFor("MediaType");
+            run.Driver.ClickRow("wizardListSelection", "Media");
+            run.WaitFor("MediaType", s => s.Contains("|Next:Next True True"));
+            run.Driver.Click("wizardButtonNext");
+            run.WaitFor("InstallType");
+            run.Driver.Click("wizardButtonNext");
+            run.WaitFor("SoftwareEula");
+        }
+
+        [Fact]
+        public void MediaTypeOffersTheWebsiteOrTheMedia()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                run.Start();
+                run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                run.Driver.Click("wizardButtonNext");
+                string state = run.WaitFor("MediaType");
+                Assert.EndsWith("|Where do you want to get the software from?|Website,Media", state);
+                Assert.Contains("|Next:Next False True|", state);
+                run.Driver.ClickRow("wizardListSelection", "Website");
+                run.WaitFor("MediaType", s => s.Contains("|Next:Next True True") && s.EndsWith("Website*,Media"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.Equal(Canceled, run.Exit(20000));
+                Assert.Equal("https://www.velneto.example/drivers" + Environment.NewLine, Explorer(run));
+            }
+            // off the media (no autorun.inf) there is nothing to choose
+            using (var run = new SetupWizardRun(prepare: r => File.Delete(Path.Combine(r.Media, "autorun.inf"))))
+            {
+                run.Start();
+                run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("InstallType");
+            }
+        }
+
+        [Fact]
+        public void InstallTypeTypicalOrAdvancedWithItsCustomPages()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                run.Start();
+                run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("MediaType");
+                run.Driver.ClickRow("wizardListSelection", "Media");
+                run.WaitFor("MediaType", s => s.Contains("|Next:Next True True"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|Choose the type of setup, then click Next.|Full*,Custom", run.WaitFor("InstallType"));
+                run.Driver.ClickRow("wizardListSelection", "Custom");
+                run.WaitFor("InstallType", s => s.EndsWith("Full,Custom*"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|SoftwareDrivers*,SoftwarePubs*,Hardware*,TestScan*,Applications*",
+                    run.WaitFor("InstallType", s => s.Contains("Choose the steps")));
+                // no test scan; the sections list follows
+                run.Driver.ClickRow("wizardListSelection", "TestScan");
+                run.WaitFor("InstallType", s => s.Contains("TestScan,"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|Twain*,Isis*,Wia*", run.WaitFor("InstallType", s => s.Contains("Choose the drivers")));
+                run.Driver.ClickRow("wizardListSelection", "Isis");
+                run.WaitFor("InstallType", s => s.EndsWith("Twain*,Isis,Wia*"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|UsersGuide*,ReferenceGuide,TwainGuide", run.WaitFor("InstallType", s => s.Contains("Choose the guides")));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("SoftwareEula");
+                // Previous walks back through the custom pages
+                run.Driver.Click("wizardButtonPrevious".Replace("Previous", "Prev"));
+                run.WaitFor("InstallType", s => s.Contains("Choose the guides"));
+                run.Driver.Click("wizardButtonPrev");
+                run.WaitFor("InstallType", s => s.EndsWith("Twain*,Isis,Wia*"));
+            }
+        }
+
+        [Fact]
+        public void LicenceShowsAndNextAcceptsIt()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                ToLicence(run);
+                Assert.Contains("|Read the licence agreement. Click &Next to accept it.|", run.WaitFor("SoftwareEula"));
+                Assert.StartsWith("LICENCE AGREEMENT", run.Driver.Text("labelInstructions"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Software", s => s.Contains("|Next:Next True True"), 60000);
+            }
+        }
+    }
+}
