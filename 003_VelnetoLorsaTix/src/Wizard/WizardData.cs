@@ -359,7 +359,7 @@ namespace Velneto.LorsaTix.Wizard
             {
                 float size = GetSize("fontsize_" + controlItem.ToString().ToLowerInvariant(), "fontsize");
                 FontStyle style = (controlItem == ControlItem.Prompt) ? FontStyle.Bold : FontStyle.Regular;
-                font = new Font(GetFontFamily(), size, style, GraphicsUnit.Point);
+                font = MakeFont(size, style);
                 _fonts[controlItem] = font;
             }
             return font;
@@ -389,6 +389,24 @@ namespace Velneto.LorsaTix.Wizard
         public static Bitmap GetBitmapWizard(string name)
         {
             return Properties.Resources.ResourceManager.GetObject(name, Properties.Resources.Culture) as Bitmap;
+        }
+
+        /// <summary>
+        /// A font of the wizard's family. Where a font of a private collection cannot be measured
+        /// (libgdiplus), the installed font of the same name is taken.
+        /// </summary>
+        private static Font MakeFont(float size, FontStyle style)
+        {
+            Font font = new Font(GetFontFamily(), size, style, GraphicsUnit.Point);
+            try
+            {
+                int height = font.Height;
+            }
+            catch (ArgumentException)
+            {
+                font = new Font(GetFontFamily().Name, size, style, GraphicsUnit.Point);
+            }
+            return font;
         }
 
         private static FontFamily GetFontFamily()
@@ -645,7 +663,7 @@ namespace Velneto.LorsaTix.Wizard
                 }
                 string color;
                 WizardDrawText drawText = new WizardDrawText(v,
-                    new Font(GetFontFamily(), number(prefix + "size", prefix == "title" ? 20 : 12), FontStyle.Regular, GraphicsUnit.Point),
+                    MakeFont(number(prefix + "size", prefix == "title" ? 20 : 12), FontStyle.Regular),
                     values.TryGetValue(prefix + "color", out color) ? ParseColor(color) : GetForeColor(ControlItem.Default),
                     number(prefix + "left", 0), number(prefix + "top", 0));
                 if (prefix == "text") MainScreenText = drawText;
