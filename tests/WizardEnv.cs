@@ -76,6 +76,14 @@ namespace Velneto.LorsaTix.Tests
         }
 
         /// <summary>
+        /// The scanner driver stand-in (stubs/device).
+        /// </summary>
+        public static string DeviceStub
+        {
+            get { return Path.Combine(OutDir, "stubs", "device.dll"); }
+        }
+
+        /// <summary>
         /// The folder of the tests' assemblies (the runner's base folder is its own).
         /// </summary>
         public static string TestsDir

@@ -50,6 +50,7 @@ namespace Velneto.LorsaTix.Tests
         {
             public Form Form;
             public string[] Buttons;
+            public bool ButtonsInside;
         }
 
         static DialogResult Answer(Func<DialogResult> show, string button, List<Shown> seen)
@@ -59,12 +60,19 @@ namespace Velneto.LorsaTix.Tests
             timer.Tick += (s, e) =>
             {
                 MessageBoxForm form = Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault();
-                if (form == null && ++ticks < 100)
+                // the form is sized once shown (it then stops sizing itself)
+                if ((form == null || form.AutoSize) && ++ticks < 100)
                     return;
                 timer.Stop();
                 if (form == null)
                     return;
-                seen.Add(new Shown { Form = form, Buttons = AllControls(form).OfType<Button>().Where(b => b.Visible).Select(b => b.Text).ToArray() });
+                var visible = AllControls(form).OfType<Button>().Where(b => b.Visible).ToList();
+                seen.Add(new Shown
+                {
+                    Form = form,
+                    Buttons = visible.Select(b => b.Text).ToArray(),
+                    ButtonsInside = visible.All(b => form.ClientRectangle.Contains(form.RectangleToClient(b.RectangleToScreen(b.ClientRectangle)))),
+                });
                 Button press = AllControls(form).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text == button);
                 if (press != null && ticks < 100)
                     press.PerformClick();
@@ -85,6 +93,7 @@ namespace Velneto.LorsaTix.Tests
             Assert.Equal(DialogResult.No, Answer(() => WizardMessageBox.ShowError(null, "Disk full", DialogResult.OK, MessageBoxButtons.YesNo), "Nope", seen));
             Form form = seen.Last().Form;
             Assert.Equal(new[] { "Sure", "Nope" }, seen.Last().Buttons);
+            Assert.True(seen.Last().ButtonsInside, "the buttons lie inside the box");
             Assert.All(AllControls(form).OfType<Button>(), b => Assert.IsType<WizardButton>(b));
             LinkLabel label = AllControls(form).OfType<LinkLabel>().Single();
             Assert.Equal("Disk full", label.Text);
@@ -93,6 +102,7 @@ namespace Velneto.LorsaTix.Tests
 
             Assert.Equal(DialogResult.Ignore, Answer(() => WizardMessageBox.ShowWarning(null, "Files in use", DialogResult.OK, MessageBoxButtons.AbortRetryIgnore), "Skip", seen));
             Assert.Equal(new[] { "Again", "Skip", "Quit" }, seen.Last().Buttons);
+            Assert.True(seen.Last().ButtonsInside, "the buttons lie inside the box");
 
             Assert.Equal(DialogResult.OK, Answer(() => WizardMessageBox.ShowItemInfo(null, "About this item", "Item"), "Okay", seen));
             Assert.Equal("Item", seen.Last().Form.Text);

@@ -420,6 +420,8 @@ namespace Velneto.LorsaTix.UI
             MinimumSize = Size;
             MaximumSize = Size;
             AutoSize = false;
+            // Mono puts the designer size back when AutoSize goes off; keep the reached one.
+            Size = MinimumSize;
             labelText.MinimumSize = labelText.Size;
             labelText.MaximumSize = labelText.Size;
             labelText.AutoSize = false;
