@@ -359,6 +359,54 @@ namespace Velneto.LorsaTix.Tests
             Assert.Null(WizardXml.GetError(true));
         }
 
+        [Fact]
+        public void WizardDataReadsTheDataXmlAndWritesTheConnectionBack()
+        {
+            WizardEnv.Init();
+            string file = Path.Combine(Env.NewDir("wizarddata"), "setupwizard.xml");
+            File.WriteAllText(file,
+                "<setupwizard>\r\n" +
+                "  <settings><title>Scanner Setup</title><titleregistry>Scanner 10</titleregistry><appuninstallflags>01</appuninstallflags>" +
+                "<type>GenericApp</type><hardwaretimeout>45</hardwaretimeout><mfgdir>velneto</mfgdir></settings>\r\n" +
+                "  <connection><usb>1</usb><pairingid>0</pairingid><connectionmix>true</connectionmix></connection>\r\n" +
+                "  <models><model num=\"10\" label=\"Scanner 10\" usb=\"1\"/><model num=\"20\" numreal=\"S20\" pairingid=\"1\"/></models>\r\n" +
+                "  <removedsections><section>TestScan</section><section>nothing</section></removedsections>\r\n" +
+                "  <colors><back_testscan>#102030</back_testscan></colors>\r\n" +
+                "</setupwizard>\r\n");
+            WizardData.ReadXml(file, false);
+            Assert.Equal("Scanner Setup", WizardData.Title);
+            Assert.Equal("Scanner 10", WizardData.TitleRegistry);
+            Assert.EndsWith("1", WizardData.AppUninstallFlags);
+            Assert.Equal(WizardData.InstallType.GenericApp, WizardData.Type);
+            Assert.Equal(45, WizardData.HardwareTimeout);
+            Assert.True(WizardData.Usb && WizardData.ConnectionMix && !WizardData.PairingId);
+            Assert.Equal(2, WizardData.ModelCount());
+            Assert.Equal("S20", WizardData.ModelNameByIndex(1));
+            Assert.Equal("20", WizardData.ModelNumberByIndex(1));
+            Assert.True(WizardData.ModelGetUsb("10") && !WizardData.ModelGetPairingId("10") && WizardData.ModelGetPairingId("S20"));
+            Assert.Contains(WizardData.WizardSection.TestScan, WizardData.RemovedSections);
+            Assert.Equal(Color.FromArgb(0x10, 0x20, 0x30).ToArgb(), WizardData.GetBackColor(WizardData.ControlItem.TestScan).ToArgb());
+            Assert.False(WizardData.InstalledCopy);
+
+            WizardData.SettingConnection = WizardData.ConnectionType.PairingId;
+            WizardData.SettingModelNumber = "20";
+            WizardData.SettingPairingId = "<192.168.1.5>";
+            WizardData.SettingSerialNumber = "SN1";
+            Assert.True(WizardData.InstallWriteData(file));
+            WizardData.SettingConnection = WizardData.ConnectionType.Usb;
+            WizardData.SettingModelNumber = WizardData.SettingPairingId = WizardData.SettingSerialNumber = "";
+            WizardData.ReadXml(file, false);
+            Assert.True(WizardData.InstalledCopy);
+            Assert.Equal(WizardData.ConnectionType.PairingId, WizardData.SettingConnection);
+            Assert.Equal("20", WizardData.SettingModelNumber);
+            Assert.Equal("<192.168.1.5>", WizardData.SettingPairingId);
+            Assert.Equal("SN1", WizardData.SettingSerialNumber);
+            Assert.True(WizardData.InstallWriteData(file));
+            Assert.Single(WizardXml.ReadSection(file, "install", WizardXml.WizardXmlType.Normal).Where(i => i[0] == "installedcopy"));
+            Assert.False(WizardData.InstallWriteData(Path.Combine(Path.GetDirectoryName(file), "none.xml")));
+            WizardData.InstalledCopy = false;
+        }
+
         // --- Helper (run in an application domain based in <media>/wizard/net4, as the programs) ---
 
         static void HelperInitCall()
