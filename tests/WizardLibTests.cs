@@ -207,7 +207,7 @@ namespace Velneto.LorsaTix.Tests
 
                 Assert.Equal(new[] { "a", "b", "c" }, panelOptions.Controls.Cast<Control>().Select(c => c.Name).ToArray());
                 var radios = AllControls(panelOptions).OfType<WizardListPanelRadioButton>().ToList();
-                Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, radios.Select(r => r.TextRow).ToArray());
+                Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, radios.Select(r => AllControls(r).OfType<Label>().First().Text).ToArray());
                 Assert.Equal(new[] { false, true, false }, radios.Select(r => r.Checked).ToArray());
                 Assert.Contains(AllControls(radios[0]).OfType<Label>(), l => l.Text == "first letter");
                 Assert.Contains(AllControls(radios[2]).OfType<Label>(), l => l.Text == "third, second text");
@@ -239,8 +239,11 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal(2, boxes.Count);
                 Assert.True(boxes[0].Checked);
                 Assert.False(boxes[1].Enabled);
-                Assert.Equal(new[] { true, false }, texts.Select(t => t.IsLink).ToArray());
-                Assert.Equal(new[] { "Run me", "Just text" }, texts.Select(t => t.TextRow).ToArray());
+                Assert.Equal(new[] { "Run me", "Just text" }, texts.Select(t => AllControls(t).OfType<Label>().First().Text).ToArray());
+                Label link = AllControls(texts[0]).OfType<Label>().First();
+                Assert.Equal(WizardData.GetLinkColor(WizardData.ControlItem.Choice), link.ForeColor);
+                Assert.True(link.Font.Underline);
+                Assert.False(AllControls(texts[1]).OfType<Label>().First().Font.Underline);
 
                 clicked.Clear();
                 Click(boxes[0]);

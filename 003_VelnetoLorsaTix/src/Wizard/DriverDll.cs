@@ -21,7 +21,7 @@ namespace Velneto.LorsaTix.Wizard
         /// <summary>
         /// The driver library of the wizard's model.
         /// </summary>
-        public static string DllName()
+        private static string DllName()
         {
             return OsFile.PathAppend(OsFile.PathAppend(OsFile.PathAppend(OsFile.PathAppend(
                 OsCfg.GetSpecialFolder(Environment.SpecialFolder.System), WizardData.MfgDir), WizardData.ModelDir), "lib"), "driver.dll");

@@ -92,14 +92,6 @@ namespace Velneto.LorsaTix.Wizard
         }
 
         /// <summary>
-        /// The text of the row.
-        /// </summary>
-        public string TextRow
-        {
-            get { return _labelText.Text; }
-        }
-
-        /// <summary>
         /// The row's image for its state; null for rows without an image.
         /// </summary>
         protected virtual Image StateImage()
@@ -273,7 +265,6 @@ namespace Velneto.LorsaTix.Wizard
         public WizardListPanelText(int indent, int width, int infoImageHeight, string name, string text, string description, bool isLink)
             : base(indent, width, infoImageHeight, name, text, description, WizardData.ControlItem.Choice, false)
         {
-            IsLink = isLink;
             if (isLink)
             {
                 _labelText.ForeColor = WizardData.GetLinkColor(WizardData.ControlItem.Choice);
@@ -282,7 +273,5 @@ namespace Velneto.LorsaTix.Wizard
                 _labelText.Cursor = Cursors.Hand;
             }
         }
-
-        public bool IsLink { get; private set; }
     }
 }
