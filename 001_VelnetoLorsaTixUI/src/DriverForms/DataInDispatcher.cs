@@ -4,7 +4,6 @@ using System.Net.Sockets;
 
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.UI.DataConfig;
 
 namespace Velneto.LorsaTix.UI.DriverForms
 {
@@ -49,7 +48,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 return false;
             }
 
-            if (m_ossocket.Connect(a_strAddress, a_strPort) != OsStatus.OsSts.SUCCESS)
+            if (m_ossocket.Connect(a_strAddress, a_strPort) != OsStatus.OsSts.Success)
             {
                 OsLog.WriteMessage("Can't connect to the socket "+a_strAddress+":"+a_strPort);
                 // Drop the failed socket so the next Start makes a new connection attempt.
@@ -108,7 +107,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
 
                 OsStatus.OsSts ossts = m_ossocket.Read(bytearray, iOffset, iBytesToSend, ref iReceivedByteCount, -1);
 
-                if (ossts != OsStatus.OsSts.SUCCESS)
+                if (ossts != OsStatus.OsSts.Success)
                 {
                     OsLog.WriteMessage("Failed to read...");
                     // A failed read ends the whole process with exit code -88 rather than

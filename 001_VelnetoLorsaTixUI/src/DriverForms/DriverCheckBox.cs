@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.UI.DataConfig;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 using Velneto.LorsaTix.UI.DriverForms;
 using Velneto.LorsaTix.UI;

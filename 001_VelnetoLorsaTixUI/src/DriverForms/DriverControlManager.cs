@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.OS;
-using Velneto.LorsaTix.OS.FileUtils;
-using Velneto.LorsaTix.OS.DateTimeUtils;
-using Velneto.LorsaTix.OS.LogUtils;
 
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
     /// <summary>

@@ -5,11 +5,11 @@ using System.Runtime.InteropServices;
 
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.UI.DataConfig;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 using Velneto.LorsaTix.UI.DriverForms;
 using Velneto.LorsaTix.UI;
 
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
     /// <summary>

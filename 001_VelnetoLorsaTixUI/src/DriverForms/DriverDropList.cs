@@ -6,11 +6,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.OS;
-using Velneto.LorsaTix.OS.FileUtils;
-using Velneto.LorsaTix.OS.DateTimeUtils;
-using Velneto.LorsaTix.OS.LogUtils;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
-using Velneto.LorsaTix.UI.UiControls;
 
 namespace Velneto.LorsaTix.UI.DriverForms
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-using Velneto.LorsaTix.UI.DataConfig;
 using Velneto.LorsaTix.UI.DriverForms;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 using Velneto.LorsaTix.OS;
@@ -82,7 +81,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 {
                     m_enumitem.Options = new System.Collections.Generic.List<ValueItem>();
                 }
-                m_enumitem.Options.Add(new ValueItem(m_enumitem.Id, strValue, strLabel, null));
+                m_enumitem.Options.Add(new ValueItem(m_enumitem.Id, strValue, strLabel));
             }
 
 

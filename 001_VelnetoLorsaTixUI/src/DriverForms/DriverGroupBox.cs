@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
   /// <summary>

@@ -7,6 +7,7 @@ using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
     /// <summary>

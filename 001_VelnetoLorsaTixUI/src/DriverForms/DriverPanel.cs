@@ -3,6 +3,7 @@
 /// 
 /// @brief          UI component that uses drivers
 /// 
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
 	using System.Drawing;

@@ -3,6 +3,7 @@
 /// 
 /// @brief          UI component to work with the About and Help image buttons
 /// 
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
 	using System;

@@ -1,8 +1,6 @@
-using Velneto.LorsaTix.Core.Drawing;
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.OS.Xml;
-using Velneto.LorsaTix.Scanner.ScanState;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 using System;
 using System.Collections;

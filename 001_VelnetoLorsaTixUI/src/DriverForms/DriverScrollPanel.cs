@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 using Velneto.LorsaTix.OS;
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
     [System.Runtime.InteropServices.ComVisible(true)]

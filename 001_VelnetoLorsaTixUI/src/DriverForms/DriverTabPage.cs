@@ -4,6 +4,7 @@ using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 using System.ComponentModel;
 using System.Windows.Forms;
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
     [System.Runtime.InteropServices.ComVisible(true)]

@@ -6,6 +6,7 @@ using System.Drawing;
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
 using System.Runtime.InteropServices;
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
     [System.Runtime.InteropServices.ComVisible(true)]

@@ -8,10 +8,10 @@ using System.Runtime.InteropServices;
 
 using Velneto.LorsaTix.OS;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.UI;
 using Velneto.LorsaTix.UI.DriverForms;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 
+using Velneto.LorsaTix.Wizard;
 namespace Velneto.LorsaTix.UI.DriverForms
 {
     /// <summary>

@@ -46,7 +46,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 return (false);
             }
 
-            if (OsStatus.OsSts.SUCCESS != m_ossocket.Connect(strAddress, strPort))
+            if (OsStatus.OsSts.Success != m_ossocket.Connect(strAddress, strPort))
             {
                 OsLog.WriteMessage("Can't connect to the driver negotiation socket", OsLog.SeverityLevel.Emergency);
                 m_ossocket = null;
@@ -63,7 +63,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 return;
             }
 
-            OsXmlTask task = new OsXmlTask(new OsXmlTask.Argument("requestsocketclose", null));
+            OsXmlTask task = new OsXmlTask(new OsXmlTask.Argument("requestsocketclose", (string)null));
             SendTask(task);
 
             m_ossocket.Close();
@@ -98,7 +98,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
             OsLog.WriteDebugMessage(strTask, OsLog.SeverityLevel.Debug);
 
             Byte[] ai8Buffer = System.Text.Encoding.UTF8.GetBytes(strTask);
-            if (OsStatus.OsSts.SUCCESS != m_ossocket.Write(ai8Buffer, 0, ai8Buffer.Length, out i32BytesWritten))
+            if (OsStatus.OsSts.Success != m_ossocket.Write(ai8Buffer, 0, ai8Buffer.Length, ref i32BytesWritten))
             {
                 return (OsXmlTask.INVALID_TASK_ID);
             }

@@ -77,7 +77,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 return (false);
             }
 
-            if (OsStatus.OsSts.SUCCESS != m_ossocket.Connect(a_strAddress, a_strPort))
+            if (OsStatus.OsSts.Success != m_ossocket.Connect(a_strAddress, a_strPort))
             {
                 OsLog.WriteMessage("Can't connect to the socket " + a_strAddress + ":" + a_strPort, OsLog.SeverityLevel.Emergency);
                 m_ossocket = null;
@@ -288,8 +288,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 int i;
                 for (i = 0; i < I32_READ_RETRIES; i++)
                 {
-                    OsStatus.OsSts oss = m_ossocket.Read(ai8BufferSmall, 0, I32_READ_BUFFER_SIZE, out i32BytesReceived, i32Timeout);
-                    if (OsStatus.OsSts.SUCCESS == oss)
+                    OsStatus.OsSts oss = m_ossocket.Read(ai8BufferSmall, 0, I32_READ_BUFFER_SIZE, ref i32BytesReceived, i32Timeout);
+                    if (OsStatus.OsSts.Success == oss)
                     {
                         m_blFirstPass = false;
                         break;

@@ -45,7 +45,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 OsLog.WriteMessage("Failed to new OsSocket", OsLog.SeverityLevel.Emergency);
                 return(false);
             }
-            if (OsStatus.OsSts.SUCCESS != m_ossocket.Connect(a_strAddress, a_strPort))
+            if (OsStatus.OsSts.Success != m_ossocket.Connect(a_strAddress, a_strPort))
             {
                 OsLog.WriteMessage("Can't connect to the socket " + a_strAddress + ":" + a_strPort, OsLog.SeverityLevel.Emergency);
                 m_ossocket = null;
@@ -91,7 +91,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
             OsLog.WriteDebugMessage(strTask, OsLog.SeverityLevel.Debug);
 
             byte[] ai8Buffer = System.Text.Encoding.UTF8.GetBytes(strTask);
-            if (OsStatus.OsSts.SUCCESS != m_ossocket.Write(ai8Buffer, 0, ai8Buffer.Length, out i32BytesWritten))
+            if (OsStatus.OsSts.Success != m_ossocket.Write(ai8Buffer, 0, ai8Buffer.Length, ref i32BytesWritten))
             {
                 OsLog.WriteMessage("Unable to write to socket", OsLog.SeverityLevel.Error);
                 return(OsXmlTask.INVALID_TASK_ID);
@@ -127,7 +127,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
             OsLog.WriteDebugMessage(strTask, OsLog.SeverityLevel.Debug);
 
             byte[] ai8Buffer = System.Text.Encoding.UTF8.GetBytes(strTask);
-            if (OsStatus.OsSts.SUCCESS != m_ossocket.Write(ai8Buffer, 0, ai8Buffer.Length, out i32BytesWritten))
+            if (OsStatus.OsSts.Success != m_ossocket.Write(ai8Buffer, 0, ai8Buffer.Length, ref i32BytesWritten))
             {
                 OsLog.WriteMessage("Unable to write to socket", OsLog.SeverityLevel.Error);
                 return(OsXmlTask.INVALID_TASK_ID);

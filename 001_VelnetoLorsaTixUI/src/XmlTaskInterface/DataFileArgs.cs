@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.OS.Xml;
-using Velneto.LorsaTix.SortMgr.Drv;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
-using Velneto.LorsaTix.UI.PaperHandling;
 namespace Velneto.LorsaTix.UI.XmlTaskInterface
 {
     /// <summary>

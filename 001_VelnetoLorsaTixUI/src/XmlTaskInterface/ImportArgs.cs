@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.Xml.OsXmlTask;
+using static Velneto.LorsaTix.OS.Xml.OsXmlTask;
 
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.OS.Xml;
-using Velneto.LorsaTix.SortMgr.Drv;
-using Velneto.LorsaTix.UI.PaperHandling;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface

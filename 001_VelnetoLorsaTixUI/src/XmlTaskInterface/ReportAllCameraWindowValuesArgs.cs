@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.Xml.OsXmlTask;
+using static Velneto.LorsaTix.OS.Xml.OsXmlTask;
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface
 {

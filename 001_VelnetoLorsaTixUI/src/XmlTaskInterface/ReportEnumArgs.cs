@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.Xml.OsXmlTask;
+using static Velneto.LorsaTix.OS.Xml.OsXmlTask;
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface
 {
@@ -207,7 +207,7 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
                             {
                                 this.EnumItem.Options = new List<ValueItem>();
                             }
-                            this.EnumItem.Options.Add(new ValueItem(this.EnumItem.Id, strValue, strText, null));
+                            this.EnumItem.Options.Add(new ValueItem(this.EnumItem.Id, strValue, strText));
                             this.EnumItem.HasSettings = true;
                         }
                         // Text is cleared so that a value without its own text is not paired with
@@ -232,7 +232,7 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
                 {
                     this.EnumItem.Options = new List<ValueItem>();
                 }
-                this.EnumItem.Options.Add(new ValueItem(this.EnumItem.Id, strValue, strText, null));
+                this.EnumItem.Options.Add(new ValueItem(this.EnumItem.Id, strValue, strText));
                 this.EnumItem.HasSettings = true;
             }
         }
@@ -311,7 +311,7 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
             {
                 this.EnumItem.Options = new List<ValueItem>();
             }
-            this.EnumItem.Options.Add(new ValueItem(this.EnumItem.Id, strValue, strText, null));
+            this.EnumItem.Options.Add(new ValueItem(this.EnumItem.Id, strValue, strText));
             this.EnumItem.HasSettings = true;
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.Xml.OsXmlTask;
+using static Velneto.LorsaTix.OS.Xml.OsXmlTask;
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface
 {

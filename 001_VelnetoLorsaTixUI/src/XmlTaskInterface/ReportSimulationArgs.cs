@@ -70,7 +70,7 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
                 // dropped.
                 if (!String.IsNullOrEmpty(argument.Name))
                 {
-                    SimulationItems.Add(new ValueItem(argument.Name, argument.Value, null, null));
+                    SimulationItems.Add(new ValueItem(argument.Name, argument.Value, null));
                 }
                 else
                 {

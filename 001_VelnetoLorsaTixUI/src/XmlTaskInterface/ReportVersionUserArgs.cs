@@ -1,5 +1,5 @@
 using Velneto.LorsaTix.OS.Logging;
-using Velneto.LorsaTix.OS.Xml.OsXmlTask;
+using static Velneto.LorsaTix.OS.Xml.OsXmlTask;
 
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

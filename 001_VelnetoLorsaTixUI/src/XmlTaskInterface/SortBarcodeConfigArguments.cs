@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Velneto.LorsaTix.OS.Xml;
-using Velneto.LorsaTix.OS.Xml.OsXmlTask;
+using static Velneto.LorsaTix.OS.Xml.OsXmlTask;
 using Velneto.LorsaTix.OS.Logging;
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface

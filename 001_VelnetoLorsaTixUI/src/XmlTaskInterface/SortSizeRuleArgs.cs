@@ -4,9 +4,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Velneto.LorsaTix.OS.Logging;
 using Velneto.LorsaTix.OS.Xml;
-using Velneto.LorsaTix.SortMgr.Drv;
 using Velneto.LorsaTix.UI.XmlTaskInterface;
-using Velneto.LorsaTix.UI.PaperHandling;
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface
 {

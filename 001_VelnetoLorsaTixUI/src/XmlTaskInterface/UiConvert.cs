@@ -3,7 +3,7 @@ using System.Linq;
 using System.Globalization;
 using Velneto.LorsaTix.OS.Logging;
 // H2786 Sets OS-specific DisplayFactor and Units.
-using Velneto.LorsaTix.OS.Units;
+using Unit = Velneto.LorsaTix.OS.Units.Unit;
 // H2786 End
 
 namespace Velneto.LorsaTix.UI.XmlTaskInterface
