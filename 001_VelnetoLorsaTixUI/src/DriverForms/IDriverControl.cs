@@ -34,10 +34,10 @@ namespace Velneto.LorsaTix.UI.DriverForms
     }
 
     /// <summary>
-    /// A control that takes its limits from a range report.
+    /// A control that takes its limits from a range report and shows the value within them.
     /// </summary>
     [ComVisible(true)]
-    public interface IDriverControlRange : IDriverControl
+    public interface IDriverControlRange : IDriverControlValue
     {
         void Init(RangeItem a_rangeitem);
     }
