@@ -149,5 +149,54 @@ namespace Velneto.LorsaTix.Tests
                 run.WaitFor("Software", s => s.Contains("|Next:Next True True"), 60000);
             }
         }
+
+        [Fact]
+        public void SoftwareRunsTheDriverInstallerWithItsProgressResultAndDialogs()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                ToLicence(run);
+                run.Driver.Click("wizardButtonNext");
+                string state = run.WaitFor("Software", s => s.Contains("|Next:Next True True"), 60000);
+                Assert.Contains("|The software and the guides are installed. Click Next.|", state);
+                string pc = Path.Combine(run.Root, "twain_32", "velneto", "lorsatix");
+                foreach (string item in new[] { "twain/twain.txt", "isis/isis.txt", "wia/wia.txt", "userguide/userguide.txt" })
+                {
+                    Assert.True(File.Exists(Path.Combine(pc, item)), item);
+                }
+                string log = File.ReadAllText(run.Log);
+                Assert.Contains("next component: Installing the guides (1 of 4)", log);
+                Assert.Contains("next component: TWAIN driver (2 of 4)", log);
+                Assert.Contains("File Copy: " + Path.Combine(pc, "wia", "wia.txt"),
+                    File.ReadAllText(Path.Combine(run.Root, "CommonApplicationData", "velneto", "common", "log", "install.log")));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware");
+            }
+            // a newer version on the PC: a warning, then on
+            using (var run = new SetupWizardRun(prepare: r =>
+            {
+                string install = Path.Combine(r.Root, "twain_32", "velneto", "lorsatix", "install");
+                Directory.CreateDirectory(install);
+                File.WriteAllText(Path.Combine(install, "version.txt"), "9.0.0.0");
+            }))
+            {
+                ToLicence(run);
+                run.Driver.Click("wizardButtonNext");
+                Assert.Equal("A newer version (9.0.0.0) is already installed than the one on this media (1.0.0.0).|buttons:OK", run.WaitForDialog(60000));
+                run.Driver.Answer(DialogResult.OK);
+                run.WaitFor("Software", s => s.Contains("|Next:Next True True"));
+            }
+            // a guide missing from the driver installer's folder: the error, and the setup ends failed with the installer's code
+            using (var run = new SetupWizardRun(prepare: r => Directory.Delete(Path.Combine(r.Media, "drivers", "userguide"), true)))
+            {
+                ToLicence(run);
+                run.Driver.Click("wizardButtonNext");
+                Assert.StartsWith("The installer could not find a file: USERGUIDE " + Path.Combine(run.Media, "drivers", "userguide"), run.WaitForDialog(60000));
+                run.Driver.Answer(DialogResult.OK);
+                Assert.Contains("|The setup did not complete.|", run.WaitFor("Completed"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.Equal(14, run.Exit(20000));
+            }
+        }
     }
 }

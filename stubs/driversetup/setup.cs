@@ -106,7 +106,8 @@ static class Setup
         var log = new List<string> { "Made Dir: " + dest };
         for (int i = 0; i < items.Count; i++)
         {
-            var id = items[i].ToUpperInvariant();
+            // guides come as 2, and report as the documentation
+            var id = Get(ini, "Install", items[i]) == "2" ? "DOCUMENTATION" : items[i].ToUpperInvariant();
             Status(statusFile, i + 1, items.Count, id, "Installing " + items[i]);
             var from = Path.Combine(here, items[i].ToLowerInvariant());
             if (!Directory.Exists(from))
