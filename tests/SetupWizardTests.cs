@@ -198,5 +198,53 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal(14, run.Exit(20000));
             }
         }
+
+        private const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\kadrvlet LorsaTix Scanner";
+
+        [Fact]
+        public void SoftwareInstallsTheDriverletWithItsLogUninstallerAndUninstallEntry()
+        {
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(UninstallKey, false);
+            try
+            {
+                using (var run = new SetupWizardRun("Drvlet", r => File.WriteAllText(Path.Combine(r.Media, "unwizard", "net4", "set_up_unwizard.exe"), "uninstaller")))
+                {
+                    ToLicence(run);
+                    run.Driver.Click("wizardButtonNext");
+                    run.WaitFor("Software", s => s.Contains("|Next:Next True True"), 60000);
+                    string pc = Path.Combine(run.Root, "ProgramFiles", "velneto", "drvlets", "lorsatix");
+                    Assert.True(File.Exists(Path.Combine(pc, "drvlet.txt")));
+                    Assert.StartsWith("arguments: --mode=install", File.ReadAllText(Path.Combine(pc, "installed.txt")));
+                    Assert.True(File.Exists(Path.Combine(pc, "install", "unwizard", "net4", "set_up_unwizard.exe")));
+                    Assert.True(File.Exists(Path.Combine(pc, "install", "unwizard", "data", "setupunwizard.xml")));
+                    string log = File.ReadAllText(Path.Combine(pc, "install", "install.log"));
+                    Assert.Contains("File Copy: ", log);
+                    Assert.Contains("Execute Program: " + Path.Combine(pc, "drvletinstall.exe") + " --mode=uninstall", log);
+                    Assert.Contains("RegDB Key: ", log);
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(UninstallKey))
+                    {
+                        Assert.Equal("Velneto LorsaTix Scanner Setup", key.GetValue("DisplayName"));
+                        Assert.Contains("set_up_unwizard.exe\" -uil \"" + Path.Combine(pc, "install", "install.log") + "\" -64", (string)key.GetValue("UninstallString"));
+                    }
+                    Assert.Equal("running", File.ReadAllText(Path.Combine(run.Root, "System", "velneto", "kacfgmgr", "kacfgmgr.state")).Trim());
+                }
+                // a configuration manager that will not stop: Retry or Cancel
+                string state = null;
+                using (var run = new SetupWizardRun("Drvlet", r => File.WriteAllText(state = Path.Combine(r.Root, "System", "velneto", "kacfgmgr", "kacfgmgr.state"), "busy")))
+                {
+                    ToLicence(run);
+                    run.Driver.Click("wizardButtonNext");
+                    Assert.Equal("Configuration Manager could not be stopped.|buttons:Retry,Cancel", run.WaitForDialog(60000));
+                    File.WriteAllText(state, "running");
+                    run.Driver.Answer(DialogResult.Retry);
+                    run.WaitFor("Software", s => s.Contains("|Next:Next True True"), 60000);
+                    Assert.Equal("running", File.ReadAllText(state).Trim());
+                }
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(UninstallKey, false);
+            }
+        }
     }
 }

@@ -7,16 +7,18 @@
 # Media:  wizard/net4/ (the program)  wizard/data/ (setupwizard.xml, .ico, step images)
 #         wizard/setupwizard.ini  helper64.exe (PC-inspection helper)  drivers/setup.exe (driver
 #         installer, its setup.ini and driver folders)  drvlets/<name>/ (driverlet + its installer)
-#         apps/<app>/setup.exe  docs/  unwizard/ (the uninstaller the wizard installs)
-# The PC's folders lie under $LORSATIX_ROOT; the configuration manager stand-in is put into its
-# System/velneto/kacfgmgr folder when missing, and the address opener (explorer.exe) on PATH.
+#         apps/<app>/setup.exe  docs/  unwizard/net4, unwizard/data (the uninstaller the wizard
+#         installs, when out/set_up_unwizard is built)
+# The PC's folders lie under $LORSATIX_ROOT; when missing, the configuration manager stand-in is put
+# into its System/velneto/kacfgmgr folder and a .NET 6 runtime folder into its Program Files (the
+# driverlets need one); the address opener (explorer.exe) goes on PATH.
 set -e
 repo="$(cd "$(dirname "$0")/../.." && pwd)"
 app="$repo/apps/set_up_wizard"
 out="$repo/out"
 media="${MEDIA:-$out/media}"
 rm -rf "$media"
-mkdir -p "$media/wizard/net4" "$media/wizard/data" "$media/unwizard"
+mkdir -p "$media/wizard/net4" "$media/wizard/data" "$media/unwizard/net4"
 cp -r "$out/set_up_wizard/." "$media/wizard/net4/"
 cp "$app/data/"* "$media/wizard/data/"
 mv "$media/wizard/data/setupwizard.ini" "$media/wizard/"
@@ -25,7 +27,7 @@ cp "$out/helper/helper64.exe" "$media/"
 cp "$out/stubs/driversetup/setup.exe" "$media/drivers/"
 cp "$out/stubs/drvletinstall/drvletinstall.exe" "$media/drvlets/lorsatix/"
 for a in "$media"/apps/*/; do cp "$out/stubs/appsetup/appsetup.exe" "$a/setup.exe"; done
-[ -d "$out/set_up_unwizard" ] && cp -r "$out/set_up_unwizard/." "$media/unwizard/"
+[ -d "$out/set_up_unwizard" ] && cp -r "$out/set_up_unwizard/." "$media/unwizard/net4/"
 [ -n "$TYPE" ] && sed -i "s|<type>.*</type>|<type>$TYPE</type>|" "$media/wizard/data/setupwizard.xml"
 root="${LORSATIX_ROOT:-$HOME/.local/share/lorsatix}"
 if [ ! -f "$root/System/velneto/kacfgmgr/kacfgmgr.exe" ]; then
@@ -33,6 +35,7 @@ if [ ! -f "$root/System/velneto/kacfgmgr/kacfgmgr.exe" ]; then
   cp "$out/stubs/cfgmgr/kacfgmgr.exe" "$root/System/velneto/kacfgmgr/"
   echo running > "$root/System/velneto/kacfgmgr/kacfgmgr.state"
 fi
+mkdir -p "$root/ProgramFiles/dotnet/shared/Microsoft.NETCore.App/6.0.36"
 [ -n "$NORUN" ] && exit 0
 export PATH="$out/stubs/urlopen:$PATH"
 exec xvfb-run -a -s "-screen 0 1024x768x24" mono "$media/wizard/net4/set_up_wizard.exe" "$@"
