@@ -246,5 +246,70 @@ namespace Velneto.LorsaTix.Tests
                 Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(UninstallKey, false);
             }
         }
+
+        private static void ToHardware(SetupWizardRun run)
+        {
+            ToLicence(run);
+            run.Driver.Click("wizardButtonNext");
+            run.WaitFor("Software", s => s.Contains("|Next:Next True True"), 60000);
+            run.Driver.Click("wizardButtonNext");
+        }
+
+        [Fact]
+        public void HardwareModelConnectionPicturesPairingIdAndFindScanner()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                ToHardware(run);
+                Assert.EndsWith("|Choose your scanner model.|1150,2150", run.WaitFor("Hardware", s => s.Contains("|Next:Next False")));
+                run.Driver.ClickRow("wizardListSelection", "2150");
+                run.WaitFor("Hardware", s => s.Contains("|Next:Next True True"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|How will the scanner connect to this computer?|PairingId,Usb*", run.WaitFor("Hardware", s => s.Contains("How will")));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("|Connect the power supply to the scanner.|"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("|Connect the USB cable to the scanner and to this computer.|"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("|The scanner is connected. Run Hardware again to connect another scanner.|") && s.Contains("|Next:Next True True"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("TestScan");
+            }
+            // over the network: the pairing ID; a scanner owned elsewhere offers a retry
+            using (var run = new SetupWizardRun())
+            {
+                ToHardware(run);
+                run.WaitFor("Hardware", s => s.Contains("|Next:Next False"));
+                run.Driver.ClickRow("wizardListSelection", "2150");
+                run.WaitFor("Hardware", s => s.Contains("|Next:Next True True"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("How will"));
+                run.Driver.ClickRow("wizardListSelection", "PairingId");
+                run.WaitFor("Hardware", s => s.EndsWith("PairingId*,Usb"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("|Connect the power supply to the scanner.|"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("|Connect the network cable to the scanner.|"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("|Enter the scanner's pairing ID, then click &Next.|"));
+                Assert.Equal("Find the Pairing ID on the scanner's control panel and enter it below.", run.Driver.Text("labelPairingIdBefore"));
+                run.Driver.Type("textBoxPairingId", "LX-2150-77");
+                Environment.SetEnvironmentVariable("DEVICE_STUB_STATE", "notowner");
+                try
+                {
+                    run.Driver.Click("wizardButtonNext");
+                    Assert.Equal("The scanner is in use by another computer. Click here for help.\n\nDo you want to try again?|buttons:Yes,No", run.WaitForDialog());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("DEVICE_STUB_STATE", null);
+                }
+                run.Driver.Answer(DialogResult.Yes);
+                run.WaitFor("Hardware", s => s.Contains("|Enter the scanner's pairing ID"));
+                Assert.Equal("LX-2150-77", run.Driver.Text("textBoxPairingId"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Hardware", s => s.Contains("|The scanner is connected.") && s.Contains("|Next:Next True True"));
+            }
+        }
     }
 }

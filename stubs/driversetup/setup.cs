@@ -4,11 +4,13 @@
 // file (REPORTSTATUS=) and the codes to skip (ERRORSTOSKIP=), its [Install] section the items to
 // install (TWAIN=1, USERGUIDE=2, ..., 0 = no). Each chosen item is the folder of that name beside
 // this program; its files are copied to <Windows>\twain_32\<MFGDIR>\<MODELDIR>\<item>, which
-// install\install.log lists. Progress goes to the status file (ITEM/NUMITEMS/ID/TEXT), the result
-// to the [SILENT] keys ERRORCODE/ERROR1/ERROR2/REBOOT of the setup ini: 2 when the same or a newer
-// version is installed (setup.ini [Setup] VERSION= beside this program against install\version.txt),
-// 14 when a chosen item is missing from the media. Off Windows the PC's folders lie under
-// $LORSATIX_ROOT (default ~/.local/share/lorsatix), as in the wizard's OS layer.
+// install\install.log lists; with a driver (TWAIN, ISIS or WIA) the scanner's native driver library
+// (the lib folder beside this program) goes to <System>\<MFGDIR>\<MODELDIR>\lib. Progress goes to
+// the status file (ITEM/NUMITEMS/ID/TEXT), the result to the [SILENT] keys ERRORCODE/ERROR1/ERROR2/
+// REBOOT of the setup ini: 2 when the same or a newer version is installed (setup.ini [Setup]
+// VERSION= beside this program against install\version.txt), 14 when a chosen item is missing from
+// the media. Off Windows the PC's folders lie under $LORSATIX_ROOT (default ~/.local/share/lorsatix),
+// as in the wizard's OS layer.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -123,6 +125,18 @@ static class Setup
                 log.Add("File Copy: " + Path.Combine(to, Path.GetFileName(file)));
             }
             Thread.Sleep(300);
+        }
+        var lib = Path.Combine(here, "lib");
+        if (Directory.Exists(lib) && items.Any(k => new[] { "TWAIN", "ISIS", "WIA" }.Contains(k.ToUpperInvariant())))
+        {
+            var system = Path.Combine(PcRoot(), Environment.OSVersion.Platform == PlatformID.Win32NT ? Path.GetFileName(Environment.SystemDirectory) : "System");
+            var to = Path.Combine(system, Get(own, "Setup", "MFGDIR", "mfg"), Get(own, "Setup", "MODELDIR", "model"), "lib");
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(lib))
+            {
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+                log.Add("File Copy: " + Path.Combine(to, Path.GetFileName(file)));
+            }
         }
         File.WriteAllText(versionFile, version);
         File.WriteAllLines(Path.Combine(installDir, "install.log"), log);
