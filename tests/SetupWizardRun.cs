@@ -47,7 +47,7 @@ namespace Velneto.LorsaTix.Tests
             string opener = Path.Combine(repo, "out", "stubs", "urlopen");
             if (!path.Contains(opener)) Environment.SetEnvironmentVariable("PATH", opener + Path.PathSeparator + path);
             if (prepare != null) prepare(this);
-            string net = Directory.GetDirectories(Media, "net4", SearchOption.AllDirectories).First();
+            string net = Directory.GetDirectories(Media, "net4", SearchOption.AllDirectories).First(d => File.Exists(Path.Combine(d, "set_up_wizard.exe")));
             foreach (string dll in Directory.GetFiles(TestsDir, "*.dll"))
             {
                 if (!File.Exists(Path.Combine(net, Path.GetFileName(dll)))) File.Copy(dll, Path.Combine(net, Path.GetFileName(dll)));
@@ -150,7 +150,11 @@ namespace Velneto.LorsaTix.Tests
         public void Start(string[] args)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "set_up_wizard.exe");
-            _thread = new Thread(() => { _exitCode = AppDomain.CurrentDomain.ExecuteAssembly(exe, args); });
+            _thread = new Thread(() =>
+            {
+                try { _exitCode = AppDomain.CurrentDomain.ExecuteAssembly(exe, args); }
+                catch (Exception e) { Console.WriteLine("set_up_wizard ended with " + e); _exitCode = -998; }
+            });
             _thread.SetApartmentState(ApartmentState.STA);
             _thread.IsBackground = true;
             _thread.Start();

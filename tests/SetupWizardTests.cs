@@ -53,9 +53,14 @@ namespace Velneto.LorsaTix.Tests
             }
         }
 
+        /// <summary>
+        /// What the address opener was given (it runs on its own, so give it a moment).
+        /// </summary>
         private static string Explorer(SetupWizardRun run)
         {
             string log = Path.Combine(run.Root, "explorer.log");
+            for (int i = 0; i < 100 && !File.Exists(log); i++) System.Threading.Thread.Sleep(50);
+            System.Threading.Thread.Sleep(100);
             return File.Exists(log) ? File.ReadAllText(log) : "";
         }
 
