@@ -244,6 +244,19 @@ namespace Velneto.LorsaTix.Tests
         }
 
         /// <summary>
+        /// The size of the picture a panel of the window shows ("" when none).
+        /// </summary>
+        public string Picture(string field)
+        {
+            Form form = Main;
+            return OnUi(form, () =>
+            {
+                var image = ((Control)Field(form, field)).BackgroundImage;
+                return image == null ? "" : image.Width + "x" + image.Height;
+            });
+        }
+
+        /// <summary>
         /// Presses a button of the window (Next, Previous, ...) as the user would.
         /// </summary>
         public void Click(string button)

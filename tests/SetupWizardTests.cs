@@ -316,5 +316,45 @@ namespace Velneto.LorsaTix.Tests
                 run.WaitFor("Hardware", s => s.Contains("|The scanner is connected.") && s.Contains("|Next:Next True True"));
             }
         }
+
+        /// <summary>
+        /// Takes sections out through the data (removedsections).
+        /// </summary>
+        private static Action<SetupWizardRun> Without(params string[] sections)
+        {
+            return r => File.WriteAllText(r.DataXml, File.ReadAllText(r.DataXml).Replace("</setupwizard>",
+                "  <removedsections>" + string.Concat(sections.Select(x => "<section>" + x + "</section>")) + "</removedsections>\n</setupwizard>"));
+        }
+
+        [Fact]
+        public void TestScanShowsItsStepsThenScansWithFrontAndBackAndOffersRetry()
+        {
+            using (var run = new SetupWizardRun(prepare: Without("Hardware")))
+            {
+                ToHardware(run);
+                run.WaitFor("TestScan", s => s.Contains("|Adjust the side guides to the width of the page.|"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("TestScan", s => s.Contains("|Place the page face down, top edge first.|"));
+                Environment.SetEnvironmentVariable("DEVICE_STUB_BUSY", "1");
+                try
+                {
+                    run.Driver.Click("wizardButtonNext");
+                    Assert.Equal("The scanner is busy. Close any application using it.\n\nDo you want to try again?|buttons:Yes,No", run.WaitForDialog());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("DEVICE_STUB_BUSY", null);
+                }
+                run.Driver.Answer(DialogResult.Yes);
+                run.WaitFor("TestScan", s => s.Contains("|Place the page face down, top edge first.|"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("TestScan", s => s.Contains("|The test scan worked.|") && s.Contains("|Next:Next True True"));
+                Assert.NotEqual("", run.Driver.Picture("wizardPanelTestScanImage"));
+                Assert.Equal("Front", run.Driver.Text("wizardLabelTestScanFront"));
+                Assert.Equal("Back", run.Driver.Text("wizardLabelTestScanBack"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("Applications");
+            }
+        }
     }
 }
