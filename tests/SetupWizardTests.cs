@@ -356,5 +356,41 @@ namespace Velneto.LorsaTix.Tests
                 run.WaitFor("Applications");
             }
         }
+
+        [Fact]
+        public void ApplicationsListRunsTheInstallerThenCompletedOffersTheWebsiteAndModel()
+        {
+            using (var run = new SetupWizardRun(prepare: Without("Hardware", "TestScan")))
+            {
+                ToHardware(run);
+                string state = run.WaitFor("Applications");
+                Assert.EndsWith("|Choose an application to install. Click Next when you are done.|0,1", state);
+                run.Driver.ClickRow("wizardListSelection", "0");
+                run.WaitFor("Applications", s => File.Exists(Path.Combine(run.Root, "ProgramFiles", "SmartTouch", "install.log")));
+                Assert.True(File.Exists(Path.Combine(run.Root, "ProgramFiles", "SmartTouch", "smarttouch.txt")));
+                Assert.False(Directory.Exists(Path.Combine(run.Root, "ProgramFiles", "Capture")));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|Would you like to visit the website to get more applications?|Website*,NoApp", run.WaitFor("Completed"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|Choose your scanner model.|1150,2150", run.WaitFor("Completed", s => s.Contains("|Next:Done False True")));
+                run.Driver.ClickRow("wizardListSelection", "2150");
+                run.WaitFor("Completed", s => s.Contains("|Next:Done True True"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.Equal(0, run.Exit(20000));
+                Assert.Equal("https://www.velneto.example/apps" + Environment.NewLine, Explorer(run));
+            }
+            // told not to offer the website: the success picture, and Done ends the setup
+            using (var run = new SetupWizardRun(prepare: r =>
+            {
+                Without("Hardware", "TestScan", "Applications")(r);
+                File.WriteAllText(Path.Combine(r.Media, "override.ini"), "skipdownloadapps=1\n");
+            }))
+            {
+                ToHardware(run);
+                Assert.Contains("|The setup is complete.|", run.WaitFor("Completed", s => s.Contains("|Next:Done True True")));
+                run.Driver.Click("wizardButtonNext");
+                Assert.Equal(0, run.Exit(20000));
+            }
+        }
     }
 }
