@@ -392,5 +392,46 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal(0, run.Exit(20000));
             }
         }
+
+        [Fact]
+        public void DocumentationListsTheGuidesAndAClickOpensOne()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                run.Start();
+                run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                // the Documents button is kept hidden (MainForm.5.cs ShowButton); its handler opens the section
+                run.Driver.Handler("wizardButtonDocs_Click");
+                string state = run.WaitFor("Documentation");
+                Assert.EndsWith("|Click a guide to open it.|0,1,2", state);
+                run.Driver.ClickRow("wizardListSelection", "0");
+                Assert.Equal(Path.Combine(run.Media, "docs", "UserGuide.pdf") + Environment.NewLine, Explorer(run));
+                run.WaitFor("Documentation", s => s.Contains("|Next:Done True True"));
+            }
+        }
+
+        [Fact]
+        public void ExitEscapeAndTheWindowsXPromptAndEndCanceled()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                run.Start();
+                run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("MediaType");
+                run.Driver.Escape();
+                Assert.Equal("The setup is not finished. Do you want to exit anyway?|buttons:Yes,No", run.WaitForDialog());
+                run.Driver.Answer(DialogResult.No);
+                run.WaitFor("MediaType");
+                run.Driver.Handler("wizardButtonExit_Click");
+                run.WaitForDialog();
+                run.Driver.Answer(DialogResult.No);
+                run.WaitFor("MediaType");
+                run.Driver.CloseWindow();
+                run.WaitForDialog();
+                run.Driver.Answer(DialogResult.Yes);
+                Assert.Equal(Canceled, run.Exit(20000));
+            }
+        }
     }
 }

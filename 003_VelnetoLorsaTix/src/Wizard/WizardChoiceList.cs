@@ -238,6 +238,11 @@ namespace Velneto.LorsaTix.Wizard
             Process p = new Process();
             // start info is the name of the process (which might be an IE document with http
             p.StartInfo = new System.Diagnostics.ProcessStartInfo(_list[i].Command, "");
+            // Off Windows no shell opens a document with its program, so the explorer is given it.
+            if (!OS.OsCfg.IsWindows() && !_list[i].Command.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+            {
+                p.StartInfo = new System.Diagnostics.ProcessStartInfo("explorer.exe", "\"" + _list[i].Command + "\"");
+            }
             try
             {
                 // Start returns false when no new process was started, for example when the shell
