@@ -119,6 +119,31 @@ namespace Velneto.LorsaTix.Tests
             throw new TimeoutException("no message box; state " + _driver.State());
         }
 
+        /// <summary>
+        /// Runs a copy of the program that lies elsewhere (e.g. one it installed) with these
+        /// arguments, in a domain of its own, and returns its exit code.
+        /// </summary>
+        public int RunAt(string net, int timeoutMs, params string[] args)
+        {
+            foreach (string dll in Directory.GetFiles(TestsDir, "*.dll"))
+            {
+                if (!File.Exists(Path.Combine(net, Path.GetFileName(dll)))) File.Copy(dll, Path.Combine(net, Path.GetFileName(dll)));
+            }
+            AppDomain domain = AppDomain.CreateDomain("set_up_wizard-at-" + Path.GetFileName(net), null,
+                new AppDomainSetup { ApplicationBase = net + Path.DirectorySeparatorChar });
+            try
+            {
+                var driver = (SetupWizardDriver)domain.CreateInstanceAndUnwrap(typeof(SetupWizardDriver).Assembly.FullName, typeof(SetupWizardDriver).FullName);
+                driver.Start(args);
+                if (!driver.Join(timeoutMs)) throw new TimeoutException("the program did not end");
+                return driver.ExitCode;
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
         public void Dispose()
         {
             try

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -432,6 +433,112 @@ namespace Velneto.LorsaTix.Tests
                 run.Driver.Answer(DialogResult.Yes);
                 Assert.Equal(Canceled, run.Exit(20000));
             }
+        }
+
+        [Fact]
+        public void SilentInstallsWithoutAScreen()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                Assert.Equal(0, run.Run(60000, "-s"));
+                Assert.True(File.Exists(Path.Combine(run.Root, "twain_32", "velneto", "lorsatix", "twain", "twain.txt")));
+                Assert.Contains("StartSection: Completed", File.ReadAllText(run.Log));
+            }
+        }
+
+        [Fact]
+        public void HardwareNeededUsageAndTwoActionsGiveTheirCodes()
+        {
+            using (var run = new SetupWizardRun())
+            {
+                Assert.Equal(88, run.Run(30000, "-hn"));
+            }
+            using (var run = new SetupWizardRun(prepare: r => File.WriteAllText(r.DataXml, File.ReadAllText(r.DataXml).Replace("<multiple>1</multiple>", "<multiple>0</multiple>"))))
+            {
+                Assert.Equal(0, run.Run(30000, "-hn"));
+            }
+            using (var run = new SetupWizardRun())
+            {
+                Assert.Equal(-4, run.Run(30000, "-x"));
+                Assert.Contains("unexpected command-line option: -x", File.ReadAllText(run.Log));
+                Assert.Contains("Usage: set_up_wizard [action [action parameters]]", File.ReadAllText(run.Log));
+            }
+            using (var run = new SetupWizardRun())
+            {
+                Assert.Equal(-4, run.Run(30000, "-hi", "-hn"));
+                Assert.Contains("cannot do two actions: HardwareInstall HardwareNeeded", File.ReadAllText(run.Log));
+            }
+        }
+
+        [Fact]
+        public void HardwareOnlyCopyInstallsAndUninstalls()
+        {
+            // the program group is the top-level installer's
+            using (var run = new SetupWizardRun(prepare: r => Directory.CreateDirectory(Path.Combine(r.Root, "CommonPrograms", "Velneto", "LorsaTix"))))
+            {
+                Assert.Equal(0, run.Run(30000, "-hi", "-pg", "Velneto\\LorsaTix", "-pf", "Velneto\\LorsaTix\\i1150", "-src", run.Media));
+                string dest = Path.Combine(run.Root, "ProgramFilesX86", "Velneto", "LorsaTix", "i1150", "SetupScanner");
+                Assert.True(File.Exists(Path.Combine(dest, "helper64.exe")));
+                string data = File.ReadAllText(Path.Combine(dest, "wizard", "data", "setupwizard.xml"));
+                Assert.Contains("<installedcopy>1</installedcopy>", data);
+                Assert.False(File.Exists(Path.Combine(dest, "wizard", "data", "software1.png")));
+                Assert.True(File.Exists(Path.Combine(dest, "wizard", "data", "hardware1.png")));
+                Assert.Contains("set_up_wizard.exe", File.ReadAllText(Path.Combine(run.Root, "CommonPrograms", "Velneto", "LorsaTix", "CS.BAT")));
+
+                Assert.Equal(0, run.RunAt(Path.Combine(dest, "wizard", "net4"), 30000, "-hu", "-pg", "Velneto\\LorsaTix", "-del"));
+                Assert.False(Directory.Exists(dest));
+                Assert.False(Directory.Exists(Path.Combine(run.Root, "ProgramFilesX86", "Velneto")));
+            }
+        }
+
+        [Fact]
+        public void ServerOverrideVrsCfgMgrAndDriverletArgumentsReachTheirCode()
+        {
+            // -srv: the hardware and the test scan are not chosen on a server
+            using (var run = new SetupWizardRun())
+            {
+                run.Start("-srv");
+                run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("MediaType");
+                run.Driver.ClickRow("wizardListSelection", "Media");
+                run.WaitFor("MediaType", s => s.Contains("|Next:Next True True"));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("InstallType");
+                run.Driver.ClickRow("wizardListSelection", "Custom");
+                run.WaitFor("InstallType", s => s.EndsWith("Full,Custom*"));
+                run.Driver.Click("wizardButtonNext");
+                Assert.EndsWith("|SoftwareDrivers*,SoftwarePubs*,Hardware,TestScan,Applications*", run.WaitFor("InstallType", s => s.Contains("Choose the steps")));
+            }
+            // -ovr: the overrides of the zip (no test scan); -vrs: the VRS title
+            using (var run = new SetupWizardRun(prepare: r =>
+            {
+                using (var zip = new ZipArchive(File.Create(Path.Combine(r.Media, "ovr.zip")), ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(zip.CreateEntry("override.ini").Open()))
+                {
+                    writer.Write("skiptestscansteps=1\n");
+                }
+            }))
+            {
+                run.Start("-ovr", Path.Combine(run.Media, "ovr.zip"), "-vrs");
+                run.WaitFor("Initial", s => s.Contains("|Next:Begin True True"));
+                Assert.Equal("Velneto LorsaTix VRS Setup", run.Driver.Text(""));
+                run.Driver.Click("wizardButtonNext");
+                run.WaitFor("MediaType");
+                Assert.Equal("Section_InstallType,Section_Eula,Section_Software,Section_Hardware,Section_Applications",
+                    run.Driver.Rows("wizardListPanelSections").Replace("*", ""));
+            }
+            // -nostartcfgmgr leaves a busy configuration manager alone; -drvlet<name> ... -drvletend reach its installer
+            string state = null;
+            using (var run = new SetupWizardRun("Drvlet", r => File.WriteAllText(state = Path.Combine(r.Root, "System", "velneto", "kacfgmgr", "kacfgmgr.state"), "busy")))
+            {
+                Assert.Equal(0, run.Run(60000, "-s", "-nostartcfgmgr", "-drvletlorsatix", "--usb=1", "--log", "-drvletend"));
+                string pc = Path.Combine(run.Root, "ProgramFiles", "velneto", "drvlets", "lorsatix");
+                Assert.StartsWith("arguments: --mode=install --silent --usb=1 --log", File.ReadAllText(Path.Combine(pc, "installed.txt")));
+                Assert.Contains("skip restart of cfgmgr", File.ReadAllText(Path.Combine(pc, "install", "install.log")));
+                Assert.Equal("busy", File.ReadAllText(state));
+            }
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(UninstallKey, false);
         }
     }
 }
