@@ -369,6 +369,9 @@ namespace Velneto.LorsaTix.Tests
             Form box = Box;
             box.BeginInvoke(new Action(() => box.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<Button>()
                 .First(b => b.Visible && b.DialogResult == result).PerformClick()));
+            // the handler that showed the box goes on once the box is gone: give it a moment, as a user would
+            for (int i = 0; i < 100 && Box != null; i++) Thread.Sleep(50);
+            Thread.Sleep(300);
         }
 
         /// <summary>

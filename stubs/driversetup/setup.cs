@@ -57,8 +57,11 @@ static class Setup
 
     static void Status(string file, int item, int count, string id, string text)
     {
-        if (!string.IsNullOrEmpty(file))
-            File.WriteAllText(file, "[STATUS]\r\nITEM=" + item + "\r\nNUMITEMS=" + count + "\r\nID=" + id + "\r\nTEXT=" + text + "\r\n");
+        if (string.IsNullOrEmpty(file)) return;
+        // written whole under another name and then moved in, so that a reader never sees half of it
+        File.WriteAllText(file + ".new", "[STATUS]\r\nITEM=" + item + "\r\nNUMITEMS=" + count + "\r\nID=" + id + "\r\nTEXT=" + text + "\r\n");
+        File.Delete(file);
+        File.Move(file + ".new", file);
     }
 
     static void Result(string iniFile, string code, string error1, string error2, bool reboot)

@@ -238,11 +238,7 @@ namespace Velneto.LorsaTix.Wizard
             Process p = new Process();
             // start info is the name of the process (which might be an IE document with http
             p.StartInfo = new System.Diagnostics.ProcessStartInfo(_list[i].Command, "");
-            // Off Windows no shell opens a document with its program, so the explorer is given it.
-            if (!OS.OsCfg.IsWindows() && !_list[i].Command.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
-            {
-                p.StartInfo = new System.Diagnostics.ProcessStartInfo("explorer.exe", "\"" + _list[i].Command + "\"");
-            }
+        start:
             try
             {
                 // Start returns false when no new process was started, for example when the shell
@@ -270,6 +266,12 @@ namespace Velneto.LorsaTix.Wizard
                 {
                     OsLog.WriteMessage("    user canceled starting the process: " + _list[i].Command + " " + we.Message);
                     return "";
+                }
+                // Off Windows no shell opens a document with its program, so the explorer is given it.
+                if (!OS.OsCfg.IsWindows() && p.StartInfo.FileName != "explorer.exe")
+                {
+                    p.StartInfo = new System.Diagnostics.ProcessStartInfo("explorer.exe", "\"" + _list[i].Command + "\"");
+                    goto start;
                 }
                 OsLog.WriteMessage("    exception starting process: " + _list[i].Command + " (" + we.ErrorCode.ToString() + ") (" + we.NativeErrorCode.ToString() + ") " + we.Message);
                 return string.Format(error, _list[i].TextForMessage, -3);
