@@ -179,14 +179,17 @@ namespace Velneto.LorsaTix.OS
             Marshal.StructureToPtr(a_object, new IntPtr(a_intptr.ToInt64() + a_iOffset), false);
         }
 
-        public static void Cpy(IntPtr a_intptrSource, int a_iSourceOffset, byte[] a_abDestination, int a_iDestinationOffset, int a_iSize)
-        {
-            Marshal.Copy(new IntPtr(a_intptrSource.ToInt64() + a_iSourceOffset), a_abDestination, a_iDestinationOffset, a_iSize);
-        }
-
-        public static void Cpy(byte[] a_abSource, int a_iSourceOffset, IntPtr a_intptrDestination, int a_iDestinationOffset, int a_iSize)
+        /// <summary>
+        /// The Cpy forms take the destination first, as memcpy does.
+        /// </summary>
+        public static void Cpy(IntPtr a_intptrDestination, int a_iDestinationOffset, byte[] a_abSource, int a_iSourceOffset, int a_iSize)
         {
             Marshal.Copy(a_abSource, a_iSourceOffset, new IntPtr(a_intptrDestination.ToInt64() + a_iDestinationOffset), a_iSize);
+        }
+
+        public static void Cpy(byte[] a_abDestination, int a_iDestinationOffset, IntPtr a_intptrSource, int a_iSourceOffset, int a_iSize)
+        {
+            Marshal.Copy(new IntPtr(a_intptrSource.ToInt64() + a_iSourceOffset), a_abDestination, a_iDestinationOffset, a_iSize);
         }
 
         /// <summary>

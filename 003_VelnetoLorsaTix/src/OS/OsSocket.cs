@@ -54,18 +54,19 @@ namespace Velneto.LorsaTix.OS
 		private const int CLOCK_REALTIME = 0;
 
 		/// <summary>
-		/// Explicit offsets fix this struct's layout for passing by ref to mq_getattr.
+		/// Explicit offsets fix this struct's layout for passing by ref to mq_getattr: four longs
+		/// and reserved room, 64 bytes on 64-bit Linux; each field reads the low half of its long.
 		/// </summary>
-		[StructLayout(LayoutKind.Explicit, Pack = 4)]
+		[StructLayout(LayoutKind.Explicit, Pack = 8, Size = 64)]
 		private struct mq_attr
 		{
 			[FieldOffset(0)]
 			public uint mq_flags;
-			[FieldOffset(4)]
-			public uint mq_maxmsg;
 			[FieldOffset(8)]
-			public uint mq_msgsize;
+			public uint mq_maxmsg;
 			[FieldOffset(16)]
+			public uint mq_msgsize;
+			[FieldOffset(24)]
 			public uint mq_curmsgs;
 		};
 		#pragma warning disable
@@ -82,13 +83,13 @@ namespace Velneto.LorsaTix.OS
 		/// <summary>
 		/// Passed by ref as the absolute deadline to clock_gettime and to the timed queue calls.
 		/// </summary>
-		[StructLayout(LayoutKind.Explicit, Pack = 4)]
+		[StructLayout(LayoutKind.Explicit, Pack = 8)]
 		private struct Timespec
 		{
 			[FieldOffset(0)]
-			public uint tv_sec;
-			[FieldOffset(4)]
-			public uint tv_nsec;
+			public long tv_sec;
+			[FieldOffset(8)]
+			public long tv_nsec;
 		};
 
 		private enum errno : int

@@ -196,16 +196,16 @@ namespace Velneto.LorsaTix.OS
         }
 
         /// <summary>
-        /// Two 32-bit fields make an 8-byte timespec. This layout only suits a native timespec of
-        /// two 32-bit values; the deadline code relies on tv_nsec staying below one billion.
+        /// Two 64-bit fields make the 16-byte timespec of 64-bit Linux; the deadline code relies
+        /// on tv_nsec staying below one billion.
         /// </summary>
-        [StructLayout(LayoutKind.Explicit, Pack = 4)]
+        [StructLayout(LayoutKind.Explicit, Pack = 8)]
         private struct Timespec
         {
             [FieldOffset(0)]
-            public UInt32 tv_sec;
-            [FieldOffset(4)]
-            public UInt32 tv_nsec;
+            public Int64 tv_sec;
+            [FieldOffset(8)]
+            public Int64 tv_nsec;
         }
 
         private enum PthreadProcess
@@ -283,6 +283,9 @@ namespace Velneto.LorsaTix.OS
             public Int64        st_atime;
             public Int64        st_mtime;
             public Int64        st_ctime;
+            public Int64        st_atime_nsec;
+            public Int64        st_mtime_nsec;
+            public Int64        st_ctime_nsec;
         }
 
         public enum OsSyncType
@@ -1557,7 +1560,7 @@ namespace Velneto.LorsaTix.OS
                 // if block for a long time - years as unistd.h timedwait wants a timeout
                 clock_gettime(Clock.REALTIME, ref ts_timeout);
                 // pthread_cond_timedwait needs an absolute deadline, so "forever" becomes now plus
-                // 365 days (31,536,000 seconds). The value fits in the 32-bit tv_sec.
+                // 365 days (31,536,000 seconds).
                 ts_timeout.tv_sec += 3600 * 24 * 365;
                 ts_timeout.tv_nsec = 0;
             }
@@ -1960,7 +1963,7 @@ namespace Velneto.LorsaTix.OS
             int iStatus = 0;
             // WNOHANG makes waitpid return at once. It reaps only children of this process: for
             // anything else it returns -1 with ECHILD, which falls through to the /proc checks.
-            int iReturn = waitpid((int)a_pthreadt, ref iStatus, WaitOptions.WNOHANG);
+            int iReturn = waitpid((int)a_pidt, ref iStatus, WaitOptions.WNOHANG);
             if (iReturn == -1)
             {
                 // Marshal.GetLastWin32Error returns errno here because the import sets
@@ -1968,14 +1971,14 @@ namespace Velneto.LorsaTix.OS
                 // 110.
                 if (Marshal.GetLastWin32Error() != (int)errno.ECHILD)
                 {
-                    OsLog.WriteMessage("sync>>> waitpid failed..." + a_pthreadt.ToString(), 0);
+                    OsLog.WriteMessage("sync>>> waitpid failed..." + a_pidt.ToString(), 0);
                     return false;
                 }
                 // fall through, this thread might just be a thread
             }
-            else if (iReturn == (int)a_pthreadt)
+            else if (iReturn == (int)a_pidt)
             {
-                OsLog.WriteMessage("process has exited..." + a_pthreadt.ToString(), 0);
+                OsLog.WriteMessage("process has exited..." + a_pidt.ToString(), 0);
                 return false;
             }
 

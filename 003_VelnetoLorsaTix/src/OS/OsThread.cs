@@ -38,6 +38,12 @@ namespace Velneto.LorsaTix.OS
         private static extern Int32 syscall(Int32 number);
 
         /// <summary>
+        /// The kernel id of the calling thread (glibc 2.30 and later).
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("libc", EntryPoint = "gettid")]
+        private static extern Int32 gettid();
+
+        /// <summary>
         /// Windows returns the kernel32 id, cast from UInt32; Linux and macOS call libc getpid. Any
         /// other platform throws ArgumentException.
         /// </summary>
@@ -55,9 +61,9 @@ namespace Velneto.LorsaTix.OS
         }
 
         /// <summary>
-        /// Only on Windows is this an OS thread id. On Linux and macOS it is the managed thread id,
-        /// which differs from the kernel thread id and cannot be compared with ids from other
-        /// processes.
+        /// The OS thread id: kernel32 on Windows, the kernel thread id (/proc/&lt;pid&gt;/task/&lt;tid&gt;)
+        /// on Linux. On macOS it is the managed thread id, which differs from the kernel thread id
+        /// and cannot be compared with ids from other processes.
         /// </summary>
         public static long GetThreadId()
         {
@@ -65,7 +71,11 @@ namespace Velneto.LorsaTix.OS
             {
                 return (long) GetCurrentThreadId();
             }
-            else if (OsCfg.IsLinux() || OsCfg.IsMacOsX())
+            else if (OsCfg.IsLinux())
+            {
+                return (long) gettid();
+            }
+            else if (OsCfg.IsMacOsX())
             {
                 return (long) Thread.CurrentThread.ManagedThreadId;
             }
