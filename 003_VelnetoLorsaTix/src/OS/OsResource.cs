@@ -353,8 +353,7 @@ namespace Velneto.LorsaTix.OS
                     ms_astrResourceNamesReal = new List<string>();
                     ms_astrResourceNamesSrch = new List<string>();
 
-                    Assembly assem = Assembly.GetExecutingAssembly();
-                    string[] astrNames = assem.GetManifestResourceNames();
+                    string[] astrNames = EdresBundleNames();
 
                     ms_blAnyResources = false;
 
@@ -366,7 +365,7 @@ namespace Velneto.LorsaTix.OS
                         {
                             try
                             {
-                                using (Stream streamManifest = assem.GetManifestResourceStream(strName))
+                                using (Stream streamManifest = EdresBundleStream(strName))
                                 {
                                     using (ResourceReader reader = new ResourceReader(streamManifest))
                                     {
@@ -541,12 +540,10 @@ namespace Velneto.LorsaTix.OS
             {
                 try
                 {
-                    Assembly assem = Assembly.GetExecutingAssembly();
-
                     // The entry is read again from the bundle recorded for it, which is the one
                     // that won the timestamp comparison. Values are not cached, so each call
                     // decodes afresh and returns a new object.
-                    using (Stream streamManifest = assem.GetManifestResourceStream(ms_astrEdresResourceName[i]))
+                    using (Stream streamManifest = EdresBundleStream(ms_astrEdresResourceName[i]))
                     {
                         using (ResourceReader reader = new ResourceReader(streamManifest))
                         {
@@ -994,6 +991,37 @@ namespace Velneto.LorsaTix.OS
             a_strName = a_strFile.Substring(iDirIndex, iDotIndex - iDirIndex);
 
             return true;
+        }
+
+        /// <summary>
+        /// The assembly that holds each bundle. Bundles are looked for in every assembly loaded in
+        /// the process, not only in this library: the programs embed their own bundles and load
+        /// this class from the shared library. A bundle name seen twice keeps its first assembly.
+        /// </summary>
+        private static Dictionary<string, Assembly> ms_dictionaryEdresAssembly = new Dictionary<string, Assembly>();
+
+        private static string[] EdresBundleNames()
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic)
+                {
+                    continue;
+                }
+                foreach (string strName in assembly.GetManifestResourceNames())
+                {
+                    if (!ms_dictionaryEdresAssembly.ContainsKey(strName))
+                    {
+                        ms_dictionaryEdresAssembly[strName] = assembly;
+                    }
+                }
+            }
+            return new List<string>(ms_dictionaryEdresAssembly.Keys).ToArray();
+        }
+
+        private static Stream EdresBundleStream(string a_strName)
+        {
+            return ms_dictionaryEdresAssembly[a_strName].GetManifestResourceStream(a_strName);
         }
     }
 }
