@@ -76,6 +76,12 @@ namespace Velneto.LorsaTix.Tests
                 Assert.True(process.WaitForExit(10000));
                 Assert.Equal(0, process.ExitCode);
                 Stop(process);
+
+                // A set before the wait is kept for it, and consumed by it.
+                Assert.Equal(OsStatus.OsSts.Success, ossync.EventSet());
+                Assert.Equal(OsStatus.OsSts.Success, ossync.EventWait(0));
+                Assert.Equal(OsStatus.OsSts.Timeout, ossync.EventWait(50));
+                Assert.Equal(OsStatus.OsSts.Fail, new OsSync().EventOpen(Unique("nobody")));
             }
             finally
             {
@@ -108,6 +114,33 @@ namespace Velneto.LorsaTix.Tests
             finally
             {
                 if (process != null) Stop(process);
+                ossync.MutexClose();
+            }
+        }
+
+        [Fact]
+        public void MutexHeldByAProcessThatDiesIsClaimedAgain()
+        {
+            string strName = Unique("mx");
+            string strOwner;
+            OsSync ossync = new OsSync();
+            Assert.Equal(OsStatus.OsSts.Success, ossync.MutexCreate(strName));
+            Process process = StartPeer("mutex " + strName);
+            try
+            {
+                // Nobody holds it, so the peer's first claim already succeeds and its second one
+                // finds it owned.
+                Assert.Equal("Success", ReadLine(process));
+                Assert.Equal("Success " + strName, ReadLine(process));
+                Assert.Equal(OsStatus.OsSts.Timeout, ossync.MutexClaim(100, out strOwner));
+                process.Kill();
+                Assert.True(process.WaitForExit(10000));
+                Assert.Equal(OsStatus.OsSts.Success, ossync.MutexClaim(5000, out strOwner));
+                Assert.Equal(strName, strOwner);
+            }
+            finally
+            {
+                Stop(process);
                 ossync.MutexClose();
             }
         }
@@ -225,6 +258,33 @@ namespace Velneto.LorsaTix.Tests
                 Exchange(ossocket, new string('x', 3000), new string('X', 3000));
                 Exchange(ossocket, "quit", null);
                 Assert.Equal("done", ReadLine(process));
+            }
+            finally
+            {
+                ossocket.Close();
+                Stop(process);
+            }
+        }
+
+        [Fact]
+        public void SharedMemoryReadEndsWhenTheCreatorDies()
+        {
+            string strDir = Env.NewDir("shm");
+            string strWrite = Path.Combine(strDir, "rgone.shm");
+            string strRead = Path.Combine(strDir, "wgone.shm");
+            Assert.Equal(OsStatus.OsSts.Fail, new OsSocket().Connect("@SHAREDMEMORY", strWrite + ";" + strRead));
+            Process process = StartPeer("shm \"" + strWrite + "\" \"" + strRead + "\"");
+            OsSocket ossocket = new OsSocket();
+            try
+            {
+                Assert.Equal("ready", ReadLine(process));
+                Assert.Equal(OsStatus.OsSts.Success, ossocket.Connect("@SHAREDMEMORY", strWrite + ";" + strRead));
+                process.Kill();
+                Assert.True(process.WaitForExit(10000));
+                int iBytes = 0;
+                Stopwatch stopwatch = Stopwatch.StartNew();
+                Assert.Equal(OsStatus.OsSts.Fail, ossocket.Read(new byte[16], 0, 16, ref iBytes, 20000));
+                Assert.InRange(stopwatch.ElapsedMilliseconds, 0, 5000);
             }
             finally
             {
