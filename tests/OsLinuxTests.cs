@@ -181,6 +181,16 @@ namespace Velneto.LorsaTix.Tests
                     Assert.Equal("b" + iRound, Encoding.ASCII.GetString(abRead, 0, iBytes));
                     Assert.Equal(OsStatus.OsSts.NoData, osringbufferReader.Read(abRead, 0, 64, ref iBytes, ref iLeft));
                 }
+
+                // A full buffer takes what fits, then answers NoData until the reader makes room;
+                // a second writer is refused.
+                byte[] abBig = new byte[200];
+                Assert.Equal(OsStatus.OsSts.Success, osringbufferWriter.Write(abBig, 0, abBig.Length, ref iBytes));
+                Assert.InRange(iBytes, 1, 64);
+                Assert.Equal(OsStatus.OsSts.NoData, osringbufferWriter.Write(abBig, 0, abBig.Length, ref iBytes));
+                Assert.Equal(OsStatus.OsSts.Success, osringbufferReader.Read(abRead, 0, 64, ref iBytes, ref iLeft));
+                Assert.Equal(OsStatus.OsSts.Success, osringbufferWriter.Write(abBig, 0, 8, ref iBytes));
+                Assert.Equal(OsStatus.OsSts.Fail, new OsRingBuffer().Connect(strFile, true));
             }
             finally
             {
