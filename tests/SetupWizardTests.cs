@@ -234,6 +234,28 @@ namespace Velneto.LorsaTix.Tests
                     }
                     Assert.Equal("running", File.ReadAllText(Path.Combine(run.Root, "System", "velneto", "kacfgmgr", "kacfgmgr.state")).Trim());
                 }
+                // a driverlet file held by a running program: Abort, Retry or Ignore; Retry checks again, Abort ends failed
+                string held = null;
+                using (var run = new SetupWizardRun("Drvlet", r =>
+                {
+                    held = Path.Combine(r.Root, "ProgramFiles", "velneto", "drvlets", "lorsatix", "drvlet.txt");
+                    Directory.CreateDirectory(Path.GetDirectoryName(held));
+                    File.WriteAllText(held, "an older driverlet");
+                }))
+                using (var hold = new FileStream(held, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    ToLicence(run);
+                    run.Driver.Click("wizardButtonNext");
+                    Assert.StartsWith("Velneto LorsaTix Scanner Setup cannot be updated while ", run.WaitForDialog(60000));
+                    Assert.Equal("Abort,Ignore,Retry", string.Join(",", run.Driver.Dialog().Split(':').Last().Split(',').OrderBy(b => b)));
+                    run.Driver.Answer(DialogResult.Retry);
+                    Assert.StartsWith("Velneto LorsaTix Scanner Setup cannot be updated while ", run.WaitForDialog(60000));
+                    run.Driver.Answer(DialogResult.Abort);
+                    Assert.Contains("|The setup did not complete.|", run.WaitFor("Completed"));
+                    run.Driver.Click("wizardButtonNext");
+                    Assert.Equal(103, run.Exit(20000));
+                    Assert.Equal("an older driverlet", File.ReadAllText(held));
+                }
                 // a configuration manager that will not stop: Retry or Cancel
                 string state = null;
                 using (var run = new SetupWizardRun("Drvlet", r => File.WriteAllText(state = Path.Combine(r.Root, "System", "velneto", "kacfgmgr", "kacfgmgr.state"), "busy")))

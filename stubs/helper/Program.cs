@@ -12,7 +12,7 @@
  *   documentation, applications, driverapps, drvlets and drvletinsts sections (attributes CdPath or
  *   Path relative to the media root, Install, Name, PcPath, PcFile with %ProgramFiles%, %System%,
  *   %PcRoot%) with the media path only when it is there on the media and IsOnPc when PcFile exists;
- *   <general> free space of the disk holding pcroot and the .NET 6 state (installed runtimes under
+ *   <inuse> as checkinuse for the PC folders (PcPath) of the driverlets on the media; <general> free space of the disk holding pcroot and the .NET 6 state (installed runtimes under
  *   <programfiles>/dotnet/shared/Microsoft.NETCore.App, an installer under <media>/dotnet); and
  *   <overrides> from override.ini in the media root or in the override zip.
  * Exit code 0 when the report was written, 2 on bad arguments, 1 on any other failure.
@@ -98,6 +98,11 @@ namespace Velneto.LorsaTix.Stubs.Helper
             {
                 paths.Add(Path.GetFullPath(Native(Text(root, "path" + i))).TrimEnd(Path.DirectorySeparatorChar));
             }
+            WriteInUse(writer, paths);
+        }
+
+        private static void WriteInUse(XmlWriter writer, List<string> paths)
+        {
             writer.WriteStartElement("inuse");
             int index = 0;
             int self = Process.GetCurrentProcess().Id;
@@ -163,6 +168,7 @@ namespace Velneto.LorsaTix.Stubs.Helper
                 data.Load(wizardXml);
             }
             bool drvletOnMedia = false;
+            List<string> drvletPcPaths = new List<string>();
             foreach (string section in MediaSections)
             {
                 writer.WriteStartElement(section);
@@ -182,6 +188,7 @@ namespace Velneto.LorsaTix.Stubs.Helper
                         if (section == "drvlets" && onMedia != "")
                         {
                             drvletOnMedia = true;
+                            if (pcPath != "") drvletPcPaths.Add(Path.GetFullPath(pcPath).TrimEnd(Path.DirectorySeparatorChar));
                         }
                         writer.WriteStartElement(item.Name);
                         writer.WriteAttributeString(section == "drivers" || section == "documentation" || section == "applications" || section == "driverapps" ? "Path" : "CdPath", onMedia);
@@ -195,6 +202,9 @@ namespace Velneto.LorsaTix.Stubs.Helper
                 }
                 writer.WriteEndElement();
             }
+
+            // the driverlets' folders on the PC that running programs hold
+            WriteInUse(writer, drvletPcPaths);
 
             writer.WriteStartElement("general");
             long free = FreeSpace(folders["%PcRoot%"]);
