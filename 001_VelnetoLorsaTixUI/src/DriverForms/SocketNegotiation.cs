@@ -107,5 +107,58 @@ namespace Velneto.LorsaTix.UI.DriverForms
         }
 
         private static long ms_lNextTaskId = 1; // 0 reserved for INVALID_TASK_ID
+
+        /// <summary>
+        /// Asks the driver for the socket of one type.  The driver answers with a reportsocket
+        /// task (sockettype, ipaddressv4, ipport) that names where to connect it; null when it
+        /// does not answer within a minute.
+        /// </summary>
+        public Velneto.LorsaTix.UI.XmlTaskInterface.ReportSocketArgs RequestSocket(SocketType a_sockettype)
+        {
+            System.Collections.Generic.List<OsXmlTask.Argument> listArgs = new System.Collections.Generic.List<OsXmlTask.Argument>();
+            listArgs.Add(new OsXmlTask.Argument("sockettype", a_sockettype.ToString().ToLowerInvariant()));
+            long lTaskId = SendTask(new OsXmlTask(new OsXmlTask.Argument("requestsocket", listArgs)));
+            if (OsXmlTask.INVALID_TASK_ID == lTaskId)
+            {
+                return (null);
+            }
+
+            // The answer is one task, as long as the bytes='' field of its header says
+            Byte[] ai8Buffer = new Byte[4096];
+            int i32BytesTotal = 0;
+            int i32TaskSize = 0;
+            while ((0 == i32TaskSize) || (i32BytesTotal < i32TaskSize))
+            {
+                int i32BytesReceived = 0;
+                if (i32BytesTotal == ai8Buffer.Length)
+                {
+                    Array.Resize(ref ai8Buffer, ai8Buffer.Length * 2);
+                }
+                if (OsStatus.OsSts.Success != m_ossocket.Read(ai8Buffer, i32BytesTotal, ai8Buffer.Length - i32BytesTotal, ref i32BytesReceived, 60 * 1000))
+                {
+                    OsLog.WriteMessage("No answer to requestsocket " + a_sockettype.ToString(), OsLog.SeverityLevel.Emergency);
+                    return (null);
+                }
+                i32BytesTotal += i32BytesReceived;
+                string strHeader = System.Text.Encoding.UTF8.GetString(ai8Buffer, 0, Math.Min(i32BytesTotal, 100));
+                int iIndex = strHeader.IndexOf("bytes='");
+                if ((0 == i32TaskSize) && (iIndex >= 0) && (strHeader.Length >= iIndex + 27)
+                    && (!Int32.TryParse(strHeader.Substring(iIndex + 7, 20), out i32TaskSize) || (i32TaskSize <= 0)))
+                {
+                    OsLog.WriteMessage("Invalid task size: " + strHeader, OsLog.SeverityLevel.Error);
+                    return (null);
+                }
+            }
+
+            OsXmlTask task = new OsXmlTask();
+            task.FromXml(System.Text.Encoding.UTF8.GetString(ai8Buffer, 0, i32TaskSize));
+            OsXmlTask.Argument argument = task.FindCommand("reportsocket");
+            if ((task.ReplyId != lTaskId) || (task.ReplyStatus != OsXmlTask.Status.Success) || (null == argument))
+            {
+                OsLog.WriteMessage("The driver did not report the socket " + a_sockettype.ToString(), OsLog.SeverityLevel.Error);
+                return (null);
+            }
+            return (new Velneto.LorsaTix.UI.XmlTaskInterface.ReportSocketArgs(argument.Arguments));
+        }
     } // SocketNegotiation
 } // namespace
