@@ -542,7 +542,7 @@ namespace Velneto.LorsaTix.DrvAssitUi
             // The DPI conversion is skipped in the designer and applied only at run time.
             if (this.DesignMode == false)
             {
-                m_pictureboxMultifeedStatus.Image = DpiAware.ConvertImage(m_pictureboxMultifeedStatus.Image, this);
+                m_pictureboxMultifeedStatus.Image = DpiAware.ConvertImage(m_pictureboxMultifeedStatus.Image, this, "StatusWarning");
             }
         }
 
