@@ -143,6 +143,7 @@ namespace Velneto.LorsaTix.Stubs.Driver
                     {
                         listLabels.Add(new OsXmlTask.Argument("label", argument.Value));
                         listLabels.Add(new OsXmlTask.Argument("text", strText, true));
+                        Say("label " + argument.Value + ": " + strText);
                     }
                 }
             }
