@@ -53,9 +53,9 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
 
                 // strName holds the name of the first argument seen after an "id". When that same
                 // name comes around again, the previous group is over, so it is emitted and its
-                // fields are cleared. The "_NOIDYET_" start value keeps anything from matching
-                // before the first id.
-                if (strName == arg.Name)
+                // fields are cleared; a new "id" ends it too. The "_NOIDYET_" start value keeps
+                // anything from matching before the first id.
+                if ((strName == arg.Name) || ((arg.Name == "id") && (strId != null) && (strName != null)))
                 {
                     // A group is added only when all five fields are present. A partial group is
                     // logged and dropped.

@@ -602,10 +602,8 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
                         break;
 
                     case "profileconfig":
-                        // The fallback passed here is ProfileMax, not the current ProfileConfig,
-                        // so ProfileConfig takes the value ProfileMax has reached by this point in
-                        // the list when the text does not convert.
-                        ProfileConfig = argument.FromInt(ProfileMax);
+                        // A text that does not convert keeps the current ProfileConfig.
+                        ProfileConfig = argument.FromInt(ProfileConfig);
                         break;
 
                     case "languageinfo":
