@@ -35,7 +35,9 @@ namespace Velneto.LorsaTix.Tests
                     Assert.Equal("More than one sheet was fed at once (multifeed).", dialog.Get<Control>("m_driverlabelMultifeedStatus").Text);
                     Assert.Equal(new Size(170, 220), dialog.Get<PictureBox>("m_pictureboxMultifeedLeft").Image.Size);
                     Assert.Equal(new Size(170, 220), dialog.Get<PictureBox>("m_pictureboxMultifeedRight").Image.Size);
-                    Assert.NotSame(dialog.Get<PictureBox>("m_pictureboxMultifeedLeft").Image, dialog.Get<PictureBox>("m_pictureboxMultifeedRight").Image);
+                    // sheet1 (left) has a grey line where sheet2 (right) is white
+                    Assert.Equal(120, ((Bitmap)dialog.Get<PictureBox>("m_pictureboxMultifeedLeft").Image).GetPixel(30, 17).R);
+                    Assert.Equal(255, ((Bitmap)dialog.Get<PictureBox>("m_pictureboxMultifeedRight").Image).GetPixel(30, 17).R);
                     Assert.Equal("Accept", dialog.Get<Button>("m_driverbuttonMultifeedAccept").Text);
                     Assert.True(dialog.Get<Button>("m_driverbuttonMultifeedAccept").Enabled);
                     Assert.True(dialog.Get<Button>("m_driverbuttonMultifeedRescan").Enabled);
