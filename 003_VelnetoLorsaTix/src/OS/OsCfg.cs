@@ -177,6 +177,10 @@ namespace Velneto.LorsaTix.OS
         public static void ConstIniMonitor(Action<string> a_action)
         {
             OsFile.CreateDirectory(GetRootCommonDirectory());
+            if (ms_monitorConstIni != null)
+            {
+                ms_monitorConstIni.Stop(); // one monitor: a new registration replaces the last one
+            }
             OsFile.Monitor monitor = new OsFile.Monitor();
             monitor.Start((type, file) => { if (type != OsFile.MonitorEventType.Init) a_action(type + " " + file); }, GetConstIniFile(), false);
             ms_monitorConstIni = monitor;
@@ -255,6 +259,10 @@ namespace Velneto.LorsaTix.OS
             string strUniqueName = XmlGetContent(a_strArguments, "uniquename");
             int iLogLevel;
             Int32.TryParse(XmlGetContent(a_strArguments, "loglevel"), out iLogLevel);
+            if (GetEnv("KDS_DEBUG") != "")
+            {
+                Int32.TryParse(GetEnv("KDS_DEBUG"), out iLogLevel); // KDS_DEBUG, when set, overrides the level (SolroDor's startup trace sets it)
+            }
             OsLog.Open(GetLogFile((String.IsNullOrEmpty(strUniqueName) ? "lorsatix" : strUniqueName) + ".log", true), XmlGetContent(a_strArguments, "entity"), iLogLevel);
             OsLog.WriteMessage("services started: " + strUniqueName);
         }

@@ -281,11 +281,11 @@ namespace Velneto.LorsaTix.ScannerService
             OsLog.WriteDebugMessage("ipc event: " + osIpcEventType.ToString());
             lock (_lock)
             {
-                // Only Modified and Created events are treated as carrying data; every other event
+                // Only Changed and Created events are treated as carrying data; every other event
                 // type is ignored.
                 switch (osIpcEventType)
                 {
-                    case OsIpcEventType.Modified:
+                    case OsIpcEventType.Changed:
                     case OsIpcEventType.Created:
                         break;
                     default:

@@ -271,7 +271,7 @@ namespace Velneto.LorsaTix.ScannerService
 
                 try
                 {
-                    ProcessFileName = process.MainModule.FileName;
+                    ProcessFileName = Type.GetType("Mono.Runtime") == null ? process.MainModule.FileName : typeof(Program).Assembly.Location; // under Mono the main module is the runtime
                 }
                 catch (Exception ex)
                 {
