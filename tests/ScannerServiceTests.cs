@@ -24,6 +24,9 @@ namespace Velneto.LorsaTix.Tests
         private const int Timeout = 20000;
 
         #region helpers
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int kill(int a_iPid, int a_iSignal);
+
         private class Child : IDisposable
         {
             public Process Process;
@@ -156,7 +159,7 @@ namespace Velneto.LorsaTix.Tests
                 Assert.True(WaitFor(() => Read(lockfile).Trim() != ""));
                 pid = Read(lockfile).Trim();
                 Assert.True(WaitFor(() => Log(root).Contains("<monitorbegin>") && Loaded(pid)), Log(root));
-                using (var kill = new Child(root, "kill", "-TERM " + pid)) kill.Wait();
+                Assert.Equal(0, kill(int.Parse(pid), 15)); // SIGTERM
                 Assert.True(WaitFor(() => !Directory.Exists("/proc/" + pid)), "still running");
                 pid = null;
                 string log = Log(root);
@@ -165,7 +168,7 @@ namespace Velneto.LorsaTix.Tests
             }
             finally
             {
-                if (pid != null) using (var kill = new Child(root, "kill", "-KILL " + pid)) kill.Wait();
+                if (pid != null) kill(int.Parse(pid), 9);
             }
         }
 
