@@ -228,6 +228,7 @@ namespace Velneto.LorsaTix.Tests
                 var osipc = new OsIpc();
                 Assert.True(osipc.StartWriter(OsFile.PathAppend(OsCfg.GetLegacyRootCommonDirectory(), "solrodor/service.xml")));
                 Assert.True(osipc.Write("<service><action>debug2</action></service>"));
+                osipc.Stop();
                 Assert.True(WaitFor(() => Read(log).Contains("received request to set debug: 2")));
                 Assert.True(OsLog.IsDebug());
 
