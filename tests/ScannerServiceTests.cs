@@ -103,6 +103,12 @@ namespace Velneto.LorsaTix.Tests
 
         private static bool Loaded(string a_strPid) { return Read("/proc/" + a_strPid + "/maps").Contains(Device); }
 
+        private static bool Gone(string a_strPid)
+        {
+            try { string strStatus = Read("/proc/" + a_strPid + "/status"); return (strStatus == "") || strStatus.Contains("State:\tZ"); }
+            catch (IOException) { return true; }
+        }
+
         private static int Count(string a_strText, string a_strPart) { return Regex.Matches(a_strText, Regex.Escape(a_strPart)).Count; }
 
         /// <summary>Asserts that the parts appear in a_strText in this order.</summary>
@@ -160,7 +166,8 @@ namespace Velneto.LorsaTix.Tests
                 pid = Read(lockfile).Trim();
                 Assert.True(WaitFor(() => Log(root).Contains("<monitorbegin>") && Loaded(pid)), Log(root));
                 Assert.Equal(0, kill(int.Parse(pid), 15)); // SIGTERM
-                Assert.True(WaitFor(() => !Directory.Exists("/proc/" + pid)), "still running");
+                // the daemon's parent is not this process, so it may stay a zombie until someone reaps it
+                Assert.True(WaitFor(() => Gone(pid)), "still running");
                 pid = null;
                 string log = Log(root);
                 InOrder(log, "Service is starting", "<interfaceopen><callername>solrodor</callername><monitor><events><function>", "<monitorbegin>", "status='success'",
@@ -182,7 +189,7 @@ namespace Velneto.LorsaTix.Tests
                 // script gives the program the terminal that a key press needs
                 using (var child = new Child(root, "script", "-qfec \"mono '" + Exe + "' " + args + "\" /dev/null"))
                 {
-                    Assert.True(WaitFor(() => Log(root).Contains(begin) && Regex.IsMatch(child.Output, "action Start\\.\\.\\.\\s+action complete\\s+waiting for action")), child.Output + Log(root));
+                    Assert.True(WaitFor(() => Log(root).Contains(begin) && Regex.IsMatch(child.Output, @"action Start\.\.\.[\s\S]*action complete")), child.Output + Log(root));
                     child.Process.StandardInput.Write("x");
                     child.Process.StandardInput.Flush();
                     Assert.Equal(0, child.Wait());

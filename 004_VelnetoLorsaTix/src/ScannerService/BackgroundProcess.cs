@@ -528,7 +528,8 @@ namespace Velneto.LorsaTix.ScannerService {
 		}
 
 		public bool IsBusy() {
-			return (_bw != null && _bw.IsBusy);
+			BackgroundWorker bw = _bw; // read once: the completion nulls _bw on another thread while Stop polls here
+			return (bw != null && bw.IsBusy);
 		}
 
 		/// <summary>
