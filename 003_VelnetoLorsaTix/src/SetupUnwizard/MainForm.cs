@@ -364,7 +364,7 @@ namespace Velneto.LorsaTix.SetupUnwizard
 
             // Entries are added in this order: the intro text, the optional user-data checkbox,
             // then the closing text.
-            _confirmationWizardChoiceList.AddExecute(wiz0);
+            _confirmationWizardChoiceList.AddExecute(wiz0, null, null);
 
             // The checkbox appears only when AppUninstallFlags ends in "1" and an app exe path can
             // be formed, because SectionConfirmationUninstallApp needs that exe to act on the
@@ -374,7 +374,7 @@ namespace Velneto.LorsaTix.SetupUnwizard
                 _confirmationWizardChoiceList.AddChoice(ConfirmationChoice.User, "Uninstall_UserData", true, true);
             }
 
-            _confirmationWizardChoiceList.AddExecute(wiz1);
+            _confirmationWizardChoiceList.AddExecute(wiz1, null, null);
         }
 
         // called when the section is about to run
