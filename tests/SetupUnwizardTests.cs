@@ -107,5 +107,96 @@ namespace Velneto.LorsaTix.Tests
             Assert.DoesNotContain("StartSection: Confirmation", other.UnLog);
             Assert.True(File.Exists(other.Log));
         }
+        [Fact]
+        public void Confirmation_ShowsTheTextsForTheTitle_NoEndsTheWizard()
+        {
+            Install install = NewInstall("<title>Velneto Scanner</title><type>GenericApp</type><appprgname>Velneto Capture</appprgname><appprgfile>Velneto/Capture</appprgfile><appprglnkto>capture.exe</appprglnkto><appuninstallflags>01</appuninstallflags>");
+            NewProgram(install.Pc("ProgramFiles/Velneto/Capture/capture.exe"), install.Pc("capture.txt"), 0);
+            string net = Path.Combine(install.Dir, "unwizard", "net4");
+            Directory.CreateDirectory(net);
+            foreach (string file in Directory.GetFiles(Path.Combine(Top, "out/set_up_unwizard")))
+            {
+                File.Copy(file, Path.Combine(net, Path.GetFileName(file)));
+            }
+            string shown;
+            int exit = UnwizardDomain.Run(net, install.Root, new[] { "-uil", install.Log, "-64" }, "No", out shown);
+            Assert.Contains("This removes Velneto Capture and the files it installed from this computer.", shown);
+            Assert.Contains("Also remove the user data", shown);
+            Assert.Contains("Do you want to remove Velneto Capture?", shown);
+            Assert.Equal(0, exit);
+            Assert.True(File.Exists(install.Log));
+            Assert.False(File.Exists(install.Pc("capture.txt")));
+        }
+    }
+
+    /// <summary>
+    /// Runs the installed program's Main in an application domain of its own whose base folder is
+    /// unwizard/net4 (as when started from there), and clicks the button with the given text once it
+    /// shows; returns the exit code and the texts the window showed then.
+    /// </summary>
+    public class UnwizardDomain : MarshalByRefObject
+    {
+        public static int Run(string a_strNet, string a_strRoot, string[] a_astrArgs, string a_strClick, out string a_strShown)
+        {
+            AppDomain domain = AppDomain.CreateDomain("set_up_unwizard", null, new AppDomainSetup { ApplicationBase = a_strNet + "/" });
+            string root = Environment.GetEnvironmentVariable("LORSATIX_ROOT");
+            Environment.SetEnvironmentVariable("LORSATIX_ROOT", a_strRoot);
+            try
+            {
+                UnwizardDomain unwizard = (UnwizardDomain)domain.CreateInstanceFromAndUnwrap(typeof(UnwizardDomain).Assembly.Location, typeof(UnwizardDomain).FullName);
+                return unwizard.RunHere(a_astrArgs, a_strClick, out a_strShown);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LORSATIX_ROOT", root);
+            }
+        }
+
+        public int RunHere(string[] a_astrArgs, string a_strClick, out string a_strShown)
+        {
+            MethodInfo main = Assembly.Load("set_up_unwizard").GetType("Velneto.LorsaTix.SetupUnwizard.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            int exit = -1;
+            string shown = null;
+            Thread ui = new Thread(() => exit = (int)main.Invoke(null, new object[] { a_astrArgs }));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            for (DateTime end = DateTime.Now.AddSeconds(60); shown == null && ui.IsAlive && DateTime.Now < end; Thread.Sleep(200))
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    try
+                    {
+                        form.Invoke((MethodInvoker)(() =>
+                        {
+                            Button button = All(form).OfType<Button>().FirstOrDefault(b => b.Visible && b.Enabled && b.Text == a_strClick);
+                            if (button != null && shown == null)
+                            {
+                                shown = form.Text + "\n" + string.Join("\n", All(form).Where(c => c.Visible && !string.IsNullOrEmpty(c.Text)).Select(c => c.Text));
+                                button.PerformClick();
+                            }
+                        }));
+                    }
+                    catch (Exception)
+                    {
+                        // the form closed meanwhile
+                    }
+                }
+            }
+            ui.Join(60000);
+            a_strShown = shown;
+            return exit;
+        }
+
+        private static IEnumerable<Control> All(Control a_control)
+        {
+            foreach (Control control in a_control.Controls)
+            {
+                yield return control;
+                foreach (Control child in All(control))
+                {
+                    yield return child;
+                }
+            }
+        }
     }
 }

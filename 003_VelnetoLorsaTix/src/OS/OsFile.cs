@@ -104,7 +104,7 @@ namespace Velneto.LorsaTix.OS
 
         public static string PathNormalize(string a_strPath)
         {
-            return PathSet(Path.GetFullPath(PathSet(a_strPath)));
+            return String.IsNullOrEmpty(a_strPath) ? "" : PathSet(Path.GetFullPath(PathSet(a_strPath)));
         }
 
         public static string GetTempPath() { return Path.GetTempPath(); }

@@ -936,8 +936,8 @@ namespace Velneto.LorsaTix.SetupUnwizard
         /// <summary>
         /// A registry record is four lines in the order Key, Val, Name and Root, followed by an
         /// optional Old line. If a required line is missing, idx is moved back one line and the
-        /// method fails, and the caller then logs the line as skipped. idx+1 past the end of the
-        /// log is not checked.
+        /// method fails, and the caller then logs the line as skipped. A line past the end of the
+        /// log counts as missing.
         /// </summary>
         private bool RegDb(ref int idx, string[] lines)
         {
@@ -961,7 +961,7 @@ namespace Velneto.LorsaTix.SetupUnwizard
             idx++; // next line
 
             string vexpect = "RegDB Val: ";
-            if (!lines[idx].StartsWith(vexpect))
+            if (idx >= lines.Length || !lines[idx].StartsWith(vexpect))
             {
                 OsLog.WriteMessage("missing '" + vexpect + "' at line: " + idx.ToString());
                 idx--; // wrong area
@@ -982,7 +982,7 @@ namespace Velneto.LorsaTix.SetupUnwizard
             idx++; // next line
 
             string nexpect = "RegDB Name: ";
-            if (!lines[idx].StartsWith(nexpect))
+            if (idx >= lines.Length || !lines[idx].StartsWith(nexpect))
             {
                 OsLog.WriteMessage("missing '" + nexpect + "' at line: " + idx.ToString());
                 idx--; // wrong area
@@ -1003,7 +1003,7 @@ namespace Velneto.LorsaTix.SetupUnwizard
             idx++; // next line
 
             string root = "RegDB Root: ";
-            if (!lines[idx].StartsWith(root))
+            if (idx >= lines.Length || !lines[idx].StartsWith(root))
             {
                 OsLog.WriteMessage("missing '" + root + "' at line: " + idx.ToString());
                 idx--; // wrong area
@@ -1025,7 +1025,7 @@ namespace Velneto.LorsaTix.SetupUnwizard
 
             string oexpect = "RegDB Old: ";
             string regO;
-            if (!lines[idx].StartsWith(oexpect))
+            if (idx >= lines.Length || !lines[idx].StartsWith(oexpect))
             {
                 // old value is optional
                 regO = "";
@@ -1603,7 +1603,7 @@ namespace Velneto.LorsaTix.SetupUnwizard
             // on.
             idx++; // next line
 
-            if (!PathAction(lines[idx], "sicp", "File Copy: ", ActionType.SharedIgnoredCopy)
+            if (idx >= lines.Length || !PathAction(lines[idx], "sicp", "File Copy: ", ActionType.SharedIgnoredCopy)
                 && !PathAction(lines[idx], "siov", "File Overwrite: ", ActionType.SharedIgnoredOver))
             {
                 OsLog.WriteMessage("missing 'File *:' at line: " + idx.ToString());
