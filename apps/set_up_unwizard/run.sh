@@ -4,7 +4,7 @@
 # Usage: apps/set_up_unwizard/run.sh <install folder> [options: -s, -uie <exe>, ...]
 # What a setup-wizard install holds is laid out when missing: the program (out/set_up_unwizard) in
 # <install>/unwizard/net4/, its data <install>/unwizard/data/setupunwizard.xml, the PC-inspection
-# helper stand-in (out/stubs/helper) as <install>/helper.exe; the folders and files laid out here are
+# helper stand-in (stubs/helper, out/helper) as <install>/helper64.exe; the folders and files laid out here are
 # added to <install>/install.log as the setup wizard logs them. Runs under Xvfb without a DISPLAY.
 set -e
 top="$(cd "$(dirname "$0")/../.." && pwd)"
@@ -36,8 +36,8 @@ if [ ! -f "$data/setupunwizard.xml" ]; then
 XML
   copied+=("$data/setupunwizard.xml")
 fi
-if [ ! -f "$install/helper.exe" ] && [ -f "$top/out/stubs/helper/helper.exe" ]; then
-  cp "$top/out/stubs/helper/helper.exe" "$install/helper.exe"; copied+=("$install/helper.exe")
+if [ ! -f "$install/helper64.exe" ] && [ ! -f "$install/helper.exe" ]; then
+  cp "$top/out/helper/helper64.exe" "$install/helper64.exe"; copied+=("$install/helper64.exe")
 fi
 { for d in "${made[@]}"; do printf 'Made Dir: %s\r\n' "$d"; done
   for f in "${copied[@]}"; do printf 'File Copy: %s\r\n' "$f"; done; } >> "$install/install.log"

@@ -125,7 +125,8 @@ namespace Velneto.LorsaTix.SetupUnwizard
             try
             {
                 Process process = Process.GetProcessById(processId);
-                process.WaitForExit();
+                // polled: Mono's WaitForExit returns at once for a process that is not our child
+                while (!process.HasExited) Thread.Sleep(100);
             }
             catch
             {
