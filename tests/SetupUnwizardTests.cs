@@ -31,8 +31,8 @@ namespace Velneto.LorsaTix.Tests
 
         /// <summary>
         /// An install folder with the wizard data (settings XML), the program and the helper, and an
-        /// install.log of the given lines followed by the lines for the uninstaller's own files;
-        /// {pc} in a line stands for the install's root.
+        /// install.log of the lines for the uninstaller's own files followed by the given lines (the
+        /// setup wizard ends it with the uninstall entry's RegDB lines); {pc} stands for the install's root.
         /// </summary>
         private static Install NewInstall(string a_strSettings, params string[] a_astrLog)
         {
@@ -42,16 +42,16 @@ namespace Velneto.LorsaTix.Tests
             string data = Path.Combine(install.Dir, "unwizard", "data");
             Directory.CreateDirectory(install.Net);
             Directory.CreateDirectory(data);
-            List<string> lines = a_astrLog.Select(l => l.Replace("{pc}", install.Root)).ToList();
-            lines.AddRange(new[] { install.Dir + "/unwizard", install.Net, data }.Select(d => "Made Dir: " + d));
+            List<string> lines = new[] { install.Dir + "/unwizard", install.Net, data }.Select(d => "Made Dir: " + d).ToList();
             File.WriteAllText(Path.Combine(data, "setupunwizard.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<setupunwizard><settings>" + a_strSettings + "</settings></setupunwizard>\n");
             lines.Add("File Copy: " + Path.Combine(data, "setupunwizard.xml"));
             foreach (string file in Directory.GetFiles(Path.Combine(Top, "out/set_up_unwizard")).Concat(new[] { Path.Combine(Top, "out/helper/helper64.exe") }))
             {
                 string copy = Path.Combine(Path.GetFileName(file) == "helper64.exe" ? install.Dir : install.Net, Path.GetFileName(file));
                 File.Copy(file, copy);
-                lines.Insert(0, "File Copy: " + copy);
+                lines.Add("File Copy: " + copy);
             }
+            lines.AddRange(a_astrLog.Select(l => l.Replace("{pc}", install.Root)));
             File.WriteAllText(install.Log, string.Join("", lines.Select(l => l + "\r\n")));
             return install;
         }
