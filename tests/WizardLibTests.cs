@@ -50,6 +50,7 @@ namespace Velneto.LorsaTix.Tests
         {
             public Form Form;
             public string[] Buttons;
+            public bool ButtonsInside;
         }
 
         static DialogResult Answer(Func<DialogResult> show, string button, List<Shown> seen)
@@ -59,12 +60,19 @@ namespace Velneto.LorsaTix.Tests
             timer.Tick += (s, e) =>
             {
                 MessageBoxForm form = Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault();
-                if (form == null && ++ticks < 100)
+                // the form is sized once shown (it then stops sizing itself)
+                if ((form == null || form.AutoSize) && ++ticks < 100)
                     return;
                 timer.Stop();
                 if (form == null)
                     return;
-                seen.Add(new Shown { Form = form, Buttons = AllControls(form).OfType<Button>().Where(b => b.Visible).Select(b => b.Text).ToArray() });
+                var visible = AllControls(form).OfType<Button>().Where(b => b.Visible).ToList();
+                seen.Add(new Shown
+                {
+                    Form = form,
+                    Buttons = visible.Select(b => b.Text).ToArray(),
+                    ButtonsInside = visible.All(b => form.ClientRectangle.Contains(form.RectangleToClient(b.RectangleToScreen(b.ClientRectangle)))),
+                });
                 Button press = AllControls(form).OfType<Button>().FirstOrDefault(b => b.Visible && b.Text == button);
                 if (press != null && ticks < 100)
                     press.PerformClick();
@@ -85,6 +93,7 @@ namespace Velneto.LorsaTix.Tests
             Assert.Equal(DialogResult.No, Answer(() => WizardMessageBox.ShowError(null, "Disk full", DialogResult.OK, MessageBoxButtons.YesNo), "Nope", seen));
             Form form = seen.Last().Form;
             Assert.Equal(new[] { "Sure", "Nope" }, seen.Last().Buttons);
+            Assert.True(seen.Last().ButtonsInside, "the buttons lie inside the box");
             Assert.All(AllControls(form).OfType<Button>(), b => Assert.IsType<WizardButton>(b));
             LinkLabel label = AllControls(form).OfType<LinkLabel>().Single();
             Assert.Equal("Disk full", label.Text);
@@ -93,6 +102,7 @@ namespace Velneto.LorsaTix.Tests
 
             Assert.Equal(DialogResult.Ignore, Answer(() => WizardMessageBox.ShowWarning(null, "Files in use", DialogResult.OK, MessageBoxButtons.AbortRetryIgnore), "Skip", seen));
             Assert.Equal(new[] { "Again", "Skip", "Quit" }, seen.Last().Buttons);
+            Assert.True(seen.Last().ButtonsInside, "the buttons lie inside the box");
 
             Assert.Equal(DialogResult.OK, Answer(() => WizardMessageBox.ShowItemInfo(null, "About this item", "Item"), "Okay", seen));
             Assert.Equal("Item", seen.Last().Form.Text);
@@ -197,7 +207,7 @@ namespace Velneto.LorsaTix.Tests
 
                 Assert.Equal(new[] { "a", "b", "c" }, panelOptions.Controls.Cast<Control>().Select(c => c.Name).ToArray());
                 var radios = AllControls(panelOptions).OfType<WizardListPanelRadioButton>().ToList();
-                Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, radios.Select(r => r.TextRow).ToArray());
+                Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, radios.Select(r => AllControls(r).OfType<Label>().First().Text).ToArray());
                 Assert.Equal(new[] { false, true, false }, radios.Select(r => r.Checked).ToArray());
                 Assert.Contains(AllControls(radios[0]).OfType<Label>(), l => l.Text == "first letter");
                 Assert.Contains(AllControls(radios[2]).OfType<Label>(), l => l.Text == "third, second text");
@@ -229,8 +239,11 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal(2, boxes.Count);
                 Assert.True(boxes[0].Checked);
                 Assert.False(boxes[1].Enabled);
-                Assert.Equal(new[] { true, false }, texts.Select(t => t.IsLink).ToArray());
-                Assert.Equal(new[] { "Run me", "Just text" }, texts.Select(t => t.TextRow).ToArray());
+                Assert.Equal(new[] { "Run me", "Just text" }, texts.Select(t => AllControls(t).OfType<Label>().First().Text).ToArray());
+                Label link = AllControls(texts[0]).OfType<Label>().First();
+                Assert.Equal(WizardData.GetLinkColor(WizardData.ControlItem.Choice), link.ForeColor);
+                Assert.True(link.Font.Underline);
+                Assert.False(AllControls(texts[1]).OfType<Label>().First().Font.Underline);
 
                 clicked.Clear();
                 Click(boxes[0]);
@@ -347,6 +360,54 @@ namespace Velneto.LorsaTix.Tests
             Assert.Equal("Missing file: missing.xml\nMissing file: other.xml", error.Text);
             Assert.Equal(error.Text, WizardXml.GetError(true).Text);
             Assert.Null(WizardXml.GetError(true));
+        }
+
+        [Fact]
+        public void WizardDataReadsTheDataXmlAndWritesTheConnectionBack()
+        {
+            WizardEnv.Init();
+            string file = Path.Combine(Env.NewDir("wizarddata"), "setupwizard.xml");
+            File.WriteAllText(file,
+                "<setupwizard>\r\n" +
+                "  <settings><title>Scanner Setup</title><titleregistry>Scanner 10</titleregistry><appuninstallflags>01</appuninstallflags>" +
+                "<type>GenericApp</type><hardwaretimeout>45</hardwaretimeout><mfgdir>velneto</mfgdir></settings>\r\n" +
+                "  <connection><usb>1</usb><pairingid>0</pairingid><connectionmix>true</connectionmix></connection>\r\n" +
+                "  <models><model num=\"10\" label=\"Scanner 10\" usb=\"1\"/><model num=\"20\" numreal=\"S20\" pairingid=\"1\"/></models>\r\n" +
+                "  <removedsections><section>TestScan</section><section>nothing</section></removedsections>\r\n" +
+                "  <colors><back_testscan>#102030</back_testscan></colors>\r\n" +
+                "</setupwizard>\r\n");
+            WizardData.ReadXml(file, false);
+            Assert.Equal("Scanner Setup", WizardData.Title);
+            Assert.Equal("Scanner 10", WizardData.TitleRegistry);
+            Assert.EndsWith("1", WizardData.AppUninstallFlags);
+            Assert.Equal(WizardData.InstallType.GenericApp, WizardData.Type);
+            Assert.Equal(45, WizardData.HardwareTimeout);
+            Assert.True(WizardData.Usb && WizardData.ConnectionMix && !WizardData.PairingId);
+            Assert.Equal(2, WizardData.ModelCount());
+            Assert.Equal("S20", WizardData.ModelNameByIndex(1));
+            Assert.Equal("20", WizardData.ModelNumberByIndex(1));
+            Assert.True(WizardData.ModelGetUsb("10") && !WizardData.ModelGetPairingId("10") && WizardData.ModelGetPairingId("S20"));
+            Assert.Contains(WizardData.WizardSection.TestScan, WizardData.RemovedSections);
+            Assert.Equal(Color.FromArgb(0x10, 0x20, 0x30).ToArgb(), WizardData.GetBackColor(WizardData.ControlItem.TestScan).ToArgb());
+            Assert.False(WizardData.InstalledCopy);
+
+            WizardData.SettingConnection = WizardData.ConnectionType.PairingId;
+            WizardData.SettingModelNumber = "20";
+            WizardData.SettingPairingId = "<192.168.1.5>";
+            WizardData.SettingSerialNumber = "SN1";
+            Assert.True(WizardData.InstallWriteData(file));
+            WizardData.SettingConnection = WizardData.ConnectionType.Usb;
+            WizardData.SettingModelNumber = WizardData.SettingPairingId = WizardData.SettingSerialNumber = "";
+            WizardData.ReadXml(file, false);
+            Assert.True(WizardData.InstalledCopy);
+            Assert.Equal(WizardData.ConnectionType.PairingId, WizardData.SettingConnection);
+            Assert.Equal("20", WizardData.SettingModelNumber);
+            Assert.Equal("<192.168.1.5>", WizardData.SettingPairingId);
+            Assert.Equal("SN1", WizardData.SettingSerialNumber);
+            Assert.True(WizardData.InstallWriteData(file));
+            Assert.Single(WizardXml.ReadSection(file, "install", WizardXml.WizardXmlType.Normal).Where(i => i[0] == "installedcopy"));
+            Assert.False(WizardData.InstallWriteData(Path.Combine(Path.GetDirectoryName(file), "none.xml")));
+            WizardData.InstalledCopy = false;
         }
 
         // --- Helper (run in an application domain based in <media>/wizard/net4, as the programs) ---
