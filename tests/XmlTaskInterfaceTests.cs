@@ -144,7 +144,7 @@ namespace Velneto.LorsaTix.Tests
             UiConvert.UnitsText = "in";
             UiConvert.DisplayFactorFor1200Inch = 1.0 / 1200;
             RegionArgs region = new RegionArgs(Report("<region><reportrange><id>imageoffsetx</id><valuecurrent>120</valuecurrent><range><rangemin>0</rangemin><rangemax>10200</rangemax><rangestep>12</rangestep></range></reportrange>" +
-                "<imageoffsety>1200</imageoffsety><range><rangemin>0</rangemin><rangemax>14000</rangemax></range><imagewidth>4200</imagewidth><imageheight>5400</imageheight><imageskewangle>12500</imageskewangle><regionstatus>Valid</regionstatus></region>"));
+                "<imageoffsety>1200</imageoffsety><range><rangemin>0</rangemin><rangemax>14000</rangemax></range><imagewidth>4200</imagewidth><imageheight>5400</imageheight><imageskewangle>12500</imageskewangle><imageskewangle>bad</imageskewangle><regionstatus>Valid</regionstatus></region>"));
             Assert.Equal(new[] { 120, 1200, 4200, 5400 }, new[] { region.X, region.Y, region.Width, region.Height });
             Assert.Equal(1.25, region.Angle);
             Assert.Equal(14000, region.RangeY.Max);

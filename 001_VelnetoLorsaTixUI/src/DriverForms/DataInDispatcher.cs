@@ -96,7 +96,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
 
             int iOffset = 0;
 
-            do
+            while (iOffset != a_iByteCount)
             {
                 int iReceivedByteCount = 0;
 
@@ -119,7 +119,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 // offset.
                 iOffset += iReceivedByteCount;
 
-            } while (iOffset != a_iByteCount);
+            }
 
             return bytearray;
 

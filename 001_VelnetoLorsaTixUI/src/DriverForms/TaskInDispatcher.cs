@@ -375,6 +375,10 @@ namespace Velneto.LorsaTix.UI.DriverForms
                     }
 
                     // Add if there is room...else spin til there is room
+                    // The exit task is noted before it is queued, so that taking it from the queue
+                    // clears the note for good and it is handed out once.
+                    String strHeaderDebug = strTask.Substring(0, (strTask.Length > 256) ? 256 : strTask.Length);
+                    if (strHeaderDebug.Contains("<uiexit>") || strHeaderDebug.Contains("<interfaceclose>")) this.m_strExitCloseTask = strTask;
                     while (null != m_astrTasks[i32ReceiveIntoTaskQ]) ;  // Spin until there is room
                     m_astrTasks[i32ReceiveIntoTaskQ] = strTask;
                     // There is  a task to dequeue
@@ -383,11 +387,9 @@ namespace Velneto.LorsaTix.UI.DriverForms
                     if (++i32ReceiveIntoTaskQ >= TASK_Q_SIZE) i32ReceiveIntoTaskQ = 0;
                     Thread.Sleep(0);
 
-                    String strHeaderDebug = strTask.Substring(0, (strTask.Length > 256) ? 256 : strTask.Length);
                     if (strHeaderDebug.Contains("<uiexit>") || strHeaderDebug.Contains("<interfaceclose>"))
                     {
                         OsLog.WriteDebugMessage("SocketThread <uiexit> or <interfaceclose> found. Exiting...", OsLog.SeverityLevel.Debug);
-                        this.m_strExitCloseTask = strTask;
                         return;
                     }
                 } // while(i32BytesReceivedTotal > 0)

@@ -317,9 +317,8 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
 
                     case "imageskewangle":
                         // The value arrives as an integer in 1/10000 degree. 12500 gives 1.25
-                        // degrees. The current angle is truncated to an int only as the fallback
-                        // for a non-numeric value.
-                        Angle = Convert.ToDouble(arg.FromInt(Convert.ToInt32(Angle))) / 10000;
+                        // degrees. A non-numeric value keeps the current angle.
+                        Angle = Convert.ToDouble(arg.FromInt(Convert.ToInt32(Angle * 10000))) / 10000;
                         strLastArgName = arg.Name;
                         continue;
 
