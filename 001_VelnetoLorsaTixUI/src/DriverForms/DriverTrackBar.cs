@@ -305,6 +305,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
       {
         Value = m_iLast;
         UpdateSupportingControls(m_iLast);
+        m_blDeny = false;
         return;
       }
 

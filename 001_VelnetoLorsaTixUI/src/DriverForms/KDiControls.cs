@@ -430,8 +430,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 return;
             }
             // A setting name may be bound to only one live control. Calling Init again on the same
-            // control is allowed, but the name is added to the registry again on each call, and
-            // Dispose removes only the first entry.
+            // control is allowed; the name is registered once, and Dispose removes it.
             int i = ms_listSettingNames.IndexOf(SettingName);
             if (i >= 0 && ms_listControls[i] != this)                   // Multiple controls with the same setting?
             {
@@ -442,8 +441,11 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 throw new NotSupportedException();
             }
 
-            ms_listSettingNames.Add(SettingName);
-            ms_listControls.Add(this);
+            if (i < 0)
+            {
+                ms_listSettingNames.Add(SettingName);
+                ms_listControls.Add(this);
+            }
 
             // m_iPreventSet stays above zero while the DataSource is rebound, so the selection
             // events fired by that rebinding do not report a setting change to the driver.
