@@ -168,7 +168,15 @@ namespace Velneto.LorsaTix.Tests
             DriverCheckedListBox drivercheckedlistbox = new DriverCheckedListBox { Top = 220, Height = 60 };
             drivercheckedlistbox.Items.AddRange(new object[] { "a", "b" });
             DriverListView driverlistview = new DriverListView { SettingName = "c_jobs", Top = 290, Height = 80, View = View.Details };
-            DriverFormBase driverformbase = Show(drivercheckbox, driverradiobuttonA, driverimageradiobutton, driverdroplist, panelAdf, panelFlatbed, driverlistbox, drivercheckedlistbox, driverlistview);
+            DriverDropListRange driverdroplistrange = new DriverDropListRange { SettingName = "c_level", Top = 380 };
+            DriverListBoxImageFile driverlistboximagefile = new DriverListBoxImageFile { SettingName = "c_stamp", Top = 410, Height = 60, Width = 120 };
+            DriverFormBase driverformbase = Show(drivercheckbox, driverradiobuttonA, driverimageradiobutton, driverdroplist, panelAdf, panelFlatbed, driverlistbox, drivercheckedlistbox, driverlistview, driverdroplistrange, driverlistboximagefile);
+            string strDir = Env.NewDir("stamps");
+            string[] astrStamps = new[] { "a.png", "b.png" }.Select(s => Path.Combine(strDir, s)).ToArray();
+            foreach (string strStamp in astrStamps)
+            {
+                using (Bitmap bitmap = new Bitmap(30, 20)) bitmap.Save(strStamp);
+            }
             try
             {
                 DriverControlManager drivercontrolmanager = new DriverControlManager();
@@ -176,12 +184,14 @@ namespace Velneto.LorsaTix.Tests
                 drivercontrolmanager.SetEnums(Enum("c_source", "adf", "flatbed", "auto"));
                 drivercontrolmanager.SetEnums(Enum("c_pages", "all", "odd", "even"));
                 drivercontrolmanager.SetEnums(Enum("c_pages", "all", "odd", "even"));
-                foreach (string[] astr in new[] { new[] { "c_duplex", "off" }, new[] { "c_color", "bw" }, new[] { "c_source", "adf" }, new[] { "c_pages", "all" } })
+                drivercontrolmanager.SetEnums(Enum("c_stamp", astrStamps));
+                drivercontrolmanager.SetRanges(new RangeItem("c_level", 1, 3, 1));
+                foreach (string[] astr in new[] { new[] { "c_duplex", "off" }, new[] { "c_color", "bw" }, new[] { "c_source", "adf" }, new[] { "c_pages", "all" }, new[] { "c_level", "1" }, new[] { "c_stamp", astrStamps[0] } })
                 {
                     drivercontrolmanager.SetValues(new ValueItem(astr[0], astr[1]));
                 }
                 List<string> listCheck = Changes(drivercheckbox), listRadio = Changes(driverradiobuttonA), listImageRadio = Changes(driverimageradiobutton);
-                List<string> listDrop = Changes(driverdroplist), listList = Changes(driverlistbox);
+                List<string> listDrop = Changes(driverdroplist), listList = Changes(driverlistbox), listRange = Changes(driverdroplistrange), listStamp = Changes(driverlistboximagefile);
 
                 // locked: nothing changes
                 DriverFormBase.TransparentPanel.EnablePanel(driverformbase, true);
@@ -193,7 +203,11 @@ namespace Velneto.LorsaTix.Tests
                 driverlistbox.SelectedIndex = 2;
                 On(drivercheckedlistbox, "OnMouseDown", Mouse);
                 ((CheckedListBox)drivercheckedlistbox).SetItemChecked(1, true);
-                Assert.Empty(listCheck.Concat(listImageRadio).Concat(listDrop).Concat(listList));
+                On(driverdroplistrange, "OnMouseDown", Mouse);
+                driverdroplistrange.SelectedIndex = 2;
+                On(driverlistboximagefile, "OnMouseDown", Mouse);
+                driverlistboximagefile.SelectedIndex = 1;
+                Assert.Empty(listCheck.Concat(listImageRadio).Concat(listDrop).Concat(listList).Concat(listRange).Concat(listStamp));
                 Assert.Equal(new object[] { false, false, "adf", "all", false }, new object[] { drivercheckbox.Checked, driverimageradiobutton.Checked, driverdroplist.SelectedValue, driverlistbox.SelectedValue, drivercheckedlistbox.GetItemChecked(1) });
                 On(drivercheckedlistbox, "OnMouseUp", Mouse);
 
@@ -207,6 +221,12 @@ namespace Velneto.LorsaTix.Tests
                 On(driverlistbox, "OnMouseDown", Mouse);
                 driverlistbox.SelectedIndex = 2;
                 ((CheckedListBox)drivercheckedlistbox).SetItemChecked(1, true);
+                On(driverdroplistrange, "OnMouseDown", Mouse);
+                driverdroplistrange.SelectedIndex = 2;
+                On(driverlistboximagefile, "OnMouseDown", Mouse);
+                driverlistboximagefile.SelectedIndex = 1;
+                Assert.Equal(new[] { "c_level=3" }, listRange);
+                Assert.Equal(new[] { "c_stamp=" + astrStamps[1] }, listStamp);
                 Assert.Equal(new[] { "c_duplex=on" }, listCheck);
                 Assert.Equal(new[] { "c_color=rgb" }, listImageRadio.Distinct());
                 Assert.Equal(new[] { "c_color=bw" }, listRadio.Distinct());

@@ -113,9 +113,6 @@ namespace Velneto.LorsaTix.UI.DriverForms
             {
                 OsLog.WriteMessage("No controls to display", OsLog.SeverityLevel.Warning);
             }
-
-            // just-in-case
-            OsTimer.Stop(ref m_timer);
         }
 
         private void m_timer_Elapsed(object sender)
