@@ -63,6 +63,13 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal("ff8000", strPicked);
                 Assert.Equal(new[] { "d_color=ff8000" }, listChanges);
 
+                // locked, the see-through panel over the form takes the click meant for the colour panel
+                Point pointPanel = new Point(driverpanelcolor.Left + 5, driverpanelcolor.Top + 5);
+                DriverFormBase.TransparentPanel.EnablePanel(driverformbase, true);
+                Assert.IsType<DriverFormBase.TransparentPanel>(driverformbase.GetChildAtPoint(pointPanel, GetChildAtPointSkip.Invisible));
+                DriverFormBase.TransparentPanel.EnablePanel(driverformbase, false);
+                Assert.Same(driverpanelcolor, driverformbase.GetChildAtPoint(pointPanel, GetChildAtPointSkip.Invisible));
+
                 // cancelled, nothing is reported
                 using (WhenOpen<ColorPickerForm>(colorpickerform => ((Button)colorpickerform.Controls.Find("m_driverbuttonCancel", true).Single()).PerformClick()))
                 {
