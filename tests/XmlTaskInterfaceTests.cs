@@ -253,6 +253,13 @@ namespace Velneto.LorsaTix.Tests
             Assert.Equal("<reportinterfaceopen><getlabels><labels>da_m_help</labels></getlabels></reportinterfaceopen>", xml(new ReportInterfaceOpenArgs(new GetLabelsArgs(new List<string> { "da_m_help" })).ToCommand()));
             Assert.Contains("<datafile><filename><![CDATA[f.bin]]></filename><datasize>10</datasize><dataoffset>2</dataoffset></datafile>", xml(new DownloadBeginArgs("f.bin", 10, 2).ToCommand()));
             Assert.StartsWith("<setvalue>", xml(new SetValueArgs(new ValueItem("brightness", "10")).ToCommand(SetValueArgs.Command.Set)));
+            Assert.StartsWith("<setvaluelist>", xml(ValueItem.ToCommand(new List<ValueItem> { new ValueItem("a", "1"), new ValueItem("b", "2") })));
+            Assert.Equal("<reportsessionbegin></reportsessionbegin>", xml(new ReportSessionBeginArgs().ToCommand()));
+            Assert.Equal(new[] { "getecdocustom", "ecdocustomdelete", "ecdocustomreset" }, new[] { EcdoCustomArgs.Command.Get, EcdoCustomArgs.Command.Delete, EcdoCustomArgs.Command.Reset }.Select(c => new EcdoCustomArgs("c1").ToCommand(c).Name));
+            Assert.Equal(new[] { "ecdocustomsave", "ecdocustomrename" }, new[] { EcdoCustomSaveRenameArgs.Command.Save, EcdoCustomSaveRenameArgs.Command.Rename }.Select(c => new EcdoCustomSaveRenameArgs("c1", "Mine").ToCommand(c).Name));
+            Assert.Equal(new[] { "ecdocustomimport", "ecdocustomexport" }, new[] { EcdoCustomImportExportArgs.Command.Import, EcdoCustomImportExportArgs.Command.Export }.Select(c => new EcdoCustomImportExportArgs("f.xml").ToCommand(c).Name));
+            Assert.Contains("<imagewidth>3</imagewidth>", xml(new EcdoCustomSettingsSingleArgs(new EcdoCustomSingle("c1", "Mine", false, new List<OutlineItem> { new OutlineItem(1, 2, 3, 4) })).ToCommand()));
+            Assert.Contains("<ecdosingle>", xml(new EcdoCustomSettingsMultipleArgs(new EcdoCustomMultiple("m1", "Multi", new List<string> { "c1", "c2" })).ToCommand()));
             Assert.StartsWith("<diagnosticrun>", xml(new SetValueArgs(new ValueItem("test", "1")).ToCommand(SetValueArgs.Command.DiagnosticRun)));
             foreach (Argument argument in new[] { new RenameArgs("p1", "New").ToCommand(), new DestroyArgs("p1").ToCommand(), new ImportArgs("p1", "f").ToCommand(),
                 new ExportArgs("p1", "f").ToCommand(), new GetAllCameraWindowValuesArgs("front").ToCommand(), new GetLogArgs("driver").ToCommand(),
