@@ -33,7 +33,7 @@ namespace Velneto.LorsaTix.Tests
         [Fact]
         public void PreviewShowsThePageAndKeepsTheFrameInStepWithTheDriver()
         {
-            DriverNumericUpDown[] adrivernumericupdown = new[] { "imageoffsetx", "imageoffsety", "imagewidth", "imageheight" }
+            DriverNumericUpDown[] adrivernumericupdown = new[] { "imageoffsetx", "imageoffsety", "imagewidth", "imageheight", "imageskewangle" }
                 .Select(s => new DriverNumericUpDown { SettingName = s, Maximum = 100000 }).ToArray();
             DriverToolStripButton drivertoolstripbuttonCenter = new DriverToolStripButton(), drivertoolstripbuttonRotate = new DriverToolStripButton(), drivertoolstripbuttonZoomIn = new DriverToolStripButton();
             ToolStrip toolstrip = new ToolStrip { Dock = DockStyle.Top };
@@ -41,7 +41,7 @@ namespace Velneto.LorsaTix.Tests
             DriverPreviewControl driverpreviewcontrol = new DriverPreviewControl
             {
                 Location = new Point(0, 40), Size = new Size(432, 432), KdsSettingNameFrameId = "windowtag", KdsSettingNameResolution = "resolution", KdsSettingNameUnits = "units",
-                KdsFrameOffsetX = adrivernumericupdown[0], KdsFrameOffsetY = adrivernumericupdown[1], KdsFrameWidth = adrivernumericupdown[2], KdsFrameHeight = adrivernumericupdown[3],
+                KdsFrameOffsetX = adrivernumericupdown[0], KdsFrameOffsetY = adrivernumericupdown[1], KdsFrameWidth = adrivernumericupdown[2], KdsFrameHeight = adrivernumericupdown[3], KdsFrameAngle = adrivernumericupdown[4],
                 KdsToolCenter = drivertoolstripbuttonCenter, KdsToolRotate = drivertoolstripbuttonRotate, KdsToolZoomIn = drivertoolstripbuttonZoomIn
             };
             DriverFormBase driverformbase = DriverFormsTests.Show(driverpreviewcontrol, toolstrip);
@@ -53,6 +53,8 @@ namespace Velneto.LorsaTix.Tests
                 drivercontrolmanager.SetRanges(new RangeItem("imageoffsety", 0, 13200, 12));
                 drivercontrolmanager.SetRanges(new RangeItem("imagewidth", 600, 10200, 12));
                 drivercontrolmanager.SetRanges(new RangeItem("imageheight", 600, 13200, 12));
+                drivercontrolmanager.SetRanges(new RangeItem("imageskewangle", -450000, 450000, 10000));
+                drivercontrolmanager.SetAccesses(new AccessItem("imageskewangle", "readwrite"));
                 drivercontrolmanager.SetWindows(new List<Window> { new Window("1", 1200, 1200, 6000, 2400, 0) });
                 foreach (string[] astr in new[] { new[] { "windowtag", "1" }, new[] { "resolution", "100 dpi" }, new[] { "units", "inches" },
                     new[] { "imageoffsetx", "1200" }, new[] { "imageoffsety", "1200" }, new[] { "imagewidth", "6000" }, new[] { "imageheight", "2400" } })
@@ -142,6 +144,17 @@ namespace Velneto.LorsaTix.Tests
                 DriverFormsTests.On(picturebox, "OnMouseUp", mouse(pointInside.X + 30, pointInside.Y));
                 Assert.Empty(listvalueitemSent);
                 DriverFormBase.TransparentPanel.EnablePanel(driverformbase, false);
+
+                // the rotate grip turns it by whole angle steps (1/10000 degree)
+                listvalueitemSent.Clear();
+                object objectFrame = DriverFormsTests.Protected(driverpreviewcontrol, "CurrentSelectionFrame");
+                Rectangle rectangleGrip = (Rectangle)objectFrame.GetType().GetField("m_rectangleGripRotate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(objectFrame);
+                Point pointRotate = new Point(rectangleGrip.X + rectangleGrip.Width / 2, rectangleGrip.Y + rectangleGrip.Height / 2);
+                DriverFormsTests.On(picturebox, "OnMouseDown", mouse(pointRotate.X, pointRotate.Y));
+                DriverFormsTests.On(picturebox, "OnMouseMove", mouse(pointRotate.X - 12, pointRotate.Y + 6));
+                DriverFormsTests.On(picturebox, "OnMouseUp", mouse(pointRotate.X - 12, pointRotate.Y + 6));
+                int iAngle = Convert.ToInt32(listvalueitemSent.Last(v => v.Id == "imageskewangle").Value);
+                Assert.True(iAngle != 0 && iAngle % 10000 == 0 && Math.Abs(iAngle) <= 450000, iAngle.ToString());
 
                 // zoom in doubles the page on screen
                 int iWidth = picturebox.Width;
