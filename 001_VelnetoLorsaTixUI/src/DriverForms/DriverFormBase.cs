@@ -88,6 +88,15 @@ namespace Velneto.LorsaTix.UI.DriverForms
             base.OnFormClosed(e);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            lock (ms_listdriverformbase)
+            {
+                ms_listdriverformbase.Remove(this);
+            }
+            base.Dispose(disposing);
+        }
+
         private void Remember()
         {
             lock (ms_listdriverformbase)
