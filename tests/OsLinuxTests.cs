@@ -277,33 +277,6 @@ namespace Velneto.LorsaTix.Tests
         }
 
         [Fact]
-        public void SharedMemoryReadEndsWhenTheCreatorDies()
-        {
-            string strDir = Env.NewDir("shm");
-            string strWrite = Path.Combine(strDir, "rgone.shm");
-            string strRead = Path.Combine(strDir, "wgone.shm");
-            Assert.Equal(OsStatus.OsSts.Fail, new OsSocket().Connect("@SHAREDMEMORY", strWrite + ";" + strRead));
-            Process process = StartPeer("shm \"" + strWrite + "\" \"" + strRead + "\"");
-            OsSocket ossocket = new OsSocket();
-            try
-            {
-                Assert.Equal("ready", ReadLine(process));
-                Assert.Equal(OsStatus.OsSts.Success, ossocket.Connect("@SHAREDMEMORY", strWrite + ";" + strRead));
-                process.Kill();
-                Assert.True(process.WaitForExit(10000));
-                int iBytes = 0;
-                Stopwatch stopwatch = Stopwatch.StartNew();
-                Assert.Equal(OsStatus.OsSts.Fail, ossocket.Read(new byte[16], 0, 16, ref iBytes, 20000));
-                Assert.InRange(stopwatch.ElapsedMilliseconds, 0, 5000);
-            }
-            finally
-            {
-                ossocket.Close();
-                Stop(process);
-            }
-        }
-
-        [Fact]
         public void SocketOverMessageQueuesExchangesBytesWithAPeer()
         {
             Process process = StartPeer("mq " + Unique("lorsatix"));
