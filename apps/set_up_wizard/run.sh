@@ -7,7 +7,7 @@
 # Media:  wizard/net4/ (the program)  wizard/data/ (setupwizard.xml, .ico, step images)
 #         wizard/setupwizard.ini  helper64.exe (PC-inspection helper)  drivers/setup.exe (driver
 #         installer, its setup.ini, driver folders and lib/driver.dll, the scanner's native driver)
-#         drvlets/<name>/ (driverlet + its installer)
+#         drvlets/<name>/ (driverlet + its installer, and in install/ the helper its uninstaller runs)
 #         apps/<app>/setup.exe  docs/  unwizard/net4, unwizard/data (the uninstaller the wizard
 #         installs, when out/set_up_unwizard is built)
 # The PC's folders lie under $LORSATIX_ROOT; when missing, the configuration manager stand-in is put
@@ -28,6 +28,7 @@ cp "$out/helper/helper64.exe" "$media/"
 cp "$out/stubs/driversetup/setup.exe" "$media/drivers/"
 mkdir -p "$media/drivers/lib" && cp "$out/stubs/device.dll" "$media/drivers/lib/driver.dll"
 cp "$out/stubs/drvletinstall/drvletinstall.exe" "$media/drvlets/lorsatix/"
+mkdir -p "$media/drvlets/lorsatix/install" && cp "$out/helper/helper64.exe" "$media/drvlets/lorsatix/install/"
 for a in "$media"/apps/*/; do cp "$out/stubs/appsetup/appsetup.exe" "$a/setup.exe"; done
 [ -d "$out/set_up_unwizard" ] && cp -r "$out/set_up_unwizard/." "$media/unwizard/net4/"
 [ -n "$TYPE" ] && sed -i "s|<type>.*</type>|<type>$TYPE</type>|" "$media/wizard/data/setupwizard.xml"
