@@ -21,6 +21,7 @@ namespace Velneto.LorsaTix.Tests
     {
         private static readonly string Top = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SetupUnwizardTests).Assembly.Location), "..", ".."));
         private const int MissingFile = 102;
+        private const int Canceled = 104;
 
         private class Install
         {
@@ -142,12 +143,12 @@ namespace Velneto.LorsaTix.Tests
         }
 
         [Fact]
-        public void Confirmation_ShowsTheTextsOfTheTitleAndTheUserDataBox_NoEndsTheWizard()
+        public void Confirmation_ShowsTheTextsOfTheTitleAndTheUserDataBox_NoEndsCanceled()
         {
             Install install = NewInstall("<title>Velneto Scanner</title><type>GenericApp</type><appprgname>Velneto Capture</appprgname><appprgfile>Velneto/Capture</appprgfile><appprglnkto>capture.exe</appprglnkto><appuninstallflags>01</appuninstallflags>");
             NewProgram(install.Pc("ProgramFiles/Velneto/Capture/capture.exe"), install.Pc("capture.txt"), 0);
             List<string> shown;
-            Assert.Equal(0, UnwizardDomain.Run(install.Net, install.Root, new[] { "-uil", install.Log, "-64" }, out shown, "No"));
+            Assert.Equal(Canceled, UnwizardDomain.Run(install.Net, install.Root, new[] { "-uil", install.Log, "-64" }, out shown, "No"));
             Assert.Equal("Velneto Scanner", shown[0].Split('\n')[0]);
             Assert.Contains("This removes Velneto Capture and the files it installed from this computer.", shown[0]);
             Assert.Contains("Also remove the user data", shown[0]);
@@ -157,7 +158,7 @@ namespace Velneto.LorsaTix.Tests
 
             // no title and no user data flag: the unknown texts, no check box
             install = NewInstall("<type>Drivers</type><appprgfile>Velneto/Capture</appprgfile><appprglnkto>capture.exe</appprglnkto><appuninstallflags>0</appuninstallflags>");
-            Assert.Equal(0, UnwizardDomain.Run(install.Net, install.Root, new[] { "-uil", install.Log, "-64" }, out shown, "No"));
+            Assert.Equal(Canceled, UnwizardDomain.Run(install.Net, install.Root, new[] { "-uil", install.Log, "-64" }, out shown, "No"));
             Assert.Equal("Uninstall", shown[0].Split('\n')[0]);
             Assert.Contains("This removes the software from this computer.", shown[0]);
             Assert.Contains("Do you want to go on?", shown[0]);

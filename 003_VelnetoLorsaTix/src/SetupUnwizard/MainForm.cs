@@ -514,9 +514,9 @@ namespace Velneto.LorsaTix.SetupUnwizard
         //
         protected bool SectionConfirmationNo()
         {
-            // Returning true makes the No handler close the form as a normal end, so no Canceled
-            // error is recorded.
+            // Returning true makes the No handler close the form; the refusal ends with Canceled.
             OsLog.WriteDebugMessage("Confirmation: doesn't want to uninstall", 0);
+            WizardData.SetError(new WizardData.WizardError(WizardData.WizardError.Codes.Canceled, "", "", "", ""));
             return true;
         }
 
