@@ -41,4 +41,5 @@ fi
 mkdir -p "$root/ProgramFiles/dotnet/shared/Microsoft.NETCore.App/6.0.36"
 [ -n "$NORUN" ] && exit 0
 export PATH="$out/stubs/urlopen:$PATH"
+[ -n "$DISPLAY" ] && exec mono "$media/wizard/net4/set_up_wizard.exe" "$@"
 exec xvfb-run -a -s "-screen 0 1024x768x24" mono "$media/wizard/net4/set_up_wizard.exe" "$@"
