@@ -20,7 +20,7 @@ namespace Velneto.LorsaTix.Tests
     public class SetupUnwizardTests
     {
         private static readonly string Top = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SetupUnwizardTests).Assembly.Location), "..", ".."));
-        private const int MissingFile = 102;
+        private const int MissingFile = 14;
         private const int Canceled = 104;
 
         private class Install

@@ -192,13 +192,36 @@ namespace Velneto.LorsaTix.Tests
                 run.Driver.Answer(DialogResult.OK);
                 run.WaitFor("Software", s => s.Contains("|Next:Next True True"));
             }
-            // a guide missing from the driver installer's folder: the error, and the setup ends failed with the installer's code
+            // a driver file held by a running program: Abort, Retry or Ignore; Ignore runs the installer again, which
+            // leaves that file and installs the rest
+            string held = null;
+            using (var run = new SetupWizardRun(prepare: r =>
+            {
+                held = Path.Combine(r.Root, "twain_32", "velneto", "lorsatix", "twain", "twain.txt");
+                Directory.CreateDirectory(Path.GetDirectoryName(held));
+                File.WriteAllText(held, "an older driver");
+            }))
+            using (var hold = new FileStream(held, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                ToLicence(run);
+                run.Driver.Click("wizardButtonNext");
+                string box = run.WaitForDialog(60000);
+                Assert.StartsWith("A file is in use: " + held + " ", box);
+                Assert.Equal("Abort,Ignore,Retry", string.Join(",", box.Split(':').Last().Split(',').OrderBy(b => b)));
+                run.Driver.Answer(DialogResult.Ignore);
+                run.WaitFor("Software", s => s.Contains("|Next:Next True True"), 60000);
+                Assert.Equal("an older driver", File.ReadAllText(held));
+                Assert.True(File.Exists(Path.Combine(run.Root, "twain_32", "velneto", "lorsatix", "wia", "wia.txt")));
+            }
+            // a guide missing from the driver installer's folder: Retry or Cancel; Cancel ends the setup failed with the installer's code
             using (var run = new SetupWizardRun(prepare: r => Directory.Delete(Path.Combine(r.Media, "drivers", "userguide"), true)))
             {
                 ToLicence(run);
                 run.Driver.Click("wizardButtonNext");
-                Assert.StartsWith("The installer could not find a file: USERGUIDE " + Path.Combine(run.Media, "drivers", "userguide"), run.WaitForDialog(60000));
-                run.Driver.Answer(DialogResult.OK);
+                string box = run.WaitForDialog(60000);
+                Assert.StartsWith("The installer could not find a file: USERGUIDE " + Path.Combine(run.Media, "drivers", "userguide"), box);
+                Assert.EndsWith("|buttons:Retry,Cancel", box);
+                run.Driver.Answer(DialogResult.Cancel);
                 Assert.Contains("|The setup did not complete.|", run.WaitFor("Completed"));
                 run.Driver.Click("wizardButtonNext");
                 Assert.Equal(14, run.Exit(20000));
@@ -253,7 +276,7 @@ namespace Velneto.LorsaTix.Tests
                     run.Driver.Answer(DialogResult.Abort);
                     Assert.Contains("|The setup did not complete.|", run.WaitFor("Completed"));
                     run.Driver.Click("wizardButtonNext");
-                    Assert.Equal(103, run.Exit(20000));
+                    Assert.Equal(17, run.Exit(20000));
                     Assert.Equal("an older driverlet", File.ReadAllText(held));
                 }
                 // a configuration manager that will not stop: Retry or Cancel

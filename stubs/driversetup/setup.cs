@@ -9,12 +9,16 @@
 // the status file (ITEM/NUMITEMS/ID/TEXT), the result to the [SILENT] keys ERRORCODE/ERROR1/ERROR2/
 // REBOOT of the setup ini: 2 when the same or a newer version is installed (setup.ini [Setup]
 // VERSION= beside this program against install\version.txt), 14 when a chosen item is missing from
-// the media. Off Windows the PC's folders lie under $LORSATIX_ROOT (default ~/.local/share/lorsatix),
-// as in the wizard's OS layer.
+// the media, 17 when a file it would copy over is held open by a running program (ERROR1 the file,
+// ERROR2 the program; with 17 in ERRORSTOSKIP that file is left as it is and the rest goes on).
+// Off Windows the PC's folders lie under $LORSATIX_ROOT (default ~/.local/share/lorsatix), as in the
+// wizard's OS layer.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 
@@ -53,6 +57,39 @@ static class Setup
         if (Environment.OSVersion.Platform == PlatformID.Win32NT) return Path.GetDirectoryName(Environment.SystemDirectory);
         var root = Environment.GetEnvironmentVariable("LORSATIX_ROOT");
         return string.IsNullOrEmpty(root) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "lorsatix") : root;
+    }
+
+    [DllImport("libc")]
+    static extern int readlink(string path, byte[] buffer, int size);
+
+    // the program that holds the file open (off Windows: a /proc/<pid>/fd link to it), else null
+    static string Holder(string file)
+    {
+        if (!File.Exists(file)) return null;
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            try { using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) return null; } catch (IOException) { return ""; }
+        var buffer = new byte[4096];
+        foreach (var pid in Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit)))
+            try
+            {
+                if (Directory.GetFileSystemEntries(pid + "/fd").Any(fd => { int n = readlink(fd, buffer, buffer.Length); return n > 0 && Encoding.UTF8.GetString(buffer, 0, n) == Path.GetFullPath(file); }))
+                    return File.ReadAllText(pid + "/comm").Trim();
+            }
+            catch (Exception) { }  // a process of another user, or one that has ended
+        return null;
+    }
+
+    // copies the file into the folder unless a program holds the copy there open: then 17 is the
+    // result (false), or with 17 to skip the copy is left as it is
+    static bool Copy(string file, string to, List<string> log, string[] skip, string iniFile)
+    {
+        var target = Path.Combine(to, Path.GetFileName(file));
+        var holder = Holder(target);
+        if (holder != null && !skip.Contains("17")) Result(iniFile, "17", target, holder, false);
+        if (holder != null) return skip.Contains("17");
+        File.Copy(file, target, true);
+        log.Add("File Copy: " + target);
+        return true;
     }
 
     static void Status(string file, int item, int count, string id, string text)
@@ -124,8 +161,7 @@ static class Setup
             Directory.CreateDirectory(to);
             foreach (var file in Directory.GetFiles(from))
             {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-                log.Add("File Copy: " + Path.Combine(to, Path.GetFileName(file)));
+                if (!Copy(file, to, log, skip, iniFile)) return 0;
             }
             Thread.Sleep(300);
         }
@@ -137,8 +173,7 @@ static class Setup
             Directory.CreateDirectory(to);
             foreach (var file in Directory.GetFiles(lib))
             {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-                log.Add("File Copy: " + Path.Combine(to, Path.GetFileName(file)));
+                if (!Copy(file, to, log, skip, iniFile)) return 0;
             }
         }
         File.WriteAllText(versionFile, version);

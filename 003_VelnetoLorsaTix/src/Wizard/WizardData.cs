@@ -59,8 +59,10 @@ namespace Velneto.LorsaTix.Wizard
             /// <summary>
             /// The numbers are the programs' exit codes and are compared with the exit codes of the
             /// installers the wizard starts (Enum.IsDefined), so they must not change: 0 is no
-            /// error, 2 is the setup's "this version or a newer one is installed" code, the rest
-            /// sit above the setup's own codes (1..29) and the program's usage codes (-2, -4, 88).
+            /// error; 2, 14 and 17 are the setup's own codes for "this version or a newer one is
+            /// installed", a missing file and a file in use (its Error_Setup2/14/17), so that its
+            /// ERRORCODE raises their dialogs and ERRORSTOSKIP hands them back; the rest sit above
+            /// the setup's own codes (1..29) and the program's usage codes (-2, -4, 88).
             /// </summary>
             public enum Codes
             {
@@ -70,8 +72,8 @@ namespace Velneto.LorsaTix.Wizard
                 WiseSetup2 = 2,
                 Unexpected = 100,
                 Unsupported = 101,
-                MissingFile = 102,
-                InUse = 103,
+                MissingFile = 14,
+                InUse = 17,
                 Canceled = 104,
                 SoftwareGeneral = 105,
                 InstallLogUpdateFail = 106,
