@@ -518,9 +518,10 @@ namespace Velneto.LorsaTix.Tests
         [Fact]
         public void HardwareOnlyCopyInstallsAndUninstalls()
         {
-            // the program group is the top-level installer's
-            using (var run = new SetupWizardRun(prepare: r => Directory.CreateDirectory(Path.Combine(r.Root, "CommonPrograms", "Velneto", "LorsaTix"))))
+            // the program group folder is made by the copy when it is not there yet
+            using (var run = new SetupWizardRun())
             {
+                Assert.False(Directory.Exists(Path.Combine(run.Root, "CommonPrograms", "Velneto")));
                 Assert.Equal(0, run.Run(30000, "-hi", "-pg", "Velneto\\LorsaTix", "-pf", "Velneto\\LorsaTix\\i1150", "-src", run.Media));
                 string dest = Path.Combine(run.Root, "ProgramFilesX86", "Velneto", "LorsaTix", "i1150", "SetupScanner");
                 Assert.True(File.Exists(Path.Combine(dest, "helper64.exe")));
