@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using Velneto.LorsaTix.OS;
+using Velneto.LorsaTix.OS.Logging;
 using Xunit;
 
 namespace Velneto.LorsaTix.Tests
@@ -87,6 +88,32 @@ namespace Velneto.LorsaTix.Tests
             {
                 ossync.EventClose();
             }
+        }
+
+        [Fact]
+        public void LogLinesOfTwoProcessesOfOneProgramAreAllKept()
+        {
+            string strName = Unique("logtwo");
+            OsCfg.OsServicesStart("<arguments><uniquename>" + strName + "</uniquename><entity>application</entity><loglevel>0</loglevel></arguments>");
+            try
+            {
+                OsLog.WriteMessage("line before the peer");
+                Process process = StartPeer("log " + strName);
+                Assert.True(process.WaitForExit(20000));
+                Assert.Equal(0, process.ExitCode);
+                Stop(process);
+                OsLog.WriteMessage("line after the peer");
+            }
+            finally
+            {
+                OsCfg.OsServicesStop();
+            }
+            string strLog = File.ReadAllText(OsCfg.GetLogFile(strName + ".log"));
+            // the peer's lines follow the first line and are not written over by the later ones
+            Assert.Contains("line before the peer", strLog);
+            Assert.Contains("peer services started: " + strName, strLog);
+            Assert.Contains("line of the peer", strLog);
+            Assert.Contains("line after the peer", strLog);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using Velneto.LorsaTix.OS;
+using Velneto.LorsaTix.OS.Logging;
 
 namespace Velneto.LorsaTix.Tests.Peer
 {
@@ -35,6 +36,7 @@ namespace Velneto.LorsaTix.Tests.Peer
                 case "mutex": return Mutex(a_astrArgs[1]);
                 case "shm": return SharedMemory(a_astrArgs[1], a_astrArgs[2]);
                 case "mq": return MessageQueue(a_astrArgs[1]);
+                case "log": return Log(a_astrArgs[1]);
             }
             return 2;
         }
@@ -43,6 +45,17 @@ namespace Velneto.LorsaTix.Tests.Peer
         {
             Console.WriteLine(a_str);
             Console.Out.Flush();
+        }
+
+        /// <summary>
+        /// A second writer of the log &lt;name&gt;.log: one line, then it exits.
+        /// </summary>
+        private static int Log(string a_strName)
+        {
+            OsCfg.OsServicesStart("<arguments><uniquename>" + a_strName + "</uniquename><entity>peer</entity><loglevel>0</loglevel></arguments>");
+            OsLog.WriteMessage("line of the peer");
+            OsCfg.OsServicesStop();
+            return 0;
         }
 
         private static int Event(string a_strName)

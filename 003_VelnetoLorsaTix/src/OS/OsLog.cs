@@ -42,7 +42,7 @@ namespace Velneto.LorsaTix.OS.Logging
                 try
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(a_strFile));
-                    ms_streamwriter = new StreamWriter(new FileStream(a_strFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete), new UTF8Encoding(false));
+                    ms_streamwriter = new StreamWriter(new FileStream(a_strFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete), new UTF8Encoding(false));
                     ms_streamwriter.AutoFlush = true;
                     LogFile = a_strFile;
                 }
@@ -145,6 +145,8 @@ namespace Velneto.LorsaTix.OS.Logging
                 {
                     try
                     {
+                        // another process may have written to the file since: write at its end as it is now
+                        ms_streamwriter.BaseStream.Seek(0, SeekOrigin.End);
                         ms_streamwriter.WriteLine(strLine);
                     }
                     catch (Exception)

@@ -178,16 +178,20 @@ namespace Velneto.LorsaTix.ScannerService
         // </summary>
         public void Stop()
         {
+            OsIpc osIpc;
             lock (_lock)
             {
                 // Clearing the delegate inside the lock means any event handled after Stop is
                 // dropped at the delegate check.
                 _interProcessCommandDelegate = null;
-                if (_osIpc != null)
-                {
-                    _osIpc.Stop();
-                    _osIpc = null;
-                }
+                osIpc = _osIpc;
+                _osIpc = null;
+            }
+            // Stopped after the lock is released: the OsIpc holds its own lock while its event
+            // waits for this one.
+            if (osIpc != null)
+            {
+                osIpc.Stop();
             }
         }
 
