@@ -169,6 +169,12 @@ namespace Velneto.LorsaTix.Tests
         public void Yes_ReplaysTheInstallLogBackwards()
         {
             Install install = NewScannerInstall();
+            // the data the setup wizard installs for a driverlet, which names the running configuration manager
+            File.Copy(Path.Combine(Top, "apps/set_up_wizard/media/unwizard/data/setupunwizard.xml"), Path.Combine(install.Dir, "unwizard/data/setupunwizard.xml"), true);
+            string cfgmgr = install.Pc("System/velneto/kacfgmgr/kacfgmgr.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(cfgmgr));
+            File.Copy(Path.Combine(Top, "out/stubs/cfgmgr/kacfgmgr.exe"), cfgmgr);
+            File.WriteAllText(install.Pc("System/velneto/kacfgmgr/kacfgmgr.state"), "running");
             Assert.Equal(0, Run(install, null, "-s"));
             Assert.Equal("--mode=uninstall --silent \n", File.ReadAllText(install.Pc("drvlet.txt")));
             Assert.False(Directory.Exists(install.Pc("ProgramFiles/Velneto")));
@@ -179,6 +185,10 @@ namespace Velneto.LorsaTix.Tests
             Assert.Contains("keep reg in list (del): 2\\Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\kadrvlet Velneto Scanner\\UninstallString", log);
             Assert.Contains("Key does not exist: 2\\Software", log);    // OsReg is Windows only
             Assert.Contains("status: 9 9", log);
+            // stopped before the replay, started again after it
+            int stop = log.IndexOf("execute: " + cfgmgr + " -ox"), replay = log.IndexOf("Execute Program: "), start = log.IndexOf("execute: " + cfgmgr + " -os");
+            Assert.True(0 <= stop && stop < replay && replay < start, log);
+            Assert.Equal("running", File.ReadAllText(install.Pc("System/velneto/kacfgmgr/kacfgmgr.state")).Trim());
         }
 
         [Fact]

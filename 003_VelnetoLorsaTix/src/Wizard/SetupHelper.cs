@@ -6,8 +6,8 @@
  *   <helper><root>media root</root><wizardxml>data XML</wizardxml><media>1 when run from the
  *   media</media><pcroot>root of the PC's folders</pcroot><programfiles/><system/>
  *   <report>report file</report> + the caller's extra elements (path0.., ovrzip64, ...)</helper>
- * starts "helper __DOIT__ <verb> <xml>" (default verb: inspect), waits for it, and keeps the report
- * it wrote: root <setuphelper>, one section per Section (lower case), in the layouts that
+ * starts "helper __DOIT__ <verb> <xml>" (default verb: inspect), waits for it, and reads and keeps
+ * the report it wrote: root <setuphelper>, one section per Section (lower case), in the layouts that
  * WizardXml.ReadSection reads: General = Value, InUse = InUse, Overrides = Normal, the rest
  * PathAndInstall.
  */
@@ -34,14 +34,14 @@ namespace Velneto.LorsaTix.Wizard
         private const string HELPER64 = "helper64.exe";
         private const string HELPERXML = "$HELPERXML$";
 
-        private string _reportFile = null;
+        private Dictionary<Section, List<List<string>>> _report = null;
 
         /// <summary>
         /// Runs the helper and waits for its report; null when it ran and reported, else the error.
         /// </summary>
         public WizardData.WizardError Run(bool notInstalledCopy = false, string command = null, List<string> extraXml = null)
         {
-            _reportFile = null;
+            _report = null;
             string mediaRoot = MediaRoot();
             string helper = null;
             if (!string.IsNullOrEmpty(mediaRoot))
@@ -123,7 +123,12 @@ namespace Velneto.LorsaTix.Wizard
                 OsLog.WriteMessage("the helper failed: " + exitCode.ToString() + " " + reportFile);
                 return new WizardData.WizardError(WizardData.WizardError.Codes.Unexpected, WizardData.GetStringApp("Error_InstallFile") ?? "{0}", OsFile.PathSplit(reportFile), "", "");
             }
-            _reportFile = reportFile;
+            // The report is read now: the next run of any SetupHelper writes the same file over.
+            _report = new Dictionary<Section, List<List<string>>>();
+            foreach (Section section in Enum.GetValues(typeof(Section)))
+            {
+                _report[section] = WizardXml.ReadSection(reportFile, section.ToString().ToLowerInvariant(), SectionType(section), true);
+            }
             return null;
         }
 
@@ -240,12 +245,12 @@ namespace Velneto.LorsaTix.Wizard
 
         private List<string> FindReportItem(Section section, WizardXml.WizardXmlType type, string item)
         {
-            if (_reportFile == null || string.IsNullOrEmpty(item))
+            if (_report == null || string.IsNullOrEmpty(item))
             {
                 return null;
             }
             string name = item.ToLowerInvariant();
-            foreach (List<string> info in WizardXml.ReadSection(_reportFile, section.ToString().ToLowerInvariant(), type, true))
+            foreach (List<string> info in _report[section])
             {
                 if (info[0] == name)
                 {
