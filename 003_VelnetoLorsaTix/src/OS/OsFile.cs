@@ -287,12 +287,7 @@ namespace Velneto.LorsaTix.OS
 
         public static bool Write(string a_strPath, string a_strText)
         {
-            return Retry("write " + a_strPath, 0, () =>
-            {
-                string strPath = Path.GetFullPath(PathSet(a_strPath));
-                Directory.CreateDirectory(Path.GetDirectoryName(strPath));
-                File.WriteAllText(strPath, a_strText);
-            });
+            return CreateDirectory(PathBase(a_strPath)) && Retry("write " + a_strPath, 0, () => File.WriteAllText(PathSet(a_strPath), a_strText));
         }
 
         public static bool WriteAppend(string a_strPath, string a_strText, Encoding a_encoding, bool a_blShareRead, bool a_blShareWrite, int a_iRetries = 0)

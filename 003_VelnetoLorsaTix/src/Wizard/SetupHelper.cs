@@ -139,7 +139,7 @@ namespace Velneto.LorsaTix.Wizard
         public string GetItemValue(Section section, string item, string attribute)
         {
             WizardXml.WizardXmlType type = SectionType(section);
-            List<string> info = FindReportItem(section, type, item);
+            List<string> info = FindReportItem(section, item);
             if (info == null)
             {
                 return null;
@@ -243,7 +243,7 @@ namespace Velneto.LorsaTix.Wizard
             }
         }
 
-        private List<string> FindReportItem(Section section, WizardXml.WizardXmlType type, string item)
+        private List<string> FindReportItem(Section section, string item)
         {
             if (_report == null || string.IsNullOrEmpty(item))
             {
