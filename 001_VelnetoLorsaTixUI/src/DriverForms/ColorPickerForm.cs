@@ -260,6 +260,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 // fill to its own size.
                 graphics.FillRectangle(brush, ClientRectangle);
             }
+            brush.Dispose();
 
             int halfheight = m_bitmapPalette.Height / 2;
             float increment = 255f / (float)halfheight;
@@ -510,6 +511,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
             {
                 graphics.FillRectangle(brush, ClientRectangle);
             }
+            brush.Dispose();
             m_pictureboxBrightnessPalette.Image = m_bitmapBrightness;
         }
         private void ValidateOkToShow()
@@ -968,6 +970,16 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 components.Dispose();
             }
             base.Dispose(disposing);
+            if (disposing)
+            {
+                if (m_bitmapPaletteAndSelection != null) m_bitmapPaletteAndSelection.Dispose();
+                if (m_bitmapPalette != null) m_bitmapPalette.Dispose();
+                if (m_bitmapBrightness != null) m_bitmapBrightness.Dispose();
+                if (m_bitmapSelectionTop != null) m_bitmapSelectionTop.Dispose();
+                if (m_bitmapSelectionBottom != null) m_bitmapSelectionBottom.Dispose();
+                if (m_bitmapBrightnessSelection != null) m_bitmapBrightnessSelection.Dispose();
+                if (m_pictureboxBrightnessLocation.Image != null) m_pictureboxBrightnessLocation.Image.Dispose();
+            }
         }
 
         private enum ColorFrom
