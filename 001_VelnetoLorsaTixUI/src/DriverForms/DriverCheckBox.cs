@@ -81,8 +81,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
             // value being echoed back as a user change.
             if (checkstateNew != m_checkstateLast)
             {
-                CheckState = checkstateNew;
                 m_checkstateLast = checkstateNew;
+                CheckState = checkstateNew;
             }
             return true;
         }
@@ -353,7 +353,7 @@ Description("This event will be raised when the value for this setting has chang
         {
             if (IsWildcard(a_strValue))
             {
-                return a_strValue.Substring(1, a_strValue.Length - 2);
+                return a_strValue.Length < 2 ? string.Empty : a_strValue.Substring(1, a_strValue.Length - 2);
             }
             return a_strValue;
         }
