@@ -410,7 +410,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
          }
 
          ToolStrip toolStrip = a_object as ToolStrip;
-         if (toolStrip != null)
+         if (toolStrip != null && !(a_object is ContextMenuStrip))
          {
             // ToolStripItems are not Controls, so menu and toolbar items are walked through Items
             // instead.
@@ -419,8 +419,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
                AddDriverControls(item);
             }
          }
-         // A ContextMenuStrip is also a ToolStrip, so the branch above has already walked its
-         // items. This second pass registers those items a second time.
+         // A ContextMenuStrip is also a ToolStrip, but the branch above skips it, so its items
+         // are walked here only once.
          if (a_object is ContextMenuStrip)
          {
             ContextMenuStrip contextmenustrip = a_object as ContextMenuStrip;
