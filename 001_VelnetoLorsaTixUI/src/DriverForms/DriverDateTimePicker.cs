@@ -34,10 +34,18 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 return false;
             }
 
-            // SetValue always assigns Value, so if the date differs, OnValueChanged reports it
-            // straight back to the driver as a change.
+            // SetValue always assigns Value; OnValueChanged does not report a value set here
+            // back to the driver as a change.
             m_datetime = DateTimeFromDriverDateTime(a_valueitem.Value);
-            Value = m_datetime;
+            m_blSettingValue = true;
+            try
+            {
+                Value = m_datetime;
+            }
+            finally
+            {
+                m_blSettingValue = false;
+            }
             return true;
         }
 
@@ -167,6 +175,10 @@ namespace Velneto.LorsaTix.UI.DriverForms
             base.OnValueChanged(a_eventargs);
 
             m_datetime = Value;
+            if (m_blSettingValue)
+            {
+                return;
+            }
             // Sent in the driver's format, e.g. 2024/03/05 14:07:09.042;
             // DateTimeFromDriverDateTime reads it back but drops the milliseconds.
             string strValue = Value.Year.ToString("D4") + "/" + Value.Month.ToString("D2") + "/" + Value.Day.ToString("D2") + " "
@@ -275,5 +287,6 @@ namespace Velneto.LorsaTix.UI.DriverForms
         private DateTime m_datetime;
 
         bool m_blRtl;
+        bool m_blSettingValue;
     }
 }
