@@ -158,6 +158,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
 			{
 				// Each item is a placeholder object; only the image at the same index is drawn.
 				this.Items.Add(new object()); // Blank string really is empty
+				if (this.m_listImages[iIndex] == null) {continue;}
 				// Only the first four images count toward the drop-down height, so the list is
 				// sized for four items and hints at scrolling beyond them.
 				if (iIndex < 4)
@@ -170,15 +171,15 @@ namespace Velneto.LorsaTix.UI.DriverForms
 				}
 			}
 			// The closed box takes the tallest image plus 4, so any selected image fits.
-			this.ItemHeight = iHeight; // This is the height of the ComboBox when closed.
+			if (iHeight > 0) {this.ItemHeight = iHeight;} // This is the height of the ComboBox when closed.
 
 			if (iTotalHeight > this.DropDownHeight)
 			{
 				this.DropDownHeight = iTotalHeight; // Height of the drop down (should be equal to 4 x ItemHeight...).
 			}
-			// Raising the maximum to the item count stops WinForms from limiting the list below
-			// the height set above.
-			this.MaxDropDownItems = this.m_listImages.Count;
+			// Raising the maximum to the item count (within the 1 to 100 the ComboBox accepts)
+			// stops WinForms from limiting the list below the height set above.
+			this.MaxDropDownItems = Math.Max(1, Math.Min(100, this.m_listImages.Count));
 		}
 
 		/// @copydoc m_listImages
