@@ -95,8 +95,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 DataSource = m_enumitem.Options;  // this will create the DropDownList, only when something is attached to the DataSource
                 DisplayMember = "Text";
                 ValueMember = "Value";
-                // Every option is shown without scrolling.
-                MaxDropDownItems = m_enumitem.Options.Count;
+                // Every option is shown without scrolling, up to the list's limit of 100 items.
+                MaxDropDownItems = Math.Min(m_enumitem.Options.Count, 100);
             }
 
             // Cleared so the next SetValue always selects, even if it repeats the old value.
@@ -132,10 +132,10 @@ namespace Velneto.LorsaTix.UI.DriverForms
 
             if (m_strLast != strValue)
             {
-                // m_strLast is still the old value while SelectedValue changes, so
-                // OnSelectedValueChanged reports this driver value back as a change.
-                SelectedValue = strValue;
+                // m_strLast already holds the new value while SelectedValue changes, so
+                // OnSelectedValueChanged does not report this driver value back as a change.
                 m_strLast = strValue;
+                SelectedValue = strValue;
             }
 
             return true;
