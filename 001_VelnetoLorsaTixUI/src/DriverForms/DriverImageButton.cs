@@ -90,10 +90,11 @@ namespace Velneto.LorsaTix.UI.DriverForms
       // The click handler is hooked before Access is copied, and every click on the copy is passed
       // on to the source button.
       this.Click += new EventHandler(DriverImageButton_Click);
-      // HideIfDisabled is copied after Access, so at this point Access still uses this instance's
-      // default of false.
-      Access = driverimagebutton.Access;
+      // HideIfDisabled and HideIfProtectedMode are copied before Access, so Access uses the
+      // source's values.
       HideIfDisabled = driverimagebutton.HideIfDisabled;
+      HideIfProtectedMode = driverimagebutton.HideIfProtectedMode;
+      Access = driverimagebutton.Access;
       SettingName = driverimagebutton.SettingName;
       ToolTipName = driverimagebutton.ToolTipName;
     }
@@ -125,18 +126,17 @@ namespace Velneto.LorsaTix.UI.DriverForms
       Image = DpiAware.ConvertImage(Image,
                                     this, // needed for dpi calc
                                     KdsImageName);
-      // Every state image is made from Image, not from its own earlier value, so all states end up
-      // showing the same scaled graphic.
-      ImageDisabled = DpiAware.ConvertImage(Image,
+      // Every state image is made from its own earlier value, so each state keeps its own graphic.
+      ImageDisabled = DpiAware.ConvertImage(ImageDisabled,
                                             this, // needed for dpi calc
                                             KdsImageName);
-      ImageDown = DpiAware.ConvertImage(Image,
+      ImageDown = DpiAware.ConvertImage(ImageDown,
                                         this, // needed for dpi calc
                                         KdsImageName);
-      ImageOver = DpiAware.ConvertImage(Image,
+      ImageOver = DpiAware.ConvertImage(ImageOver,
                                         this, // needed for dpi calc
                                         KdsImageName);
-      ImageUp = DpiAware.ConvertImage(Image,
+      ImageUp = DpiAware.ConvertImage(ImageUp,
                                       this, // needed for dpi calc
                                       KdsImageName);
       base.OnLayout(e);
