@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
 using Velneto.LorsaTix.OS.Logging;
@@ -308,8 +309,10 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 h = a_rect.Height - m_iMargin * 2;
             }
 
-            // The copy keeps the pixel format of the source bitmap.
-            Bitmap r = new Bitmap(w, h, a_bitmap.PixelFormat);
+            // The copy keeps the pixel format of the source bitmap, except that indexed formats
+            // are copied as 32 bpp ARGB.
+            Bitmap r = new Bitmap(w, h, (a_bitmap.PixelFormat & PixelFormat.Indexed) != 0
+                ? PixelFormat.Format32bppArgb : a_bitmap.PixelFormat);
             using (Graphics g = Graphics.FromImage(r))
             {
                 g.DrawImageUnscaledAndClipped(a_bitmap, new Rectangle(0, 0, w, h));
@@ -379,7 +382,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
             // is a separate image.
             if (blClip)
             {
-                using (Bitmap b = new Bitmap(new_width, new_height, a_bitmap.PixelFormat))
+                using (Bitmap b = new Bitmap(new_width, new_height, (a_bitmap.PixelFormat & PixelFormat.Indexed) != 0
+                    ? PixelFormat.Format32bppArgb : a_bitmap.PixelFormat))
                 {
                     using (Graphics g = Graphics.FromImage(b))
                     {
@@ -390,7 +394,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 }
             }
 
-            Bitmap r = new Bitmap(new_width, new_height, a_bitmap.PixelFormat);
+            Bitmap r = new Bitmap(new_width, new_height, (a_bitmap.PixelFormat & PixelFormat.Indexed) != 0
+                ? PixelFormat.Format32bppArgb : a_bitmap.PixelFormat);
             using (Graphics g = Graphics.FromImage(r))
             {
                 g.DrawImage(a_bitmap, 0, 0, new_width, new_height);
