@@ -47,6 +47,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
         private bool m_blKeyIsDown;
         private bool m_blDeny;
         private bool m_blRtl;
+        private Bitmap m_bmpDisabled;
 
         /// <summary>
         /// Return current RTL setting for the control.
@@ -105,7 +106,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 {
                     // Columns are only recreated when the data needs more than exist, so a list
                     // with fewer columns keeps the extra columns it already has.
-                    if (Columns.Count < data.Columns)
+                    if (Columns.Count < data.Columns + 1)
                     {
                         CreateColumns(data.Columns, data.Headings);
                     }
@@ -188,6 +189,11 @@ namespace Velneto.LorsaTix.UI.DriverForms
                                 m_iSelectedIndex = -1;
                             ForeColor = SystemColors.WindowText;
                             BackgroundImage = null;
+                            if (m_bmpDisabled != null)
+                            {
+                                m_bmpDisabled.Dispose();
+                                m_bmpDisabled = null;
+                            }
                         }
                         else
                         {
@@ -203,6 +209,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                                 // the control is disabled; enabling it again removes the bitmap.
                                 Bitmap bmp = new Bitmap(1, 1);
                                 bmp.SetPixel(0, 0, BackColor);
+                                m_bmpDisabled = bmp;
                                 BackgroundImage = bmp;
                                 BackgroundImageTiled = true;
                             }
