@@ -219,7 +219,9 @@ namespace Velneto.LorsaTix.UI.DriverForms
             m_decLast = decimal.MaxValue;
             m_lLast = long.MaxValue;
 
+            m_blDoingSetValue = true;
             UpdateRange();
+            m_blDoingSetValue = false;
         }
 
         public void SetValueFromTrackBar(decimal decValue)
@@ -378,8 +380,15 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 {
                     // With the driver step in charge, Increment is truncated down to a multiple of
                     // the scaled step. Increment 5 with step 2 becomes 4, and an Increment smaller
-                    // than the step becomes 0.
-                    Increment = Increment - (Increment % Convert.ToDecimal(m_dStep)); ;
+                    // than the step becomes the step.
+                    if (Increment < Convert.ToDecimal(m_dStep))
+                    {
+                        Increment = Convert.ToDecimal(m_dStep);
+                    }
+                    else
+                    {
+                        Increment = Increment - (Increment % Convert.ToDecimal(m_dStep)); ;
+                    }
                 }
             }
         }
@@ -395,11 +404,12 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 if (decNew != m_decLast)
                 {
                     // Values outside the scaled range are rejected rather than clamped, so the
-                    // control keeps its old value. m_lLast still holds the rejected value, so a
-                    // later edit back to the shown value is not reported.
+                    // control keeps its old value. m_lLast is taken back from the shown value, so
+                    // the rejected value is not kept.
                     if ((decNew < Minimum) || (decNew > Maximum))
                     {
                         OsLog.WriteMessage("Value " + decNew.ToString() + " is out of range " + Minimum.ToString() + " to " + Maximum.ToString() + " for control " + this.Name, 0);
+                        m_lLast = ConvertDisplayToDriver();
                         return false;
                     }
                     m_decLast = decNew;
