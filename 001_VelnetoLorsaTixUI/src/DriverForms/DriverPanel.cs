@@ -131,7 +131,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
 				if (4 < iDx || -4 > iDx)
 				{
 					// Compute new location of image/text...
-					iDx += this.Padding.Left;
+					int iBasePadding = this.Padding.Left - this.m_iAlignPadding;
+					iDx += iBasePadding;
 					// Padding cannot be negative, so a shift to the left stops at zero.
 					if (iDx < 0)
 					{
@@ -141,6 +142,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
 					// layout pass.
 					if (iDx != this.Padding.Left)
 					{
+						this.m_iAlignPadding = iDx - iBasePadding;
 						this.Padding = new Padding(iDx, this.Padding.Top, this.Padding.Right, this.Padding.Bottom);
 					}
 				}
@@ -165,6 +167,9 @@ namespace Velneto.LorsaTix.UI.DriverForms
 
         /// @brief  Control we'd like to align the right side of our panel too...
 		private Control m_controlKdsAlignRight;
+
+		/// @brief  Amount currently added to the left padding for the right-edge alignment
+		private int m_iAlignPadding;
 
         /// @brief Flag to indicate whether we've had our RTL property set True (ie we have already flipped this control for RTL)
         private bool m_blRtl;
