@@ -75,7 +75,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
         public void PerformClick(Control a_controlOwner)
         {
             // The picker opens on the current lexicon and is modal over the given owner.
-            ColorPickerForm colorpickerformColorPicker = new ColorPickerForm(this.m_strLast, false);
+            using (ColorPickerForm colorpickerformColorPicker = new ColorPickerForm(this.m_strLast, false))
             if (DialogResult.OK == colorpickerformColorPicker.ShowDialog(a_controlOwner))
             {
                 // NEW Setting, use the m_strLast field to store its value, and then also store for use by the driver.
