@@ -261,9 +261,11 @@ namespace Velneto.LorsaTix.UI.DriverForms
 			}
 
 			// This flag must be cleared at the end. While it is set, OnSelectionChanged sends
-			// nothing to the driver. An exception from Convert.ToInt32 would leave it set.
+			// nothing to the driver. It is cleared even if Convert.ToInt32 throws.
 			m_blUpdatingFromDriver = true;
 
+			try
+			{
 			if (a_valueitem.Id == m_strSettingNameX)
 			{
 				// Frame values are applied only when a frame is selected. Otherwise they are
@@ -317,7 +319,11 @@ namespace Velneto.LorsaTix.UI.DriverForms
 				}
 			}
 
-			m_blUpdatingFromDriver = false;
+			}
+			finally
+			{
+				m_blUpdatingFromDriver = false;
+			}
 		}
 
 		/// <summary>
@@ -906,6 +912,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
 			blChangedW = blChangedW && m_drivernumericupdownW != null && !string.IsNullOrEmpty(m_strSettingNameW);
 			blChangedH = blChangedH && m_drivernumericupdownH != null && !string.IsNullOrEmpty(m_strSettingNameH);
 			blChangedA = blChangedA && m_drivernumericupdownA != null && !string.IsNullOrEmpty(m_strSettingNameA);
+			rotateX = rotateX && m_drivernumericupdownX != null && !string.IsNullOrEmpty(m_strSettingNameX);
+			rotateY = rotateY && m_drivernumericupdownY != null && !string.IsNullOrEmpty(m_strSettingNameY);
 
 			#endregion
 
