@@ -161,7 +161,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 m_vscrollbar = new VScrollBar();
                 m_vscrollbar.Parent = this;
                 m_vscrollbar.Visible = false;
-                m_vscrollbar.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
+                m_vscrollbar.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
                 // Placed at the right edge of the panel and the full panel height.
                 m_vscrollbar.Location = new Point(Width - m_vscrollbar.Width, 0);
                 m_vscrollbar.Size = new Size(m_vscrollbar.Width, Height);
