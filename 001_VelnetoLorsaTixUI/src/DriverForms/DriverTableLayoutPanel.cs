@@ -105,7 +105,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
 					{
 						for (; iIndex < this.m_listControls.Count; ++iIndex)
 						{
-							if (cellposition.Column < listCellPositions[iIndex].Column)
+							if (cellposition.Row < listCellPositions[iIndex].Row || cellposition.Column < listCellPositions[iIndex].Column)
 							{
 								this.m_listControls.Insert(iIndex, control);
 								listCellPositions.Insert(iIndex, cellposition);
