@@ -97,10 +97,10 @@ namespace Velneto.LorsaTix.UI.DriverForms
             // caret.
             if (p_strValue != m_strLast)
             {
-                // m_strLast is updated after SetText; the TextChanged it triggers then sees a new
-                // value, and raises no event unless the box has focus.
-                DriverTextBox.SetText(this, p_strValue);
+                // m_strLast is updated before SetText; the TextChanged it triggers then sees a
+                // matching value, and raises no event.
                 m_strLast = p_strValue;
+                DriverTextBox.SetText(this, p_strValue);
             }
             return true;
         }
@@ -152,19 +152,23 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 // A null text skips the selection restore.
                 if (a_strText != null)
                 {
-                    // Restores the selection one character left of where it was, so a caret at 5
-                    // goes to 4.
+                    // Restores the selection where it was, so a caret at 5
+                    // stays at 5.
                     if (p_iStart > 0)
                     {
                         // the new text may be shorter than the old one, for example when
                         // a committed value changes the length of the string, so keep the
                         // selection from running past the end of the new text.
-                        if (p_iStart + p_iLength - 1 > a_strText.Length)
+                        if (p_iStart > a_strText.Length)
                         {
-                            p_iLength = a_strText.Length - (p_iStart - 1);
+                            p_iStart = a_strText.Length;
+                        }
+                        if (p_iStart + p_iLength > a_strText.Length)
+                        {
+                            p_iLength = a_strText.Length - p_iStart;
                         }
                         // must be inside the bounds of the text
-                        a_textBox.Select((p_iStart - 1), p_iLength);
+                        a_textBox.Select(p_iStart, p_iLength);
                     }
                     else
                     {
