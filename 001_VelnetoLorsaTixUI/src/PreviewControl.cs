@@ -583,7 +583,7 @@ namespace Velneto.LorsaTix.UI
 		    int iHeight = (int)(Velneto.LorsaTix.OS.Units.Convert(Unit.Pixels, Unit.TwelveHundredthsOfAnInch, m_imageOriginal.Height, m_imageOriginal.VerticalResolution));
 		    iWidth = (int)((double)iWidth * m_dScale);
 		    iHeight = (int)((double)iHeight * m_dScale);
-		    Bitmap bitmap = new Bitmap(iWidth, iHeight, m_imageOriginal.PixelFormat);
+		    Bitmap bitmap = new Bitmap(iWidth, iHeight);
 		    using (Graphics graphics = Graphics.FromImage(bitmap))
 		    {
 		    graphics.DrawImage(m_imageOriginal, 0, 0, iWidth, iHeight);
@@ -723,6 +723,20 @@ namespace Velneto.LorsaTix.UI
 	protected override void Dispose(bool a_blDisposing)
 	{
 	    // The designer container is disposed only on an explicit Dispose.
+	    if (a_blDisposing)
+	    {
+		if (m_picturebox != null && m_picturebox.Image != null)
+		{
+		    Image imageZoomed = m_picturebox.Image;
+		    m_picturebox.Image = null;
+		    imageZoomed.Dispose();
+		}
+		if (m_imageOriginal != null)
+		{
+		    m_imageOriginal.Dispose();
+		    m_imageOriginal = null;
+		}
+	    }
 	    if (a_blDisposing && (m_containerComponents != null))
 	    {
 		m_containerComponents.Dispose();
