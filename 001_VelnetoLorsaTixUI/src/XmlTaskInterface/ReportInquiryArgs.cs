@@ -679,9 +679,8 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
         private void ParseStamp(List<OsXmlTask.Argument> a_listArgs)
         {
             string strId = null;
-            // One list is shared by every enum in this stamp. Values gathered under an enum with a
-            // different id stay in it and appear in StampFormats if a later enum carries the
-            // stampgraphicfileformat id.
+            // Each enum in this stamp gathers its values into a list of its own, so only the
+            // values of the enum with the stampgraphicfileformat id appear in StampFormats.
             List<string> listParms = new List<string>();
 
             this.m_strStampFormats = new List<string>();
@@ -702,6 +701,7 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
                 {
                     case "enum":
                         strId = null;
+                        listParms = new List<string>();
                         // A value is kept only once an id has been seen, so the id must come
                         // before its values in the child list.
                         foreach (OsXmlTask.Argument elementArgument in argument.Arguments)
