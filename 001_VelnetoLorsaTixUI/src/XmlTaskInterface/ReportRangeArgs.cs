@@ -200,12 +200,12 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
 
             foreach (OsXmlTask.Argument argument in a_listArgs)
             {
-                // A nested child with a null value ends the range pass, while a null value at the
-                // top level only skips that entry.
+                // A nested child with a null value is skipped, as a null value at the top level
+                // only skips that entry.
                 if (argument.Value == null)
                 {
                     OsLog.WriteMessage("Missing argument value: " + (argument.Name == null ? "null" : argument.Name));
-                    return;
+                    continue;
                 }
                 strName = argument.Name;
                 strValue = argument.Value;
