@@ -38,7 +38,7 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
       LanguageFolder     = "English";
       LanguageIso        = "en-US";
       LanguageRtl        = false;
-      // The neutral language follows Language unless languageneutral is sent separately.
+      // The neutral language takes Language's default, so it stays "en_usa" unless languageneutral is sent.
       LanguageNeutral    = Language;
       MainForm           = "";
       Model              = "";
@@ -116,9 +116,8 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
         if (oA.Value == null)
         {
           OsLog.WriteMessage("Missing argument value: " + ((oA.Name == null) ? "null" : oA.Name));
-          // Unlike the other loops, one missing value stops the whole languageinfo block, so later
-          // entries are not read.
-          return;
+          // As in the other loops, an entry without a value is skipped and later entries are read.
+          continue;
         }
         switch (oA.Name)
         {
