@@ -24,8 +24,9 @@ namespace Velneto.LorsaTix.UI.XmlTaskInterface
       Parse(new List<OSArgument>());
       if (a_strEnable != null)
       {
-        // The string is taken as is; IsEnable is not updated to match it.
+        // The string is taken as is; IsEnable is updated to match it.
         Enable = a_strEnable;
+        IsEnable = a_strEnable == OSArgument.ToTrueFalse(true);
       }
       if (a_strPaperDestination != null)
       {
