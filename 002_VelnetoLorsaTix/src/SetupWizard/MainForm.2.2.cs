@@ -212,7 +212,7 @@ namespace Velneto.LorsaTix.SetupWizard
             // find key
             int pos = contents.IndexOf(key + "=", 0);
             // Returns defaultValue when the key is not found.
-            if (pos <= 0)
+            if (pos < 0)
             {
                 return defaultValue;
             }
