@@ -224,10 +224,10 @@ namespace Velneto.LorsaTix.SetupWizard {
                   outputFile
                 );
 
-                // new StreamWriter(path) creates the file, or overwrites an existing one, so each
-                // call replaces earlier dump output; disposing it flushes and closes the file even
+                // new StreamWriter(path, true) creates the file, or appends to an existing one, so
+                // each call adds to earlier output; disposing it flushes and closes the file even
                 // if listing throws.
-                using (StreamWriter sw = new StreamWriter(outputFile)) {
+                using (StreamWriter sw = new StreamWriter(outputFile, true)) {
                     InstallHelperDumpDirInfo(sw, recursive, dir, pattern);
                 }
             }
@@ -255,7 +255,7 @@ namespace Velneto.LorsaTix.SetupWizard {
             int i;
             // The key match is a plain substring search, so it also matches "key=" inside a longer
             // key or a value.
-            if((i = contents.IndexOf(key + "=", 0)) <= 0) {
+            if((i = contents.IndexOf(key + "=", 0)) < 0) {
                 return defaultValue;
             }
 
