@@ -768,7 +768,8 @@ namespace Velneto.LorsaTix.SetupWizard
                 // Builds the explorer.exe path from the system folder through OsFile.PathBase and
                 // passes the website as its argument.
                 string exe = OsFile.PathAppend(OsFile.PathBase(Environment.GetFolderPath(Environment.SpecialFolder.System), true), "explorer.exe");
-                p.StartInfo = new ProcessStartInfo(exe, WizardData.SoftwareWebsite);
+                p.StartInfo.FileName = exe;
+                p.StartInfo.Arguments = WizardData.SoftwareWebsite;
                 p.Start();
             }
             catch
