@@ -295,7 +295,7 @@ namespace Velneto.LorsaTix.SetupWizard
 
             // The total has to match the increments made in InstallDrvletWorkerDoWork, or the
             // progress bar stops short or runs past the end. Each drvlet counts two steps, so with
-            // 3 drvlets the total is 6 + 3*2 = 12.
+            // 3 drvlets the total is 7 + 3*2 = 13.
             _installdrvletStep = 0;
             _installdrvletSteps = 0;
             _installdrvletSteps++; // initing
@@ -303,6 +303,7 @@ namespace Velneto.LorsaTix.SetupWizard
             _installdrvletSteps++; // in use check
             _installdrvletSteps++; // space check
             _installdrvletSteps++; // run uninstaller
+            _installdrvletSteps++; // stop cfgmgr
             _installdrvletSteps += _installdrvletCopyInfo.Count * 2;   // install each drvlet
             _installdrvletSteps++; // finishing
 
@@ -346,9 +347,8 @@ namespace Velneto.LorsaTix.SetupWizard
             // ProgressBar is having problems - the value must be less than maximum
             //
             itemCurrent = _installdrvletStep;
-            // Clamped because the worker can count more steps than planned, for example the cfgmgr
-            // stop step that the total leaves out, and the progress bar rejects a value above its
-            // maximum.
+            // Clamped because the worker could count more steps than planned, and the progress
+            // bar rejects a value above its maximum.
             if (itemCurrent > _installdrvletSteps)
             {
                 itemCurrent = _installdrvletSteps;
