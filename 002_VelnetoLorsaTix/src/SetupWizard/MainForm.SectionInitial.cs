@@ -172,7 +172,7 @@ namespace Velneto.LorsaTix.SetupWizard
             }
             // The root folder must be named wizard; if not, the run stops with a missing file
             // error.
-            if (OsFile.PathSplit(Helper.RootDirectory) != "wizard")
+            if (!String.Equals(OsFile.PathSplit(Helper.RootDirectory), "wizard", StringComparison.OrdinalIgnoreCase))
             {
                 OsLog.WriteMessage("   not within a 'wizard' folder: " + Helper.RootDirectory, 0);
                 _errorMessage = new WizardData.WizardError(
