@@ -347,7 +347,7 @@ namespace Velneto.LorsaTix.SetupWizard
             if (_installdrvletWorker == null)
             {
                 _installdrvletWorker = new BackgroundWorker();
-                _installdrvletWorker.DoWork += InstallDrvletWorkerDoWork;
+                _installdrvletWorker.DoWork += InstallDrvletWorkerDoWorkGuarded;
                 _installdrvletWorker.RunWorkerCompleted += InstallDrvletWorkerCompleted;
             }
 
@@ -526,7 +526,7 @@ namespace Velneto.LorsaTix.SetupWizard
                 string kacfgmgr = dir + @"\" + WizardData.MfgDir + @"\kacfgmgr";
 
                 InstallHelperDumpDir(true, common, "*", dumpDir, "dir_windows_system32_common.txt");
-                InstallHelperDumpDir(true, kacfgmgr, "*", dumpDir, "dir_windows_system32_drvlet.txt");
+                InstallHelperDumpDir(true, kacfgmgr, "*", dumpDir, "dir_windows_system32_kacfgmgr.txt");
                 InstallHelperDumpDir(true, drvlet, "*", dumpDir, "dir_windows_system32_drvlet.txt");
             }
             catch (Exception e)
@@ -621,6 +621,23 @@ namespace Velneto.LorsaTix.SetupWizard
         void InstallDrvletWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             OsLog.WriteDebugMessage("InstallDrvletWorkerrCompleted");
+        }
+
+        /// <summary>
+        /// Runs InstallDrvletWorkerDoWork and records an exception from any stage as an error, so
+        /// InstallDrvletEnd collects it through InstallHelperWizardErrorGet.
+        /// </summary>
+        private void InstallDrvletWorkerDoWorkGuarded(object sender, DoWorkEventArgs e)
+        {
+            try
+            {
+                InstallDrvletWorkerDoWork(sender, e);
+            }
+            catch (Exception ex)
+            {
+                InstallHelperLogError("install stage threw an exception: " + ex.Message);
+                InstallHelperWizardErrorSet(WizardData.WizardError.Codes.Unexpected, Strings.Error_InstallFile, WizardData.Title);
+            }
         }
 
         /// <summary>
