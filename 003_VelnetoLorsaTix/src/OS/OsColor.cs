@@ -140,6 +140,7 @@ namespace Velneto.LorsaTix.OS
                 switch (i)
                 {
                     case 0:
+                    case 6:
                         fRed = a_fVal;
                         fGreen = tv;
                         fBlue = pv;
