@@ -667,6 +667,7 @@ namespace Velneto.LorsaTix.OS
                 }
 
                 int iReturn = RegSetValueEx(m_uintptrKey, a_strValue, 0, (Int32)a_valuekind, pData, bufferSize);
+                Marshal.FreeHGlobal(pData);
                 if (iReturn != 0)
                 {
                     OsLog.WriteMessage("Failed '" + strDebugMessage + "': " + iReturn, LogOutput.None);
@@ -804,6 +805,7 @@ namespace Velneto.LorsaTix.OS
                 }
 
                 int iReturn = RegSetValueEx(m_uintptrKey, a_strValue, 0, (Int32)valueKind, pData, bufferSize);
+                Marshal.FreeHGlobal(pData);
                 if (iReturn != 0)
                 {
                     OsLog.WriteMessage("Failed '" + strDebugMessage + "': " + iReturn, LogOutput.None);
