@@ -619,10 +619,9 @@ namespace Velneto.LorsaTix.OS
                     // payload. For a 1000-byte image the data is 1004 bytes, and the image is read
                     // from offset 4 for 1000 bytes.
                     int length = BitConverter.ToInt32(a_abData, 0);
-                    using (MemoryStream stream = new MemoryStream(a_abData, 4, length))
-                    {
-                        return new Bitmap(stream);
-                    }
+                    // The stream must stay open for the lifetime of the Bitmap.
+                    MemoryStream stream = new MemoryStream(a_abData, 4, length);
+                    return new Bitmap(stream);
 
                 }
                 else if (a_strType.StartsWith(typeof(Bitmap).ToString()))
