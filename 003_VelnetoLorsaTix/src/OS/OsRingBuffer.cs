@@ -441,7 +441,8 @@ namespace Velneto.LorsaTix.OS
 
             //check the write counter
             ReadRingBufferHeaderMemory();
-            if (m_ringbufferheadermemory.bWriteCounter == m_bWriteCounter)
+            if (m_ringbufferheadermemory.bWriteCounter == m_bWriteCounter &&
+                IsDataHeaderValid() == false)
             {
                 //no new data
                 return OsStatus.OsSts.NoData;
