@@ -179,7 +179,7 @@ namespace Velneto.LorsaTix.OS
 				try
 				{
 					// Shutdown before Close ends both directions of the stream. A failure is
-					// logged, and the socket reference is then left as it was.
+					// logged, and the socket is then closed as well.
 					m_socket.Shutdown(SocketShutdown.Both);
 					m_socket.Close();
 					m_socket = null;
@@ -187,6 +187,8 @@ namespace Velneto.LorsaTix.OS
 				catch (Exception e)
 				{
 					OsLog.WriteMessage(e.Message, 0);
+					m_socket.Close();
+					m_socket = null;
 				}
 			}
 
@@ -377,6 +379,8 @@ namespace Velneto.LorsaTix.OS
 						{
 							OsLog.WriteMessage("Unable to connect to socket: " + a_strAddress + ":" + a_strPort, 0);
 							OsLog.WriteMessage(e.Message, 0);
+							if (m_socket != null)
+								m_socket.Close();
 							m_socket = null;
 							return OsStatus.OsSts.Fail;
 						}
@@ -906,7 +910,7 @@ namespace Velneto.LorsaTix.OS
 							
 						try
 						{
-							Array.ConstrainedCopy(a_abData,(int)cbQBuf,abBufTmp,0,(int)cbBufToSend);
+							Array.ConstrainedCopy(a_abData,a_i32Offset + (int)cbQBuf,abBufTmp,0,(int)cbBufToSend);
 							// Priority 1 is used for every piece. POSIX queues deliver equal
 							// priorities in FIFO order, so the pieces arrive in sequence.
 							iret = mq_timedsend(m_amqdt[(int)OsSocketType.MessageQueueWriteOnly], abBufTmp, (uint)cbBufToSend, (uint)1, ref timespecTimeout);
