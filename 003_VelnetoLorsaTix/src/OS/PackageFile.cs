@@ -31,15 +31,16 @@ namespace Velneto.LorsaTix.OS
                 header.PackageVersion = a_strPackageVersion;
 
             DirectoryInfo directoryInfo = new DirectoryInfo(a_strDirPath);
+            string strBaseDir = directoryInfo.FullName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             FileInfo[] files = directoryInfo.GetFiles("*.*", SearchOption.AllDirectories);
             foreach (FileInfo file in files)
             {
                 string strInstallPath;
                 string strPath = file.DirectoryName;
-                if (strPath == directoryInfo.FullName)
+                if (strPath == strBaseDir)
                     strInstallPath = "";
                 else
-                    strInstallPath = strPath.Substring(directoryInfo.FullName.Length + 1);
+                    strInstallPath = strPath.Substring(strBaseDir.Length + 1);
                 if (a_blIncludeImages ||
                     (file.Extension.ToLowerInvariant() != ".tif" &&
                      file.Extension.ToLowerInvariant() != ".jpg"))
@@ -64,11 +65,12 @@ namespace Velneto.LorsaTix.OS
 
                     foreach (PackageFileInfo pfi in header.FileInfoList)
                     {
+                        long lWritten = 0;
                         try
                         {
                             using (FileStream fs = new FileStream(pfi.strLocalPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                             {
-                                Pump(fs, zgos, pfi.lSize);
+                                Pump(fs, zgos, pfi.lSize, ref lWritten);
                             }
                         }
                         catch (Exception e)
@@ -76,23 +78,24 @@ namespace Velneto.LorsaTix.OS
                             OsLog.WriteMessage("Failed to pack file: " + pfi.strLocalPath);
                             OsLog.WriteMessage(e.Message);
                             // A file that cannot be read is still given exactly lSize bytes, so
-                            // the stream stays aligned with the header. The entry becomes an error
-                            // message padded with zeros, or is left all zeros if even the short
-                            // message does not fit.
-                            char[] chErr = new char[pfi.lSize];
+                            // the stream stays aligned with the header. The unwritten rest of the entry
+                            // becomes an error message padded with zeros, or is left all zeros if even
+                            // the short message does not fit.
+                            long lRemain = pfi.lSize - lWritten;
+                            char[] chErr = new char[lRemain];
                             chErr.Initialize();
 
-                            if (pfi.lSize >= System.Text.Encoding.UTF8.GetByteCount(e.Message))
+                            if (lRemain >= System.Text.Encoding.UTF8.GetByteCount(e.Message))
                             {
                                 e.Message.CopyTo(0, chErr, 0, e.Message.Length);
                             }
-                            else if (pfi.lSize >= System.Text.Encoding.UTF8.GetByteCount("Failed to pack"))
+                            else if (lRemain >= System.Text.Encoding.UTF8.GetByteCount("Failed to pack"))
                             {
                                 //Should at least say something...
                                 String strErr = "Failed to pack";
                                 strErr.CopyTo(0, chErr, 0, strErr.Length);
                             }
-                            zgos.Write(System.Text.Encoding.UTF8.GetBytes(chErr), 0, (int)pfi.lSize);
+                            zgos.Write(System.Text.Encoding.UTF8.GetBytes(chErr), 0, (int)lRemain);
                         }
                     }
                 }
@@ -176,6 +179,8 @@ namespace Velneto.LorsaTix.OS
             FileStream fileStreamIn = new FileStream(a_strFilePath, FileMode.Open, FileAccess.Read);
             GZipStream zgis = new GZipStream(fileStreamIn, CompressionMode.Decompress);
             PackageHeader header = new PackageHeader();
+            try
+            {
             if (!header.ReadHeader(zgis))
             {
                 fileStreamIn.Seek(0, SeekOrigin.Begin);
@@ -290,8 +295,12 @@ namespace Velneto.LorsaTix.OS
                     File.SetLastAccessTimeUtc(strOutputFile, DateTime.FromFileTimeUtc(pfi.lLastAccessTime));
                 }
             }
-            zgis.Close();
-            fileStreamIn.Close();
+            }
+            finally
+            {
+                zgis.Close();
+                fileStreamIn.Close();
+            }
         }
 
         /// <summary>
@@ -313,7 +322,7 @@ namespace Velneto.LorsaTix.OS
         /// returns less than asked. A short read that is not at the end of the stream also counts
         /// as an error.
         /// </summary>
-        private static void Pump(Stream a_streamIn, Stream a_streamOut, long a_lBytes)
+        private static void Pump(Stream a_streamIn, Stream a_streamOut, long a_lBytes, ref long a_lWritten)
         {
             byte[] data = new byte[4096];
             while (a_lBytes > 0)
@@ -328,6 +337,7 @@ namespace Velneto.LorsaTix.OS
                     throw new Exception("Error reading in file (bytes mismatch)");
 
                 a_streamOut.Write(data, 0, iChunk);
+                a_lWritten += iChunk;
 
                 a_lBytes -= iChunk;
             }
