@@ -99,11 +99,13 @@ namespace Velneto.LorsaTix.OS
                     binWriter.Write(info.strVersion);
                     binWriter.Write(info.strFilename);
                     binWriter.Write(info.strInstallDir);
-                    // Times are always written, even when HeaderVersion has been set to version 1,
-                    // which would make such a header unreadable by ReadHeader.
-                    binWriter.Write(info.lCreationTime);
-                    binWriter.Write(info.lLastWriteTime);
-                    binWriter.Write(info.lLastAccessTime);
+                    // Times are written only when HeaderVersion is not version 1, matching ReadHeader.
+                    if (m_strHeaderVersion != strHEADERVERSION1)
+                    {
+                        binWriter.Write(info.lCreationTime);
+                        binWriter.Write(info.lLastWriteTime);
+                        binWriter.Write(info.lLastAccessTime);
+                    }
                 }
             }
             catch
@@ -158,9 +160,12 @@ namespace Velneto.LorsaTix.OS
             fileInfo.actionType = a_actionType;
 
             fileInfo.strInstallDir = a_strInstallPath;
-            fileInfo.lCreationTime = File.GetCreationTimeUtc(fileInfo.strLocalPath).ToFileTimeUtc();
-            fileInfo.lLastWriteTime = File.GetLastWriteTimeUtc(fileInfo.strLocalPath).ToFileTimeUtc();
-            fileInfo.lLastAccessTime = File.GetLastAccessTimeUtc(fileInfo.strLocalPath).ToFileTimeUtc();
+            if (fileInfo.strLocalPath.Length > 0)
+            {
+                fileInfo.lCreationTime = File.GetCreationTimeUtc(fileInfo.strLocalPath).ToFileTimeUtc();
+                fileInfo.lLastWriteTime = File.GetLastWriteTimeUtc(fileInfo.strLocalPath).ToFileTimeUtc();
+                fileInfo.lLastAccessTime = File.GetLastAccessTimeUtc(fileInfo.strLocalPath).ToFileTimeUtc();
+            }
 
             m_alFileInfo.Add(fileInfo);
             m_iNumFiles++;
