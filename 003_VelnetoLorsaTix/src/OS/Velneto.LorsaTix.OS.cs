@@ -453,6 +453,17 @@ namespace Velneto.LorsaTix.OS
 				return false;
 			}
 
+			// data must consist only of characters allowed in XML
+			try
+			{
+				XmlConvert.VerifyXmlChars(a_strData ?? "");
+			}
+			catch ( XmlException e )
+			{
+				OsLog.WriteMessage("Invalid characters in data for <" + m_strFile + ">: " + e.Message);
+				return false;
+			}
+
 			// build data to write
 			string strMessage =
 				"<?xml version='1.0' ?>\r\n" +
@@ -460,7 +471,7 @@ namespace Velneto.LorsaTix.OS
 					"\t<message>\r\n" +
 						"\t\t<stale>" + a_iStale.ToString(CultureInfo.InvariantCulture) + "</stale>\r\n" +
 						"\t\t<time>" + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "</time>\r\n" +
-						"\t\t<data><![CDATA[" + a_strData + "]]></data>\r\n" +
+						"\t\t<data><![CDATA[" + (a_strData ?? "").Replace("]]>", "]]]]><![CDATA[>") + "]]></data>\r\n" +
 					"\t</message>\r\n" +
 				"</osipc>\r\n";
 
