@@ -604,7 +604,14 @@ namespace Velneto.LorsaTix.SetupUnwizard
             if (_uninstallWizardError == null)
             {
                 // The bar is filled only when the log processed without error.
-                SectionConfirmationUpdateProgress(100);
+                if (worker != null)
+                {
+                    worker.ReportProgress(100);
+                }
+                else
+                {
+                    SectionConfirmationUpdateProgress(100);
+                }
             }
             // Delays completion by 250 ms, so the final progress state stays on screen at least
             // that long.
