@@ -211,8 +211,8 @@ namespace Velneto.LorsaTix.UI
                 case MessageBoxButtons.AbortRetryIgnore:
                 {
                     // With AbortRetryIgnore the row reads Retry, Ignore, Abort, so the caller's
-                    // default is remapped: Button1 (Abort) becomes column 3, while Button2 and
-                    // Button3 both land on column 1 (Retry).
+                    // default is remapped: Button1 (Abort) becomes column 3, Button2 (Retry)
+                    // column 1 and Button3 (Ignore) column 2.
                     if (m_messageboxdefaultbutton == MessageBoxDefaultButton.Button1)
                     {
                         m_messageboxdefaultbutton = MessageBoxDefaultButton.Button3;
@@ -223,7 +223,7 @@ namespace Velneto.LorsaTix.UI
                     }
                     else if (m_messageboxdefaultbutton == MessageBoxDefaultButton.Button3)
                     {
-                        m_messageboxdefaultbutton = MessageBoxDefaultButton.Button1;
+                        m_messageboxdefaultbutton = MessageBoxDefaultButton.Button2;
                     }
                     button1.Text = ms_strRetry;
                     button1.DialogResult = DialogResult.Retry;
