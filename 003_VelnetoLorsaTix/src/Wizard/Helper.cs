@@ -418,7 +418,9 @@ namespace Velneto.LorsaTix.Wizard
                 if (control.BackgroundImage != null)
                 {
                     OsLog.WriteDebugMessage("clear image");
+                    Image oldImage = control.BackgroundImage;
                     control.BackgroundImage = null;
+                    oldImage.Dispose();
                     control.BackColor = (backColorNoImage == null) ? Color.Transparent : backColorNoImage.Value;
 
                     if (_imageControls.Contains(control))
@@ -513,7 +515,7 @@ namespace Velneto.LorsaTix.Wizard
             {
                 // A partial image gets a canvas of OffsetRight by OffsetBottom pixels, and the
                 // image is drawn onto it further down.
-                bitmap = new Bitmap(WizardData.MainScreenImageSize.OffsetRight, WizardData.MainScreenImageSize.OffsetBottom, image.PixelFormat);
+                bitmap = new Bitmap(WizardData.MainScreenImageSize.OffsetRight, WizardData.MainScreenImageSize.OffsetBottom, ((image.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed) != 0) ? System.Drawing.Imaging.PixelFormat.Format32bppArgb : image.PixelFormat);
                 pixel = ((Bitmap)image).GetPixel(0, 0);
 
                 if (WizardData.MainScreenImageSize.BackColor != null)
@@ -581,9 +583,14 @@ namespace Velneto.LorsaTix.Wizard
                 //replaced with pictureBox below for high contrast
                 if (!SystemInformation.HighContrast)
                 {
+                    Image oldImage = control.BackgroundImage;
                     control.BackgroundImageLayout = (zoom == true) ? ImageLayout.Zoom : ImageLayout.Center;
                     control.BackgroundImage = bitmap;
                     control.BackColor = pixel;
+                    if (oldImage != null && oldImage != bitmap)
+                    {
+                        oldImage.Dispose();
+                    }
                     return pixel;
                 }
 
@@ -621,9 +628,14 @@ namespace Velneto.LorsaTix.Wizard
                     // as it was.
                     if (System.Drawing.SystemColors.ControlText.ToArgb() != pixel.ToArgb())
                     {
+                        Image oldImage = control.BackgroundImage;
                         control.BackgroundImageLayout = (zoom == true) ? ImageLayout.Zoom : ImageLayout.None;
                         control.BackgroundImage = bitmap;
                         control.BackColor = pixel;
+                        if (oldImage != null && oldImage != bitmap)
+                        {
+                            oldImage.Dispose();
+                        }
                         if (_form != null)
                         {
                             // The form takes the colour only when it is not fully transparent.
