@@ -47,7 +47,7 @@ namespace Velneto.LorsaTix.Wizard
                     FlipControl(control, flipAnchor);
                 }
 
-                if ((control is GroupBox) || (control is TabPage))
+                else if ((control is GroupBox) || (control is TabPage))
                 {
                     FlipControl(control, flipAnchor);
                 }
