@@ -32,6 +32,13 @@ namespace Velneto.LorsaTix.Wizard
             SetDefaultStyles();
             _wizardButtons.Add(this);
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                _wizardButtons.Remove(this);
+            base.Dispose(disposing);
+        }
         #endregion
 
 
