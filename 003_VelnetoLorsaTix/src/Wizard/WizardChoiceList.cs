@@ -281,6 +281,8 @@ namespace Velneto.LorsaTix.Wizard
                 OsLog.WriteMessage("    exception starting process: " + _list[i].Command + " " + e.Message + "\n\n" + e.StackTrace);
                 return string.Format(error, _list[i].TextForMessage, -1);
             }
+            // Only a started process holds a handle; the retry above reuses p, so it is disposed here.
+            p.Dispose();
             return "";
         }
 
