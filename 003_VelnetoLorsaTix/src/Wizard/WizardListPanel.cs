@@ -112,7 +112,7 @@ namespace Velneto.LorsaTix.Wizard
                             break;
                         case WizardListItemType.CheckboxCheckedDisabled:
                             if (!value)
-                                WizardListItemType = WizardListItemType.CheckboxUnchecked;
+                                WizardListItemType = WizardListItemType.CheckboxUncheckedDisabled;
                             break;
                         case WizardListItemType.RadiobuttonUnchecked:
                             if (value)
@@ -626,7 +626,7 @@ namespace Velneto.LorsaTix.Wizard
                     // The Checked setter ignores text kinds, so only checkbox and radio items are
                     // cleared here.
                     _wizardListPanelInfoList[j].Checked = (j == i);
-                    if (_wizardListPanelInfoList[j].Control != null)
+                    if (_wizardListPanelInfoList[j].Control is WizardListPanelRadioButton)
                         ((_wizardListPanelInfoList[j].Control as WizardListPanelRadioButton)).Checked = (j == i);
                 }
                 OsLog.WriteDebugMessage(">>>Option selected: " + _wizardListPanelInfoList[i].Name + ", checked=" + radioButtonChecked.ToString());
