@@ -180,6 +180,7 @@ namespace Velneto.LorsaTix.Wizard
             OsXmlTask.Status status = ScanBegin(out paperSource);
             if (status != OsXmlTask.Status.Success)
             {
+                ScanEnd(paperSource);
                 DeleteTempFile(fileFront);
                 DeleteTempFile(fileRear);
                 DeleteTempFile(fileBoth);
@@ -261,6 +262,9 @@ namespace Velneto.LorsaTix.Wizard
             if (!CombineImages(fileFront, fileRear, fileBoth))
             {
                 OsLog.WriteDebugMessage("   unable to create combined image");
+                DeleteTempFile(fileFront);
+                DeleteTempFile(fileRear);
+                DeleteTempFile(fileBoth);
                 return OsXmlTask.Status.Fail;
             }
             DeleteTempFile(fileFront);
