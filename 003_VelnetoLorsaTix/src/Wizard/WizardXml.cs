@@ -151,10 +151,11 @@ namespace Velneto.LorsaTix.Wizard
                 return dataList;
             }
 
+            XmlTextReader reader = null;
             try
             {
                 //open file for reading
-                XmlTextReader reader = new XmlTextReader(file);
+                reader = new XmlTextReader(file);
                 // A null resolver stops the reader from fetching external DTDs or entities that
                 // the file refers to.
                 reader.XmlResolver = null;
@@ -458,6 +459,7 @@ namespace Velneto.LorsaTix.Wizard
             {
                 OsLog.WriteMessage("Exception:\n" + section + "\n\n" + ex.ToString(), 0);
                 AddError(file);
+                if (reader != null) reader.Close();
                 dataList.Clear();
             }
 
@@ -497,10 +499,11 @@ namespace Velneto.LorsaTix.Wizard
                 return attribListReturned;
             }
 
+            XmlTextReader reader = null;
             try
             {
                 //open file for reading
-                XmlTextReader reader = new XmlTextReader(file);
+                reader = new XmlTextReader(file);
                 reader.XmlResolver = null;
                 bool gotOuterXmlTag = false;
 
@@ -584,6 +587,7 @@ namespace Velneto.LorsaTix.Wizard
             catch (Exception ex)
             {
                 OsLog.WriteMessage("Exception:\n\n" + ex.ToString(), 0);
+                if (reader != null) reader.Close();
                 attribListReturned.Clear();
             }
 
@@ -612,10 +616,11 @@ namespace Velneto.LorsaTix.Wizard
                 return values;
             }
 
+            XmlTextReader reader = null;
             try
             {
                 //open file for reading
-                XmlTextReader reader = new XmlTextReader(file);
+                reader = new XmlTextReader(file);
                 reader.XmlResolver = null;
                 bool gotOuterXmlTag = false;
 
@@ -688,7 +693,8 @@ namespace Velneto.LorsaTix.Wizard
 
                 //read each value item in the xml file
                 gotOuterXmlTag = false;
-                while (reader.Read()) {
+                bool emptyTag = reader.IsEmptyElement;
+                while (!emptyTag  &&  reader.Read()) {
 
                     //if we hit the end of this tag, we're done
                     if (reader.Depth == 2  &&  reader.NodeType == XmlNodeType.EndElement  &&  reader.Name == tag)
@@ -716,6 +722,7 @@ namespace Velneto.LorsaTix.Wizard
             {
                 OsLog.WriteMessage("Exception:\n" + section + "\n\n" + ex.ToString(), 0);
                 AddError(file);
+                if (reader != null) reader.Close();
                 values.Clear();
             }
 
@@ -745,10 +752,11 @@ namespace Velneto.LorsaTix.Wizard
                 return tagData;
             }
 
+            XmlTextReader reader = null;
             try
             {
                 //open file for reading
-                XmlTextReader reader = new XmlTextReader(file);
+                reader = new XmlTextReader(file);
                 reader.XmlResolver = null;
                 bool gotOuterXmlTag = false;
 
@@ -835,7 +843,8 @@ namespace Velneto.LorsaTix.Wizard
 
                     //read each tag item in the xml file
                     gotOuterXmlTag = false;
-                    while (reader.Read()) {
+                    bool emptyTag = reader.IsEmptyElement;
+                    while (!emptyTag  &&  reader.Read()) {
 
                         //if we hit the end of this section, we're done
                         if (reader.Depth == 1  &&  reader.NodeType == XmlNodeType.EndElement  &&  reader.Name == section)
@@ -871,6 +880,7 @@ namespace Velneto.LorsaTix.Wizard
             {
                 OsLog.WriteMessage("Exception:\n" + section + "\n\n" + ex.ToString(), 0);
                 AddError(file);
+                if (reader != null) reader.Close();
                 tagData.Clear();
             }
 
@@ -898,10 +908,11 @@ namespace Velneto.LorsaTix.Wizard
                 return false;
             }
 
+            XmlTextReader reader = null;
             try
             {
                 //open file for reading
-                XmlTextReader reader = new XmlTextReader(file);
+                reader = new XmlTextReader(file);
                 reader.XmlResolver = null;
                 bool gotOuterXmlTag = false;
 
@@ -952,6 +963,7 @@ namespace Velneto.LorsaTix.Wizard
             {
                 OsLog.WriteMessage("Exception:\n" + section + "\n\n" + ex.ToString(), 0);
                 AddError(file);
+                if (reader != null) reader.Close();
                 return false;
             }
         }
