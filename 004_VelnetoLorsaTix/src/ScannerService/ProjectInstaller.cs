@@ -226,8 +226,8 @@ namespace Velneto.LorsaTix.ScannerService
                             }
                             catch (Exception ex)
                             {
+                                // Logged only, so the original uninstall error is the one rethrown.
                                 OsLog.WriteMessage(ex.Message, 0);
-                                throw;
                             }
                         }
                         throw;
@@ -455,9 +455,10 @@ namespace Velneto.LorsaTix.ScannerService
             // the domain SID is the prefix for local domain-user accounts (as opposed to groups)
             // the "Domain Users" is suffix "-513", which should show up as the second lowest number in "Local Users And Groups" and
             // it's the "DOMAIN" column
-            if (WindowsIdentity.GetCurrent().User.AccountDomainSid != null)
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            if (identity.User.AccountDomainSid != null)
             {
-                if (WindowsDesktopCreateTask("<GroupId>" + WindowsIdentity.GetCurrent().User.AccountDomainSid.ToString() + "-513</GroupId>") == true)
+                if (WindowsDesktopCreateTask("<GroupId>" + identity.User.AccountDomainSid.ToString() + "-513</GroupId>") == true)
                 {
                     return true;
                 }
@@ -546,7 +547,9 @@ namespace Velneto.LorsaTix.ScannerService
         {
             // ".xml" is appended to the temp name, and that exact path is written, passed to
             // schtasks, and deleted on every way out of the try block, including before a rethrow.
-            string tmp = Path.GetTempFileName() + ".xml";
+            string tmpBase = Path.GetTempFileName();
+            string tmp = tmpBase + ".xml";
+            OsFile.Delete(tmpBase);
             OsLog.WriteDebugMessage("Enter method: " + user, 0);
             try
             {
@@ -798,11 +801,16 @@ namespace Velneto.LorsaTix.ScannerService
                         OsLog.WriteMessage("   could not run sc.exe", 0);
                         return false;
                     }
-                    // True is reported once sc.exe exits within 180000 ms; a timeout returns false
-                    // while sc.exe may still be running.
+                    // True is reported once sc.exe exits with code 0 within 180000 ms; a timeout
+                    // returns false while sc.exe may still be running.
                     if (process.WaitForExit(180000) == false) // 3 minutes
                     {
                         OsLog.WriteDebugMessage("   sc.exe did NOT finish in time", 0);
+                        return false;
+                    }
+                    if (process.ExitCode != 0)
+                    {
+                        OsLog.WriteMessage("   sc.exe failed with exit code: " + process.ExitCode.ToString(CultureInfo.InvariantCulture), 0);
                         return false;
                     }
                     OsLog.WriteDebugMessage("   sc.exe has completed", 0);
