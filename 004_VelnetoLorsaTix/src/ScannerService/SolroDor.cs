@@ -46,9 +46,13 @@ namespace Velneto.LorsaTix.ScannerService
         {
             OsLog.WriteDebugMessageAlways("Service is stopping");
 
-            if (_backgroundprocess != null)
+            // Read once: the worker's completion runs OnStop again on its own thread and clears the
+            // field while Stop waits here.
+            BackgroundProcess backgroundprocess = _backgroundprocess;
+            if (backgroundprocess != null)
             {
-                _backgroundprocess.Stop();
+                backgroundprocess.Stop();
+                backgroundprocess.Dispose();
                 // Clearing the field after Stop makes later session and power events, and a second
                 // OnStop, do nothing.
                 _backgroundprocess = null;
@@ -139,10 +143,10 @@ namespace Velneto.LorsaTix.ScannerService
                 if (components != null)
                 {
                     components.Dispose();
-                    if (_backgroundprocess != null)
-                    {
-                        _backgroundprocess.Dispose();
-                    }
+                }
+                if (_backgroundprocess != null)
+                {
+                    _backgroundprocess.Dispose();
                 }
             }
             base.Dispose(disposing);
@@ -935,7 +939,8 @@ namespace Velneto.LorsaTix.ScannerService
                 // uninstall or restart itself.
                 var args = "-uw -f \"" + _fileToWaitFor.Replace("\"", "") + "\" " +
                            "-wf " + _waitInSecondsForFile.ToString(CultureInfo.InvariantCulture) + " " +
-                           "-ws " + _waitInSecondsForStart.ToString(CultureInfo.InvariantCulture);
+                           "-ws " + _waitInSecondsForStart.ToString(CultureInfo.InvariantCulture) +
+                           (_doDelete ? "" : " -nd");
                 using (var process = new Process())
                 {
                     process.StartInfo = new ProcessStartInfo(path, args);
