@@ -842,9 +842,8 @@ namespace Velneto.LorsaTix.SetupWizard
 				string explorerPath = OsFile.PathAppend (
 					OsFile.PathBase(Environment.GetFolderPath(System.Environment.SpecialFolder.System), true),
 					"explorer.exe");
-				// Replaces the start info set above, so UseShellExecute and the window style
-				// settings do not apply to this launch.
-				p.StartInfo = new System.Diagnostics.ProcessStartInfo( explorerPath, launchString);
+				p.StartInfo.FileName = explorerPath;
+				p.StartInfo.Arguments = launchString;
 				p.Start();
 			}
 			catch
