@@ -333,12 +333,13 @@ namespace Velneto.LorsaTix.SetupWizard
             _installdrvletSteps = 0;
 
             // The total has one extra slot for step 0, so a fresh run reports 0 of N. With two
-            // copy entries the total is 6 + 2*2 = 10.
+            // copy entries the total is 7 + 2*2 = 11.
             _installdrvletSteps++; // _installdrvletStep == 0 is "not ready"
             _installdrvletSteps++; // check prereq
             _installdrvletSteps++; // check InUse
             _installdrvletSteps++; // check diskspace
             _installdrvletSteps++; // uninstall
+            _installdrvletSteps++; // stop kacfgmgr
             _installdrvletSteps += _installdrvletCopyInfo.Count * 2; // install
             _installdrvletSteps++; // restart kacfgmgr
 
@@ -374,9 +375,8 @@ namespace Velneto.LorsaTix.SetupWizard
             _installdrvletItem = _installdrvletStep;
 
             itemCurrent = _installdrvletStep;
-            // The worker can raise the step past the total computed in InstallDrvletStart, so the
-            // value shown is capped at the total. For example, a step of 11 with a total of 10 is
-            // shown as 10 of 10.
+            // The value shown is capped at the total computed in InstallDrvletStart, which counts
+            // every step the worker makes.
             if (itemCurrent > _installdrvletSteps)
                 itemCurrent = _installdrvletSteps;
 
