@@ -100,7 +100,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
             // Text and SelectedValue returns its Value.
             this.DisplayMember = "Text";
             this.ValueMember = "Value";
-            MaxDropDownItems = a_enumitem.Options.Count;
+            MaxDropDownItems = Math.Min(a_enumitem.Options.Count, 100);
          }
          // Clearing the last value makes the next SetValue apply its selection even if the value
          // matches the one before the reload.
@@ -163,11 +163,11 @@ namespace Velneto.LorsaTix.UI.DriverForms
          string strSelect = a_valueitem.Value;
          if (m_strLast != strSelect)
          {
-            // Setting m_strLast after SelectedValue still lets OnSelectedValueChanged see the
-            // change and raise SettingChanged. A value missing from the options leaves the
-            // selection as it is, but it is still recorded as last.
-            SelectedValue = strSelect;
+            // m_strLast is set before SelectedValue, so OnSelectedValueChanged sees no change and
+            // raises no SettingChanged. A value missing from the options leaves the selection as
+            // it is, but it is still recorded as last.
             m_strLast = strSelect;
+            SelectedValue = strSelect;
          }
          return true;
       }
