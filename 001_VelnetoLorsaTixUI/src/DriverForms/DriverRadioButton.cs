@@ -41,8 +41,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
             bool p_blChecked = (ValueForChecked == a_valueitem.Value);
             if (p_blChecked != m_blLast)
             {
-                Checked = p_blChecked;
                 m_blLast = p_blChecked;
+                Checked = p_blChecked;
             }
             return true;
         }
