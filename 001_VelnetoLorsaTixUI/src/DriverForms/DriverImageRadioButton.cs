@@ -60,8 +60,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
       // driver's own value back as a SettingChanged event.
       if(blChecked != m_blLast)
       {
-        Checked = blChecked;
         m_blLast = blChecked;
+        Checked = blChecked;
       }
       return true;
     }
