@@ -235,6 +235,14 @@ namespace Velneto.LorsaTix.Tests
                 Assert.True(drivercheckedlistbox.GetItemChecked(1));
                 // the drop list shows the panel of its value and hides the others
                 Assert.Equal(new[] { false, true }, new[] { panelAdf.Visible, panelFlatbed.Visible });
+                // the driver's own values are not reported back to it
+                int iPicks = listCheck.Count + listRadio.Count + listImageRadio.Count + listDrop.Count + listRange.Count;
+                foreach (string[] astr in new[] { new[] { "c_duplex", "off" }, new[] { "c_color", "rgb" }, new[] { "c_color", "bw" }, new[] { "c_source", "auto" }, new[] { "c_level", "2" } })
+                {
+                    drivercontrolmanager.SetValues(new ValueItem(astr[0], astr[1]));
+                }
+                Assert.Equal(new object[] { false, true, "auto", "2" }, new object[] { drivercheckbox.Checked, driverradiobuttonA.Checked, driverdroplist.SelectedValue, driverdroplistrange.SelectedValue });
+                Assert.Equal(iPicks, listCheck.Count + listRadio.Count + listImageRadio.Count + listDrop.Count + listRange.Count);
 
                 // the list view shows the driver's list data and passes it on; a click while locked selects nothing
                 UiListData uilistdata = new UiListData(UiListData.ListType.Complete, new List<Argument> { new Argument("selectedindex", "0"),
@@ -325,6 +333,15 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal(20m, drivertrackbar.NumericUpDown.Value);
                 Assert.Equal(new[] { "v_date=2027/01/02 03:04:05.006" }, listDate);
                 Assert.Equal(new[] { "v_mode=best" }, listMode);
+
+                // the driver's own values are not reported back to it; a shorter text keeps the caret within it
+                drivercontrolmanager.SetValues(new ValueItem("v_name", "abc"));
+                drivertextbox.Select(3, 0);
+                drivercontrolmanager.SetValues(new ValueItem("v_name", "x"));
+                drivercontrolmanager.SetValues(new ValueItem("v_date", "2026/12/18 10:30:00.000"));
+                Assert.Equal("x", drivertextbox.Text);
+                Assert.Equal(new[] { "v_name=ab" }, listText);
+                Assert.Equal(new[] { "v_date=2027/01/02 03:04:05.006" }, listDate);
             }
             finally
             {

@@ -161,6 +161,13 @@ namespace Velneto.LorsaTix.Tests
                 drivertoolstripbuttonZoomIn.PerformClick();
                 Assert.Equal(driverpreviewcontrol.ZoomLevel, Math.Round(driverpreviewcontrol.ZoomLevel));
                 Assert.True(picturebox.Width > iWidth);
+
+                // a black and white page (an indexed bitmap) is shown too
+                Bitmap bitmapBitonal = new Bitmap(850, 1100, System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
+                bitmapBitonal.SetResolution(100, 100);
+                driverpreviewcontrol.Image = bitmapBitonal;
+                driverpreviewcontrol.ZoomToFit(-1, -1);
+                Assert.Equal((int)(10200 * rulercontrol.ZoomFactor), picturebox.Image.Width);
             }
             finally
             {
