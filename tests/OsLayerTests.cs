@@ -74,6 +74,12 @@ namespace Velneto.LorsaTix.Tests
             Assert.False(File.Exists(Path.Combine(strRoot, "target2", "sub", "deeper", "c.jpg")));
             Assert.True(File.Exists(Path.Combine(strRoot, "target2", "sub", "b.bin")));
 
+            // A folder named with a trailing separator packs the same paths.
+            string strSeparator = Path.Combine(strRoot, "separator.pkg");
+            Assert.True(PackageFile.PackageDirectory(strSeparator, strSource + Path.DirectorySeparatorChar, true, null));
+            PackageFile.Unpack(strSeparator, Path.Combine(strRoot, "target4"));
+            Assert.Equal(abData, File.ReadAllBytes(Path.Combine(strRoot, "target4", "sub", "b.bin")));
+
             // An entry whose folder climbs out of the target is refused and nothing is written there.
             PackageHeader packageheader = new PackageHeader();
             Assert.True(packageheader.Add(Path.Combine(strSource, "a.txt"), "../escaped", PackageFileInfo.Action.Copy));
