@@ -52,8 +52,8 @@ namespace Velneto.LorsaTix.SetupWizard
             switch (step)
             {
                 case 0:
-                    // Next stays disabled when coming back from a later step or when the run
-                    // failed.
+                    // Previous stays disabled when coming back from a later step or when the run
+                    // failed; Next (Done) stays enabled, as a silent run presses it.
                     ButtonVisibility visibilityNext = (fromPrevious || (!_completedSuccess)) ? ButtonVisibility.Disabled : ButtonVisibility.Enabled;
                     if (SectionCompletedShowApp())
                     {
