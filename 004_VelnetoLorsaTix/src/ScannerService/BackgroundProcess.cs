@@ -296,7 +296,7 @@ namespace Velneto.LorsaTix.ScannerService {
 		#region methods
 
 		/// <summary>
-		/// Issue #87670-6: When Capture Pro switches to another named local user and there are multiple local users logged in,
+		/// When Capture Pro switches to another named local user and there are multiple local users logged in,
 		/// the session id is always set to 1, thus does not notice the switch.
 		/// 
 		/// This method walks all user sessions and returns the first user that is active (i.e. in console session and connected).
@@ -394,7 +394,7 @@ namespace Velneto.LorsaTix.ScannerService {
 		}
 
 		/// <summary>
-		/// Issue #87670-6: When Capture Pro switches to another named local user and there are multiple local users logged in,
+		/// When Capture Pro switches to another named local user and there are multiple local users logged in,
 		/// the session id is always set to 1, thus does not notice the switch.
 		/// </summary>
 		/// <param name="logPrefix"></param>
