@@ -291,6 +291,15 @@ namespace Velneto.LorsaTix.UI.DriverForms
         }
 
         /// <summary>
+        /// The pixel format of a copy drawn from a_bitmap: its own, except that an indexed format,
+        /// which no Graphics can draw on, becomes 32 bpp ARGB.
+        /// </summary>
+        private static PixelFormat DrawablePixelFormat(Bitmap a_bitmap)
+        {
+            return (a_bitmap.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : a_bitmap.PixelFormat;
+        }
+
+        /// <summary>
         /// Retain image size but don't exceed control's display area
         /// </summary>
         private Bitmap CreateImageClipped(Bitmap a_bitmap, Rectangle a_rect)
@@ -311,8 +320,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
 
             // The copy keeps the pixel format of the source bitmap, except that indexed formats
             // are copied as 32 bpp ARGB.
-            Bitmap r = new Bitmap(w, h, (a_bitmap.PixelFormat & PixelFormat.Indexed) != 0
-                ? PixelFormat.Format32bppArgb : a_bitmap.PixelFormat);
+            Bitmap r = new Bitmap(w, h, DrawablePixelFormat(a_bitmap));
             using (Graphics g = Graphics.FromImage(r))
             {
                 g.DrawImageUnscaledAndClipped(a_bitmap, new Rectangle(0, 0, w, h));
@@ -382,8 +390,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
             // is a separate image.
             if (blClip)
             {
-                using (Bitmap b = new Bitmap(new_width, new_height, (a_bitmap.PixelFormat & PixelFormat.Indexed) != 0
-                    ? PixelFormat.Format32bppArgb : a_bitmap.PixelFormat))
+                using (Bitmap b = new Bitmap(new_width, new_height, DrawablePixelFormat(a_bitmap)))
                 {
                     using (Graphics g = Graphics.FromImage(b))
                     {
@@ -394,8 +401,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 }
             }
 
-            Bitmap r = new Bitmap(new_width, new_height, (a_bitmap.PixelFormat & PixelFormat.Indexed) != 0
-                ? PixelFormat.Format32bppArgb : a_bitmap.PixelFormat);
+            Bitmap r = new Bitmap(new_width, new_height, DrawablePixelFormat(a_bitmap));
             using (Graphics g = Graphics.FromImage(r))
             {
                 g.DrawImage(a_bitmap, 0, 0, new_width, new_height);
