@@ -170,7 +170,10 @@ namespace Velneto.LorsaTix.Tests
             DriverListView driverlistview = new DriverListView { SettingName = "c_jobs", Top = 290, Height = 80, View = View.Details };
             DriverDropListRange driverdroplistrange = new DriverDropListRange { SettingName = "c_level", Top = 380 };
             DriverListBoxImageFile driverlistboximagefile = new DriverListBoxImageFile { SettingName = "c_stamp", Top = 410, Height = 60, Width = 120 };
-            DriverFormBase driverformbase = Show(drivercheckbox, driverradiobuttonA, driverimageradiobutton, driverdroplist, panelAdf, panelFlatbed, driverlistbox, drivercheckedlistbox, driverlistview, driverdroplistrange, driverlistboximagefile);
+            DriverListBox driverlistboxMulti = new DriverListBox { SettingName = "c_sides", SelectionMode = SelectionMode.MultiExtended, Left = 300, Height = 60 };
+            DriverTreeView drivertreeview = new DriverTreeView { Left = 300, Top = 70, Height = 60 };
+            drivertreeview.Nodes.AddRange(new[] { new TreeNode("a"), new TreeNode("b") });
+            DriverFormBase driverformbase = Show(drivercheckbox, driverradiobuttonA, driverimageradiobutton, driverdroplist, panelAdf, panelFlatbed, driverlistbox, drivercheckedlistbox, driverlistview, driverdroplistrange, driverlistboximagefile, driverlistboxMulti, drivertreeview);
             string strDir = Env.NewDir("stamps");
             string[] astrStamps = new[] { "a.png", "b.png" }.Select(s => Path.Combine(strDir, s)).ToArray();
             foreach (string strStamp in astrStamps)
@@ -181,7 +184,9 @@ namespace Velneto.LorsaTix.Tests
             {
                 DriverControlManager drivercontrolmanager = new DriverControlManager();
                 drivercontrolmanager.DiscoverControls(driverformbase);
+                List<string> listDropAll = Changes(driverdroplist);
                 drivercontrolmanager.SetEnums(Enum("c_source", "adf", "flatbed", "auto"));
+                drivercontrolmanager.SetEnums(Enum("c_sides", "front", "back", "both"));
                 drivercontrolmanager.SetEnums(Enum("c_pages", "all", "odd", "even"));
                 drivercontrolmanager.SetEnums(Enum("c_pages", "all", "odd", "even"));
                 drivercontrolmanager.SetEnums(Enum("c_stamp", astrStamps));
@@ -207,6 +212,10 @@ namespace Velneto.LorsaTix.Tests
                 driverdroplistrange.SelectedIndex = 2;
                 On(driverlistboximagefile, "OnMouseDown", Mouse);
                 driverlistboximagefile.SelectedIndex = 1;
+                On(drivertreeview, "OnMouseDown", Mouse);
+                drivertreeview.SelectedNode = drivertreeview.Nodes[1];
+                On(drivertreeview, "OnMouseUp", Mouse);
+                Assert.NotSame(drivertreeview.Nodes[1], drivertreeview.SelectedNode);
                 Assert.Empty(listCheck.Concat(listImageRadio).Concat(listDrop).Concat(listList).Concat(listRange).Concat(listStamp));
                 Assert.Equal(new object[] { false, false, "adf", "all", false }, new object[] { drivercheckbox.Checked, driverimageradiobutton.Checked, driverdroplist.SelectedValue, driverlistbox.SelectedValue, drivercheckedlistbox.GetItemChecked(1) });
                 On(drivercheckedlistbox, "OnMouseUp", Mouse);
@@ -233,6 +242,16 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal(new[] { "c_source=flatbed" }, listDrop);
                 Assert.Equal(new[] { "c_pages=even" }, listList);
                 Assert.True(drivercheckedlistbox.GetItemChecked(1));
+                drivertreeview.SelectedNode = drivertreeview.Nodes[1];
+                Assert.Same(drivertreeview.Nodes[1], drivertreeview.SelectedNode);
+                // a multi-select list: the user picks one, the driver sends three, the user drops one
+                List<string> listMulti = Changes(driverlistboxMulti);
+                driverlistboxMulti.SetSelected(0, true);
+                drivercontrolmanager.SetValues(new ValueItem("c_sides", null, null, new List<string> { "front", "back", "both" }));
+                driverlistboxMulti.SetSelected(2, false);
+                Assert.Equal(new[] { "c_sides=front", "c_sides=front,back" }, listMulti);
+                // the drop list reported only its options' values, also while its options were bound
+                Assert.All(listDropAll, s => Assert.Matches("^c_source=(adf|flatbed|auto)$", s));
                 // the drop list shows the panel of its value and hides the others
                 Assert.Equal(new[] { false, true }, new[] { panelAdf.Visible, panelFlatbed.Visible });
                 // the driver's own values are not reported back to it

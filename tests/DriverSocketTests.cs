@@ -163,6 +163,24 @@ namespace Velneto.LorsaTix.Tests
                     }
                     Assert.Equal(new[] { "1:showbegin:n1", "2:reportvalues:n2", "3:reportlabels:n3", "4:reportimage:n4", "5:uiexit:n5" }, listTasks);
                 }
+                // tasks and the exit in one burst: the socket thread has ended before they are taken, and all come in order
+                taskindispatcher.Stop();
+                taskindispatcher = new TaskInDispatcher();
+                executor = new Executor();
+                taskindispatcher.TaskExecutor = executor;
+                Assert.True(taskindispatcher.Start("127.0.0.1", Port(tcplistener)));
+                using (TcpClient tcpclient = Accept(tcplistener))
+                {
+                    byte[] abBurst = Frame(1, "showbegin").Concat(Frame(2, "reportvalues")).Concat(Frame(3, "reportlabels")).Concat(Frame(4, "uiexit")).ToArray();
+                    tcpclient.GetStream().Write(abBurst, 0, abBurst.Length);
+                    List<string> listTasks = new List<string>();
+                    OsXmlTask osxmltask;
+                    while (executor.Tasks.TryTake(out osxmltask, listTasks.Count < 4 ? 10000 : 1000))
+                    {
+                        listTasks.Add(osxmltask.TaskId + ":" + osxmltask.Commands.Single().Name);
+                    }
+                    Assert.Equal(new[] { "1:showbegin", "2:reportvalues", "3:reportlabels", "4:uiexit" }, listTasks);
+                }
             }
             finally
             {

@@ -155,6 +155,10 @@ namespace Velneto.LorsaTix.Tests
                 DriverFormsTests.On(picturebox, "OnMouseUp", mouse(pointRotate.X - 12, pointRotate.Y + 6));
                 int iAngle = Convert.ToInt32(listvalueitemSent.Last(v => v.Id == "imageskewangle").Value);
                 Assert.True(iAngle != 0 && iAngle % 10000 == 0 && Math.Abs(iAngle) <= 450000, iAngle.ToString());
+                // by the angle the grip was turned through about the top-left grip, to the nearest degree
+                Point pointPivot = ((Rectangle)objectFrame.GetType().GetField("m_rectangleGripTopLeft", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(objectFrame)).Location;
+                Func<Point, double> angleOf = p => 180 / Math.PI * Math.Atan2(p.Y - pointPivot.Y, p.X - pointPivot.X);
+                Assert.Equal(Math.Round(angleOf(new Point(pointRotate.X - 12, pointRotate.Y + 6)) - angleOf(rectangleGrip.Location)), iAngle / 10000);
 
                 // zoom in doubles the page on screen
                 int iWidth = picturebox.Width;

@@ -540,19 +540,9 @@ namespace Velneto.LorsaTix.UI
       bool blAngleUp = iAngle > Angle10000Degrees;
       while (true)
       {
-        // When the target angle fits, the loop still moves one mouse step back toward the old
-        // angle before it leaves. So the angle that is kept is one m_iAngleStepMouse short of the
-        // one that was tested.
+        // The first angle that fits, on the way back toward the old angle, is the one kept.
         if (DoesFrameFit(m_rectangleUnscaled, iAngle / (float)m_iAngleFactor))
         {
-          if (blAngleUp)
-          {
-            iAngle -= m_iAngleStepMouse;
-          } // if
-          else
-          {
-            iAngle += m_iAngleStepMouse;
-          } // else
           break;
         } // if
         else

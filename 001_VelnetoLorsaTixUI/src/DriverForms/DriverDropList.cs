@@ -95,11 +95,11 @@ namespace Velneto.LorsaTix.UI.DriverForms
          }
          else
          {
-            DataSource = a_enumitem.Options;
-            // DisplayMember and ValueMember are set after DataSource, so each option shows its
-            // Text and SelectedValue returns its Value.
+            // DisplayMember and ValueMember are set before DataSource, so each option shows its
+            // Text and SelectedValue returns its Value from the first selection on.
             this.DisplayMember = "Text";
             this.ValueMember = "Value";
+            DataSource = a_enumitem.Options;
             MaxDropDownItems = Math.Min(a_enumitem.Options.Count, 100);
          }
          // Clearing the last value makes the next SetValue apply its selection even if the value

@@ -728,12 +728,14 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 return;
             }
             SelectedItems.Clear();
+            m_aiLast = new List<int>();
             for (int index = 0; index < Items.Count; index++)
             {
                 ValueItem valueitem = Items[index] as ValueItem;
                 if (valueitem != null && a_astrValueList.Contains(valueitem.Value))
                 {
                     SetSelected(index, true);
+                    m_aiLast.Add(index);
                     if (iFirstSelected < 0)
                     {
                         iFirstSelected = index;
@@ -861,6 +863,7 @@ namespace Velneto.LorsaTix.UI.DriverForms
         protected override void OnMouseUp(MouseEventArgs e)
         {
             m_blMouseIsDown = false;
+            m_blDeny = false;
             base.OnMouseUp(e);
         }
 

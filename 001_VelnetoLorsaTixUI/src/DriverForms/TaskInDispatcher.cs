@@ -168,7 +168,8 @@ namespace Velneto.LorsaTix.UI.DriverForms
                 // Check to make sure socket thread is alive --
                 //  if it's dead and we got a uiexit or interfaceclose 
                 //  then let out remaining package. Otherwise goodbye.
-                if ((null == m_threadSocket) || (false == m_threadSocket.IsAlive))
+                //  Tasks it queued before it ended are handed out first.
+                if (((null == m_threadSocket) || (false == m_threadSocket.IsAlive)) && (null == m_astrTasks[m_iNextTaskFromQ]))
                 {
                     OsLog.WriteDebugMessage("m_threadsocket is null or !alive; which should be ok", OsLog.SeverityLevel.Error);
                     if ((String.IsNullOrEmpty(m_strExitCloseTask) == false))
