@@ -64,8 +64,10 @@ namespace Velneto.LorsaTix.Tests
             string strName = Unique("ev");
             OsSync ossync = new OsSync();
             Assert.Equal(OsStatus.OsSts.Success, ossync.EventCreate(strName));
+            string strFile = Path.Combine(OsCfg.GetRootCommonDirectory(), "event_" + strName);
             try
             {
+                Assert.True(File.Exists(strFile));
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 Assert.Equal(OsStatus.OsSts.Timeout, ossync.EventWait(300));
                 Assert.InRange(stopwatch.ElapsedMilliseconds, 250, 3000);
@@ -88,6 +90,8 @@ namespace Velneto.LorsaTix.Tests
             {
                 ossync.EventClose();
             }
+            // the last one to close removes the event's file
+            Assert.False(File.Exists(strFile));
         }
 
         [Fact]
@@ -137,6 +141,20 @@ namespace Velneto.LorsaTix.Tests
                 Assert.Equal(OsStatus.OsSts.Success, ossync.MutexClaim(5000, out strOwner));
                 Assert.Equal(strName, strOwner);
                 ossync.MutexRelease(strName);
+
+                // an opener's release frees it, and so does closing an opener that holds it, also once another one takes its place
+                OsSync ossyncOpener = new OsSync(), ossyncNext = new OsSync();
+                Assert.Equal(OsStatus.OsSts.Success, ossyncOpener.MutexOpen(strName));
+                Assert.Equal(OsStatus.OsSts.Success, ossyncOpener.MutexClaim(0, out strOwner));
+                ossyncOpener.MutexRelease(strName);
+                Assert.Equal(OsStatus.OsSts.Success, ossync.MutexClaim(0, out strOwner));
+                ossync.MutexRelease(strName);
+                Assert.Equal(OsStatus.OsSts.Success, ossyncOpener.MutexClaim(0, out strOwner));
+                ossyncOpener.MutexClose();
+                Assert.Equal(OsStatus.OsSts.Success, ossyncNext.MutexOpen(strName));
+                Assert.Equal(OsStatus.OsSts.Success, ossync.MutexClaim(0, out strOwner));
+                ossync.MutexRelease(strName);
+                ossyncNext.MutexClose();
             }
             finally
             {

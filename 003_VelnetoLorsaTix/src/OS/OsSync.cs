@@ -501,12 +501,14 @@ namespace Velneto.LorsaTix.OS
                     UInt64 u64FlagIndex = m_ossyncpublic.aossyncobject[m_iObject].u64FlagIndex;
                     if (m_ossyncpublic.aossyncflag[u64FlagIndex].u64OsSyncType == (UInt64)OsSyncType.Mutex)
                     {
-                        // For a mutex flag, ownership is claimed for this object while the lock is
-                        // held, before its slot is cleared.
-                        LockManager(OsSyncLockManager.MutexLock, m_iObject, (int)u64FlagIndex);
+                        // For a mutex flag, a mutex this object owns is released while the lock is
+                        // held, before its slot is cleared, and the waiters are woken below.
+                        LockManager(OsSyncLockManager.MutexUnlock, m_iObject, (int)u64FlagIndex);
+                        m_ossyncpublic.aossyncflag[u64FlagIndex].vi64Condition = 1;
                     }
                     blMutex = UnregisterObject();
                     Unlock();
+                    pthread_cond_broadcast(m_intptrPthreadcondt);
 
                     // these are only destroyed if there are no more objects using the resources
                     if(!blMutex)
@@ -674,7 +676,7 @@ namespace Velneto.LorsaTix.OS
                         {
                             OsLog.WriteMessage("sync>>> CreateGnuLink failed...", 0);
                             Close();
-                            return OsStatus.OsSts.Success;
+                            return OsStatus.OsSts.Fail;
                         }
                     }
                 }
@@ -776,8 +778,9 @@ namespace Velneto.LorsaTix.OS
                     return OsStatus.OsSts.Fail;
                 }
                 // The mode is set only after the slot is registered, so a failed open leaves the
-                // instance unused.
+                // instance unused. An opened object always has a name.
                 m_ossyncmode = OsSyncMode.Open;
+                m_ossyncstruct = OsSyncStruct.Named;
 
                 #endregion IS LINUX
             }
@@ -1530,7 +1533,7 @@ namespace Velneto.LorsaTix.OS
                     m_szFileLink = "";
                 }
             }
-            if (m_szFileGroup == null && m_szFileGroup != "")
+            if (m_szFileGroup != null && m_szFileGroup != "")
             {
                 // if there are any objects to track, the file is not deleted with this object
                 for (int i = 0; i < OS_MAX_OBJECTS; ++i)
