@@ -225,7 +225,8 @@ namespace Velneto.LorsaTix.Tests
         public void IpcActionsReachTheRunningWorker()
         {
             string log = StartServices(0);
-            var backgroundprocess = new BackgroundProcess(null);
+            var completed = new ManualResetEvent(false);
+            var backgroundprocess = new BackgroundProcess(() => completed.Set());
             try
             {
                 backgroundprocess.Start(InterfaceLoadType.Service);
@@ -254,6 +255,9 @@ namespace Velneto.LorsaTix.Tests
                 Assert.True(WaitFor(() => !backgroundprocess.IsBusy() && !Loaded("self")));
                 InOrder(Read(log), "received request to pause/unload DLL", "<interfaceclose>", "received request to re-start/load DLL", "<interfaceopen>",
                     "received request to stop and exit", "<monitorend>", "<interfaceclose>", "end of worker");
+                // an event that arrives once the worker has ended is dropped
+                Assert.True(completed.WaitOne(20000));
+                backgroundprocess.PowerChange(true);
             }
             finally
             {

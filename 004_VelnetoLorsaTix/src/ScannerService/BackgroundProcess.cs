@@ -612,7 +612,7 @@ namespace Velneto.LorsaTix.ScannerService {
 		private void ActionAdd(Action action, bool signal = true) {
 			lock (_lock) {
 				_actions.Add(action);
-				if (signal) {
+				if (signal && _event != null) { // null once the worker has completed; the next Start clears the queue
 					_event.Set();
 				}
 			}
@@ -777,9 +777,11 @@ namespace Velneto.LorsaTix.ScannerService {
 		private void _bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
 			OsLog.Console.WriteDebugMessageAlways("background completed", false);  // the console is being used by "consolle" mode
 
-			if (_event != null) {
-				_event.Close();  //You must call the Close method to release all resources. The system automatically releases these resources when the garbage collector frees the ManualResetEvent object. However, garbage collection can occur at an indeterminate time. To force the release of resources, call the Close method.
-				_event = null;
+			lock (_lock) { // ActionAdd sets the event under this lock
+				if (_event != null) {
+					_event.Close();  //You must call the Close method to release all resources. The system automatically releases these resources when the garbage collector frees the ManualResetEvent object. However, garbage collection can occur at an indeterminate time. To force the release of resources, call the Close method.
+					_event = null;
+				}
 			}
 
 			if (_bw != null) {
@@ -990,7 +992,7 @@ namespace Velneto.LorsaTix.ScannerService {
 		/// <summary>
 		/// Runs on a WMI thread, not the worker, and checks every property value of the event as a
 		/// string. "4" unloads directly but keeps the watcher, so the "7" notification still
-		/// arrives. "7" loads again directly. Every other value is ignored.
+		/// arrives. "7" queues a Start for the worker. Every other value is ignored.
 		/// </summary>
 		private void PowerEventsNotification(object a_objectSender, EventArrivedEventArgs a_eventarrivedeventargs) {
 			foreach (PropertyData propertydata in a_eventarrivedeventargs.NewEvent.Properties) {
@@ -1011,9 +1013,8 @@ namespace Velneto.LorsaTix.ScannerService {
 							break;
 						case "7":
 							OsLog.WriteDebugMessageAlways("power: resuming");  // logging as debug messageto avoid clutter
-							// Loads as DesktopUser whatever type the worker was started with, and
-							// does so without going through the action queue.
-							InterfaceLoad(InterfaceLoadType.DesktopUser, true);
+							// Queued, so the worker loads with the type it was started with.
+							ActionAdd(new Action(Action.ActionType.Start));
 							break;
 						default:
 							break;
