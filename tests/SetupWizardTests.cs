@@ -279,6 +279,19 @@ namespace Velneto.LorsaTix.Tests
                     Assert.Equal(17, run.Exit(20000));
                     Assert.Equal("an older driverlet", File.ReadAllText(held));
                 }
+                // a driverlet on the PC newer than the media's, by a part over 99, is not replaced
+                using (var run = new SetupWizardRun("Drvlet", r =>
+                {
+                    string pc = Path.Combine(r.Root, "ProgramFiles", "velneto", "drvlets", "lorsatix");
+                    Directory.CreateDirectory(pc);
+                    File.WriteAllText(Path.Combine(pc, "setupwizard.xml"), "<setupwizard><info><data version=\"2.0.0.0\" /></info></setupwizard>");
+                    File.WriteAllText(Path.Combine(r.Media, "drvlets", "lorsatix", "setupwizard.xml"), "<setupwizard><info><data version=\"1.100.0.0\" /></info></setupwizard>");
+                }))
+                {
+                    ToLicence(run);
+                    run.Driver.Click("wizardButtonNext");
+                    Assert.StartsWith("A newer version (2.0.0.0) is already installed than the one on this media (1.100.0.0).", run.WaitForDialog(60000));
+                }
                 // a configuration manager that will not stop: Retry or Cancel
                 string state = null;
                 using (var run = new SetupWizardRun("Drvlet", r => File.WriteAllText(state = Path.Combine(r.Root, "System", "velneto", "kacfgmgr", "kacfgmgr.state"), "busy")))

@@ -210,13 +210,13 @@ namespace Velneto.LorsaTix.SetupWizard
                 string pcVer;
                 // The PC copy may be missing, which gives versionNotFound and counts as a fresh
                 // install. An unreadable file stops the whole lookup with null.
-                int pcVal = InstallDrvletGetVersion(pcPath, versionNotFound, out pcVer);
+                long pcVal = InstallDrvletGetVersion(pcPath, versionNotFound, out pcVer);
                 if (pcVal == -1)
                 {
                     return null;
                 }
                 string cdVer;
-                int cdVal = InstallDrvletGetVersion(cdPath, versionNotFound, out cdVer);
+                long cdVal = InstallDrvletGetVersion(cdPath, versionNotFound, out cdVer);
                 if (cdVal == -1)
                 {
                     return null;
@@ -390,7 +390,7 @@ namespace Velneto.LorsaTix.SetupWizard
         // if there is an error, returns -1
         // if there is no version, return returnIfNotFound
         // else returns the version string and the version number
-        private int InstallDrvletGetVersion(string path, int returnIfNotFound, out string version)
+        private long InstallDrvletGetVersion(string path, int returnIfNotFound, out string version)
         {
            string fileXml = OS.OsFile.PathAppend(path, "setupwizard.xml");
             // version always holds something on return, "0.0" on every path that finds no version,
@@ -463,7 +463,7 @@ namespace Velneto.LorsaTix.SetupWizard
                 return -1;
             }
 
-            return (major * 1000000) + (minor * 10000) + (micro * 100) + nano;
+            return (major * 16777216L) + (minor * 65536) + (micro * 256) + nano;
         }
         // for display by engineering
         //

@@ -245,14 +245,14 @@ namespace Velneto.LorsaTix.SetupWizard
                 string versionStringOnPc;
                 // -2 means no setupwizard.xml or no version on the PC, which is normal for a first
                 // install; -1 means a read or parse failure and aborts the step.
-                int versionNumOnPc = InstallDrvletGetVersion(driverPcPath, -2, out versionStringOnPc);
+                long versionNumOnPc = InstallDrvletGetVersion(driverPcPath, -2, out versionStringOnPc);
                 if (versionNumOnPc == -1)
                     return null;
 
                 string versionStringOnCd;
                 // The disc copy uses the same -2 sentinel, but a missing disc version is treated
                 // as an error just below.
-                int versionNumOnCd = InstallDrvletGetVersion(driverCdPath, -2, out versionStringOnCd);
+                long versionNumOnCd = InstallDrvletGetVersion(driverCdPath, -2, out versionStringOnCd);
                 if (versionNumOnCd == -1)
                     return null;
 
@@ -412,7 +412,7 @@ namespace Velneto.LorsaTix.SetupWizard
 
         // returns number version of 0 to 255.255.255.255, -1 on error, or returnIfNotFound
         // on file does not exit, or there is no version tag
-        private int InstallDrvletGetVersion(string path, int returnIfNotFound, out string version)
+        private long InstallDrvletGetVersion(string path, int returnIfNotFound, out string version)
         {
             // Reads the version attribute of the data element inside setupwizard/info.
             string filePath = OsFile.PathAppend(path, "setupwizard.xml");
@@ -480,7 +480,7 @@ namespace Velneto.LorsaTix.SetupWizard
             int forth = 0;
 
             // Two to four dot-separated integers are accepted, and missing parts stay 0. For
-            // example, "2.5.1" gives 2*1000000 + 5*10000 + 1*100 = 2050100. Anything non-numeric,
+            // example, "2.5.1" gives 2*16777216 + 5*65536 + 1*256 = 33883392. Anything non-numeric,
             // or with one part or more than four parts, returns -1 rather than returnIfNotFound.
             string[] dots = version.Split('.');
             if ((dots.Length > 4) ||
@@ -494,9 +494,9 @@ namespace Velneto.LorsaTix.SetupWizard
                 return -1;
             }
 
-            return ((first * 1000000) +
-                    (second * 10000) +
-                    (third * 100) +
+            return ((first * 16777216L) +
+                    (second * 65536) +
+                    (third * 256) +
                     (forth * 1));
         }
 
