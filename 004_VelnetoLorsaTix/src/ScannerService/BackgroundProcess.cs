@@ -961,9 +961,11 @@ namespace Velneto.LorsaTix.ScannerService {
 					_bw.Dispose();
 					_bw = null;
 				}
-				if (_event != null) {
-					_event.Close(); //You must call the Close method to release all resources. The system automatically releases these resources when the garbage collector frees the ManualResetEvent object. However, garbage collection can occur at an indeterminate time. To force the release of resources, call the Close method.
-					_event = null;
+				lock (_lock) { // ActionAdd sets the event under this lock
+					if (_event != null) {
+						_event.Close(); //You must call the Close method to release all resources. The system automatically releases these resources when the garbage collector frees the ManualResetEvent object. However, garbage collection can occur at an indeterminate time. To force the release of resources, call the Close method.
+						_event = null;
+					}
 				}
 			}
 		}
